@@ -1,0 +1,16 @@
+using System;
+
+namespace GalsaNia.UnityPlugins.Game.DebugView.Benchmark
+{
+	public delegate void BenchmarkEventHandler(BenchmarkData data);
+
+	/// <summary>
+	/// Highest values recorded during a benchmark.
+	/// </summary>
+	public struct MaxPerformanceData
+	{
+		public TimeSpan	LoadingTime;
+		public long		TotalMemory;
+		public int		FPS;
+	}
+}

@@ -1,0 +1,13 @@
+using GalsaNia.Game.Core.Util.EventArguments;
+namespace GalsaNia.UnityPlugins.Game.Savegame
+{
+	/// <summary>
+	/// Result of a save.
+	/// </summary>
+	public enum SaveOperationResult
+	{
+		Success,
+
+		Failed
+	}
+}

@@ -1,0 +1,6 @@
+namespace GalsaNia.UnityPlugins.Game.SceneObjects.Animation
+{
+    class AnimationMixer
+    {
+    }
+}

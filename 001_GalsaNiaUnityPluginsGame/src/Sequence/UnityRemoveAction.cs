@@ -1,0 +1,25 @@
+using GalsaNia.Game.Core.Assets.Sequence.Actions;
+using GalsaNia.UnityPlugins.Game;
+using GalsaNia.UnityPlugins.Game.SceneObjects;
+
+namespace GalsaNia.UnityPlugins.Game.Sequence
+{
+    public class UnityRemoveAction : RemoveAction, IUnityAction
+    {
+        private AbstractGameApplication _application;
+
+        #region IUnityAction members
+        public void SetApplication(AbstractGameApplication application)
+        {
+            _application = application;
+        }
+        #endregion // IUnityAction members
+
+        protected override void Start()
+        {
+            SceneObjectBase sceneObj = _application.SceneManager.GetObject(SceneObjectId);
+            if(sceneObj != null)
+                sceneObj.DisableAsset(IgnoreSfx);
+        }
+    }
+}
