@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Xml;
-using LuaDataBinding;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;

@@ -1,4 +1,3 @@
-using GalsaNia.Game.Core.Logging;
 using GalsaNia.UnityPlugins.Game;
 using System.Collections;
 using UnityEngine;

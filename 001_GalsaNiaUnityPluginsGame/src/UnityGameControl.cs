@@ -4,6 +4,7 @@ using GalsaNia.Game.Core.Game;
 using GalsaNia.Game.Core.Util;
 using System;
 using UnityEngine;
+using Object = System.Object;
 
 namespace GalsaNia.UnityPlugins.Game
 {

@@ -2,9 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using GalsaNia.UnityPlugins.Game.Savegame;
-using GalsaNia.UnityPlugins.Game.IO;
 using UnityEngine;
-using GalsaNia.Game.Core.StateSaving;
 
 namespace GalsaNia.UnityPlugins.Game.ApplicationComponents {
     /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.Adapter;
 using GalsaNia.UnityPlugins.Game.Util;
 using GalsaNia.UnityPlugins.Game.View;
 using UnityEngine;

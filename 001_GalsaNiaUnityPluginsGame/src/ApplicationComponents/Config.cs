@@ -3,10 +3,8 @@ using System.Linq;
 using System.IO;
 using System;
 using System.Xml;
-using GalsaNia.Game.Core.SaveSystem;
 using GalsaNia.UnityPlugins.Game.GameApplications;
 using GalsaNia.UnityPlugins.Game.Util;
-using GalsaNia.Game.Core.Resources;
 using GalsaNia.Game.Core.Util;
 using System.Globalization;
 

@@ -5,7 +5,6 @@ using System.Xml;
 using GalsaNia.UnityPlugins.Game.Util;
 using UnityEngine;
 using System.Linq;
-using GalsaNia.UnityPlugins.Shared;
 
 namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 {

@@ -1,4 +1,3 @@
-using GalsaNia.Game.Core.DataTypes.UnityClasses;
 using GalsaNia.Game.Core.Util;
 
 namespace GalsaNia.UnityPlugins.Game.ApplicationComponents

@@ -6,7 +6,6 @@ using GalsaNia.Game.Core.Util;
 using GalsaNia.UnityPlugins.Game.Behaviours;
 using GalsaNia.UnityPlugins.Game.InputProvider;
 using GalsaNia.UnityPlugins.Game.SceneChange;
-using GalsaNia.UnityPlugins.Game.SceneObjects.Controllers;
 using GalsaNia.UnityPlugins.Game.Util;
 using UnityEngine;
 using Debug = UnityEngine.Debug;

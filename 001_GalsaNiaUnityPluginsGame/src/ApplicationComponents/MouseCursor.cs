@@ -8,6 +8,7 @@ using GalsaNia.UnityPlugins.Game.GameApplications;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Effects;
 using UnityEngine;
+using Screen = UnityEngine.Screen;
 
 namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 {

@@ -6,20 +6,12 @@ using System.Diagnostics;
 using System.Xml;
 
 using GalsaNia.Game.Core.Game;
-using GalsaNia.Game.Core.Logging;
-using GalsaNia.Game.Core.SaveGame;
 using GalsaNia.Game.Core.Util;
 
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.GUI;
-using GalsaNia.UnityPlugins.Game.GUI.Parsing;
-using GalsaNia.UnityPlugins.Game.GUI.Parsing.Desc;
-using GalsaNia.UnityPlugins.Game.GUI.Parsing.Desc.Controls;
-using GalsaNia.UnityPlugins.Game.GUI.Parsing.Exceptions;
-using GalsaNia.UnityPlugins.Game.GUI.View;
 using GalsaNia.UnityPlugins.Game.Notification;
 using GalsaNia.UnityPlugins.Game.Savegame;
-using GalsaNia.UnityPlugins.Game.StateMachine;
 using GalsaNia.UnityPlugins.Game.Util;
 
 using UnityEngine;

@@ -14,19 +14,10 @@ using GalsaNia.UnityPlugins.Game.SceneObjects;
 using GalsaNia.UnityPlugins.Game.SceneObjects.Pathing;
 using GalsaNia.UnityPlugins.Game.View;
 using UnityEngine;
-using GalsaNia.Game.Core.Game.StatesMachinery.ObjectiveStates;
-using GalsaNia.Game.Core.Script;
 using System.Diagnostics;
 using GalsaNia.UnityPlugins.Game.Util;
-using GalsaNia.UnityPlugins.Game.Behaviours.Conditions;
-using GalsaNia.UnityPlugins.Game.Behaviours.Emotions;
-using GalsaNia.UnityPlugins.Game.Common;
-using GalsaNia.UnityPlugins.Game.Events;
 using LumenWorks.Framework.IO.Csv;
 using System.Linq;
-#if UNITY_EDITOR
-using UnityEditor;
-#endif
 
 namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 {

@@ -8,7 +8,6 @@ using GalsaNia.UnityPlugins.Game.Audio.EventSounds;
 using GalsaNia.UnityPlugins.Game.Behaviours;
 using GalsaNia.UnityPlugins.Game.Behaviours.Audio;
 using GalsaNia.UnityPlugins.Game.Behaviours.Identifiers;
-using GalsaNia.UnityPlugins.Game.Resource;
 using GalsaNia.UnityPlugins.Game.SceneChange;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 using GalsaNia.UnityPlugins.Game.Util;

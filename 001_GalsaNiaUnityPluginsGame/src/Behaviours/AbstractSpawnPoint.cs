@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Assertions;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 
 

@@ -1,8 +1,6 @@
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.Behaviours;
 using GalsaNia.UnityPlugins.Game.Behaviours.Cameras;
-using GalsaNia.UnityPlugins.Game.Behaviours.Story;
-using GalsaNia.UnityPlugins.Game.Shared;
 using UnityEngine;
 using System.Collections.Generic;
 

@@ -8,11 +8,6 @@ using UnityEngine;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours
 {
-	public interface IBoidOwner
-	{
-		Vector3 RequestTarget(Vector3 currentPos);
-	}
-
 	[AddComponentMenu("GalsaNia/FX/Bees")]
 	public class InsectsBehaviour : MonoBehaviour, IBoidOwner, IApplicationComponentBehaviour<CameraManager>, IPersistenceBehaviour
 	{

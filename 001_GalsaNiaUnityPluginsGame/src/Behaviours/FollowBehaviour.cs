@@ -1,6 +1,5 @@
 using System;
 using GalsaNia.Game.Core.Assets.Pools;
-using GalsaNia.Game.Core.Locations;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 using UnityEngine;

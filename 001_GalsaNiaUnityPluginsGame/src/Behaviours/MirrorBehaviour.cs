@@ -4,8 +4,6 @@ using System.Linq;
 using UnityEngine;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-using GalsaNia.UnityPlugins.Game.EditorAttributes;
-using GalsaNia.UnityPlugins.Game.Attributes;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours
 {

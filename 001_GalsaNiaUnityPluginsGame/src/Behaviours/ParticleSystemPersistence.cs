@@ -1,4 +1,3 @@
-using GalsaNia.Game.Core.Behaviours;
 using GalsaNia.Game.Core.Game;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.Behaviours.Identifiers;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 using UnityEngine;
-using GalsaNia.UnityPlugins.Util;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours
 {

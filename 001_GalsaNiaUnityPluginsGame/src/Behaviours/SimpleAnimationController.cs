@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using GalsaNia.Game.Core.Behaviours;
-using GalsaNia.Game.Core.Commands;
 using GalsaNia.Game.Core.Util;
 using UnityEngine;
 

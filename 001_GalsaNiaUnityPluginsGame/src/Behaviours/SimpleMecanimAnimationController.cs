@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using GalsaNia.Game.Core.Behaviours;
-using GalsaNia.Game.Core.Commands;
 using UnityEngine;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours

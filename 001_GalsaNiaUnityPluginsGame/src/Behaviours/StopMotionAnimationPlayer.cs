@@ -1,7 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using GalsaNia.Game.Core.Behaviours;
-using GalsaNia.Game.Core.Commands;
 using UnityEngine;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours

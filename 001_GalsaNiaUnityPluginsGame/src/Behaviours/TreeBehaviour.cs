@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-using GalsaNia.UnityPlugins.Game.Attributes;
-using GalsaNia.UnityPlugins.Game.EditorAttributes;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours

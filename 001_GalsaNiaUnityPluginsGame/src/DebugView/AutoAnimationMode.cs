@@ -1,6 +1,5 @@
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.Behaviours;
-using GalsaNia.UnityPlugins.Game.Behaviours.Animation;
 using GalsaNia.UnityPlugins.Game.Behaviours.AutoAnimation;
 using GalsaNia.UnityPlugins.Game.Behaviours.AutoAnimation.AnimationItems;
 using GalsaNia.UnityPlugins.Game.Behaviours.Character;

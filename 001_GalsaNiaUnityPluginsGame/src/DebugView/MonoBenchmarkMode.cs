@@ -5,9 +5,7 @@ using System.Collections.Generic;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.SceneChange;
 using GalsaNia.Game.Core.Util;
-using GalsaNia.UnityPlugins.Game.Behaviours.Cinematics;
 using System.Text;
-using GalsaNia.UnityPlugins.Game.Cutscenes;
 using GalsaNia.UnityPlugins.Game.Behaviours;
 using System.IO;
 

@@ -6,9 +6,6 @@ using GalsaNia.UnityPlugins.Game.Behaviours.Identifiers;
 using GalsaNia.UnityPlugins.Game.SceneChange;
 using GalsaNia.UnityPlugins.Game.Behaviours.Character;
 using System.Linq;
-using GalsaNia.UnityPlugins.Game.Behaviours.Particle;
-using GalsaNia.UnityPlugins.Game.Behaviours.Path;
-using GalsaNia.UnityPlugins.Game.Behaviours.Marker;
 
 namespace GalsaNia.UnityPlugins.Game.DebugView
 {

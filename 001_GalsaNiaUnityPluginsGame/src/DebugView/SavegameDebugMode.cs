@@ -6,7 +6,6 @@ using GalsaNia.UnityPlugins.Game.Util;
 using System.IO;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.Savegame;
-using GalsaNia.UnityPlugins.Content;
 
 namespace GalsaNia.UnityPlugins.Game.DebugView
 {

@@ -1,6 +1,6 @@
 using UnityEngine;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.CameraManager;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.QualityManager;
+using static GalsaNia.UnityPlugins.Game.ApplicationComponents.CameraManager;
+using static GalsaNia.UnityPlugins.Game.ApplicationComponents.QualityManager;
 
 namespace GalsaNia.UnityPlugins.Game.DebugView
 {

@@ -4,7 +4,6 @@ using UnityEngine;
 
 using GalsaNia.UnityPlugins.Game;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-using GalsaNia.UnityPlugins.Game.States.Application.Components;
 
 using NGui = GalsaNia.UnityPlugins.Game.GUI;
 

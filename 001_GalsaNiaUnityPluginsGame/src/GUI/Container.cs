@@ -6,8 +6,6 @@ using GalsaNia.Game.Core.Util;
 using GalsaNia.Game.Core.Util.EventArguments;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.GUI.Effects;
-using GalsaNia.UnityPlugins.Game.Lua.History;
-using GalsaNia.UnityPlugins.Game.Lua.History.Commands;
 
 namespace GalsaNia.UnityPlugins.Game.GUI
 {

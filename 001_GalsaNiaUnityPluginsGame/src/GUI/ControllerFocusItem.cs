@@ -6,9 +6,8 @@ using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.GUI.Effects;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 using GalsaNia.UnityPlugins.Game.Util;
-using GalsaNia.UnityPlugins.Game.Util.EaseUtil;
+using static GalsaNia.UnityPlugins.Game.Util.EaseUtil;
 using GalsaNia.UnityPlugins.Game.View;
-using GalsaNia.UnityPlugins.GUI.Effects;
 
 using GalsaNia.Game.Core.Util;
 using GalsaNia.Game.Core.Util.EventArguments;

@@ -1,8 +1,6 @@
 using GalsaNia.UnityPlugins.Game.Minigames.PickingStones;
 using System.Linq;
-using GalsaNia.Unity;
 using GalsaNia.UnityPlugins.Game.GUI.Properties;
-using GalsaNia.UnityPlugins.Game.GUI.Serialization;
 using UnityEngine;
 
 namespace GalsaNia.UnityPlugins.Game.GUI

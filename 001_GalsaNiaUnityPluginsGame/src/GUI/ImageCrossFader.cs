@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace GalsaNia.UnityPlugins.Game.GUI
 {
-	using GalsaNia.UnityPlugins.Game.Util.EaseUtil;
+	using static GalsaNia.UnityPlugins.Game.Util.EaseUtil;
 	
 	internal class ImageCrossFader : GuiSprite
 	{

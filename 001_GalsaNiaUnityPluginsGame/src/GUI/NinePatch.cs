@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-using GalsaNia.UnityPlugins.Game.Attributes;
-using GalsaNia.UnityPlugins.Game.EditorAttributes;
 
 namespace GalsaNia.UnityPlugins.Game.GUI
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using UnityEngine;
 using GalsaNia.UnityPlugins.Game.GUI.Interaction;
-using GalsaNia.UnityPlugins.Game.Utilities;
 
 namespace GalsaNia.UnityPlugins.Game.GUI
 {

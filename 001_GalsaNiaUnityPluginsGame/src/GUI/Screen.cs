@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using GalsaNia.UnityPlugins.Utils;
 using GalsaNia.UnityPlugins.Game;
 using GalsaNia.UnityPlugins.Game.GUI;
 

@@ -4,9 +4,8 @@ using System.Linq;
 
 using GalsaNia.UnityPlugins.Game.View;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-using GalsaNia.UnityPlugins.Game.Util.EaseUtil;
+using static GalsaNia.UnityPlugins.Game.Util.EaseUtil;
 using GalsaNia.UnityPlugins.Game.Util;
-using GalsaNia.UnityPlugins.GUI.Effects;
 
 using GalsaNia.Game.Core.Util;
 

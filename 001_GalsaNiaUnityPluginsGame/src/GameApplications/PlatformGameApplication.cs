@@ -1,6 +1,5 @@
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents.PS3;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.PS4;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents.WiiU;
 using GalsaNia.UnityPlugins.Game.DebugView;
 using GalsaNia.UnityPlugins.Game.Util;

@@ -1,8 +1,5 @@
 using UnityEngine;
-using GalsaNia.UnityPlugins.Game.Loader;
-using GalsaNia.UnityPlugins.Game.Utils;
 using GalsaNia.Game.Core;
-using GalsaNia.UnityPlugins.Attributation;
 
 namespace GalsaNia.UnityPlugins.Game.GameApplications
 {

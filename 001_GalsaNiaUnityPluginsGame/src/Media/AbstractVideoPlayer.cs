@@ -3,7 +3,6 @@ using System.IO;
 
 using UnityEngine;
 
-using GalsaNia.IO;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.Util;
 using GalsaNia.UnityPlugins.Game.InputProvider;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using GalsaNia.IO;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.Util;
 using GalsaNia.UnityPlugins.Game.InputProvider;

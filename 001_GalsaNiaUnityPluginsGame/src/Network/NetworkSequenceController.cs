@@ -3,7 +3,6 @@ using GalsaNia.Game.Core.Assets.Sequence.Actions;
 using GalsaNia.Network;
 using GalsaNia.Network.Messages;
 using GalsaNia.Game.Core.Assets;
-using GalsaNia.Game.Core.Game.Sequence.Actions;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.Behaviours;
 using GalsaNia.Game.Core.Game;

@@ -1,6 +1,5 @@
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Interaction;
-using Geometry2D;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -5,7 +5,6 @@ using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Game;
 
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-using GalsaNia.UnityPlugins.Game.SceneEvents;
 using GalsaNia.UnityPlugins.Game.SceneChange;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 using GalsaNia.UnityPlugins.Game.Util;

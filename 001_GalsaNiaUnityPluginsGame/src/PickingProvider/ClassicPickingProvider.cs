@@ -6,7 +6,6 @@ using GalsaNia.Game.Core.Game;
 
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
-using GalsaNia.UnityPlugins.Game.SceneEvents;
 using GalsaNia.UnityPlugins.Game.Util;
 using GalsaNia.UnityPlugins.Game.Behaviours.Identifiers;
 using GalsaNia.UnityPlugins.Game.SceneChange;

@@ -3,7 +3,6 @@ using System.IO;
 using UnityEngine;
 using GalsaNia.Game.Core.Util;
 using System.Xml;
-using GalsaNia.Game.Core.Encryption;
 
 namespace GalsaNia.UnityPlugins.Game.Savegame
 {

@@ -1,7 +1,6 @@
 using GalsaNia.Game.Core.Assets.Sequence.Actions;
 using GalsaNia.UnityPlugins.Game;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
-using GalsaNia.UnityPlugins.Game.Behaviours.Interaction;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 
 namespace GalsaNia.UnityPlugins.Game.Sequence

@@ -3,7 +3,6 @@ using UnityEngine;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Assets;
-using Geometry2D;
 
 namespace GalsaNia.UnityPlugins.Game.Sequence
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml;
 using System.IO;
 using UnityEngine;
-using GalsaNia.Game.Core.Scene;
 using GalsaNia.Game.Core.Assets;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.Notification;

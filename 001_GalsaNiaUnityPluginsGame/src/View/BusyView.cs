@@ -2,7 +2,7 @@ using System;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Effects;
-using GalsaNia.UnityPlugins.Game.GUI.Utilities;
+using static GalsaNia.UnityPlugins.Game.GUI.Utilities;
 
 namespace GalsaNia.UnityPlugins.Game.View
 {

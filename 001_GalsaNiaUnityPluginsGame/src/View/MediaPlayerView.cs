@@ -7,7 +7,7 @@ using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Interaction;
 using GalsaNia.UnityPlugins.Game.Media;
 using GalsaNia.UnityPlugins.Game.Util;
-using GalsaNia.UnityPlugins.Game.Util.EaseUtil;
+using static GalsaNia.UnityPlugins.Game.Util.EaseUtil;
 
 namespace GalsaNia.UnityPlugins.Game.View
 {

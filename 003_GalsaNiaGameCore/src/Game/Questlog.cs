@@ -196,10 +196,9 @@ namespace GalsaNia.Game.Core.Game
                 pageElement.SetAttribute("id", page.ToString());
                 _element.AppendChild(pageElement);
             }
-            // The note id is placed unquoted in the XPath, so only numeric ids match an existing
-            // element; other ids always get a new element.
-            XmlElement noteElement = pageElement.SelectSingleNode(string.Format("note[@id={0}]", noteId)) as XmlElement;
-            if (noteElement == null)
+            XmlElement noteElement = pageElement.SelectSingleNode(string.Format("note[@id='{0}']", noteId)) as XmlElement;
+            bool isNew = noteElement == null;
+            if (isNew)
             {
                 noteElement = pageElement.OwnerDocument.CreateElement("note");
                 pageElement.AppendChild(noteElement);
@@ -207,9 +206,10 @@ namespace GalsaNia.Game.Core.Game
             QuestlogNote note = new QuestlogNote(noteElement);
             note.Id = noteId;
             note.AddData(noteData);
-            // Always appends a new wrapper, so adding an existing id again lists the same element
-            // twice in _notes.
-            _notes[page].Add(note);
+            if (isNew)
+            {
+                _notes[page].Add(note);
+            }
 
             return note;
         }

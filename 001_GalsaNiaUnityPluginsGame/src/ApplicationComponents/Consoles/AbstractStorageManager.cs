@@ -3,7 +3,7 @@ using GalsaNia.Game.Core.Util;
 using GalsaNia.UnityPlugins.Game.Savegame;
 using GalsaNia.UnityPlugins.Game.View;
 using UnityEngine;
-using GalsaNia.UnityPlugins.Game.Config;
+using static GalsaNia.UnityPlugins.Game.ApplicationComponents.Config;
 
 using System.Text;
 

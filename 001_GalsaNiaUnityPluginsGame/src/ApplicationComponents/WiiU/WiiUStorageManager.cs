@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml;
 using UnityEngine;
 using GalsaNia.UnityPlugins.Game.GameApplications;
-using GalsaNia.UnityPlugins.Game.Constants;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents.Consoles;
 
 namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.WiiU

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-using GalsaNia.UnityPlugins.Game.Localisation;
 using GalsaNia.UnityPlugins.Game.Util;
 using UnityEngine;
 

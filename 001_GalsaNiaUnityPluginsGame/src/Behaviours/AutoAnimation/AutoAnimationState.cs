@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GalsaNia.UnityPlugins.Game.Behaviours.AutoAnimation.AnimationItems;
-using StateChartEngine;
 using UnityEngine;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours.AutoAnimation

@@ -1,5 +1,3 @@
-using CoreLibrary.Interfaces;
-using _3DTools.Cameras;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using CameraControl;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using UnityEngine;
 

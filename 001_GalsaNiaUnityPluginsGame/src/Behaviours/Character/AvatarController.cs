@@ -4,7 +4,6 @@ using GalsaNia.UnityPlugins.Game.SceneObjects.Pathing;
 using UnityEngine;
 using GalsaNia.Game.Core.Game;
 using GalsaNia.Game.Core.Util;
-using Kraken.Core;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using CameraManager = GalsaNia.UnityPlugins.Game.ApplicationComponents.CameraManager;
 

@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-using GalsaNia.UnityPlugins.Game.Inventory;
 using GalsaNia.UnityPlugins.Game.SceneChange;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 using Action=System.Action;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using GalsaNia.UnityPlugins.Game.Attributes;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours.Character
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using GalsaNia.UnityPlugins.Game.Attributes;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours.Character
 {

@@ -1,6 +1,5 @@
 using System;
 using GalsaNia.UnityPlugins.Game.Util;
-using GalsaNia.UnityPlugins.Game.Attributes;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours.Character
 {

@@ -1,6 +1,7 @@
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.GUI;
 using UnityEngine;
+using Screen = GalsaNia.UnityPlugins.Game.GUI.Screen;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours.Gui
 {

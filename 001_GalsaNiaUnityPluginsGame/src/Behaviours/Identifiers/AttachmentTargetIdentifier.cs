@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using GalsaNia.UnityPlugins.Game.Attributes;
-using GalsaNia.UnityPlugins.Game.EditorAttributes;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours.Identifiers

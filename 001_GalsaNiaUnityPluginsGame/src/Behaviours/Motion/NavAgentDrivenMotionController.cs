@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using GalsaNia.UnityPlugins.Game.Behaviours.Animation;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours.Motion
 {

@@ -1,7 +1,5 @@
 using UnityEngine;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-using GalsaNia.UnityPlugins.Game.Attributes;
-using GalsaNia.UnityPlugins.Game.EditorAttributes;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours.Test

@@ -1,4 +1,3 @@
-using GalsaNia.UnityPlugins.Game.Behaviours.Messages;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using UnityEngine;
 

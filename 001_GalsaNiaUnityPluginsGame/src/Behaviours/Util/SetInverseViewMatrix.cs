@@ -1,4 +1,3 @@
-using GalsaNia.UnityPlugins.Game.Graphics;
 using UnityEngine;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours.Util {

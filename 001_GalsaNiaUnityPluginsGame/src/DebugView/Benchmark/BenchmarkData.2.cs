@@ -2,8 +2,6 @@ using System;
 
 namespace GalsaNia.UnityPlugins.Game.DebugView.Benchmark
 {
-	public delegate void BenchmarkEventHandler(BenchmarkData data);
-
 	/// <summary>
 	/// Highest values recorded during a benchmark.
 	/// </summary>

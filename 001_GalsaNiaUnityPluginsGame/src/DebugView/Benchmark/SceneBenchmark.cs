@@ -7,21 +7,14 @@ using UnityEngine;
 using GalsaNia.Game.Core.Util;
 using GalsaNia.UnityPlugins.Game.Behaviours;
 using GalsaNia.UnityPlugins.Game;
-using GalsaNia.UnityPlugins.Game.Behaviours.Avatar;
-using GalsaNia.UnityPlugins.Game.Behaviours.Camera;
 using GalsaNia.UnityPlugins.Game.Behaviours.Identifiers;
 using GalsaNia.UnityPlugins.Game.Behaviours.Character;
-using GalsaNia.UnityPlugins.Game.Behaviours.Cutscene;
 using GalsaNia.UnityPlugins.Game.DebugView;
-using GalsaNia.UnityPlugins.Game.Eventing;
-using GalsaNia.UnityPlugins.Game.Graphics;
 using GalsaNia.UnityPlugins.Game.SceneChange;
-using GalsaNia.UnityPlugins.Game.Utilities;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.QualityManager;
+using static GalsaNia.UnityPlugins.Game.ApplicationComponents.QualityManager;
 using GalsaNia.UnityPlugins.Game.Savegame;
 using System.Security.Cryptography;
 using System.IO;
-using GalsaNia.UnityPlugins.Game.Behaviours.Light;
 
 namespace GalsaNia.UnityPlugins.Game.DebugView.Benchmark
 {

@@ -4,10 +4,8 @@ using UnityEngine;
 using GalsaNia.Game.Core.Util;
 using GalsaNia.UnityPlugins.Game;
 using GalsaNia.UnityPlugins.Game.Behaviours;
-using GalsaNia.UnityPlugins.Game.Eventing;
-using GalsaNia.UnityPlugins.Game.Graphics;
 using GalsaNia.UnityPlugins.Game.SceneChange;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.QualityManager;
+using static GalsaNia.UnityPlugins.Game.ApplicationComponents.QualityManager;
 
 namespace GalsaNia.UnityPlugins.Game.DebugView.Benchmark
 {

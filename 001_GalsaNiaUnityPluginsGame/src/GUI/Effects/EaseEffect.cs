@@ -1,7 +1,7 @@
 using System.Linq;
 
 using GalsaNia.UnityPlugins.Game.GUI;
-using GalsaNia.UnityPlugins.Game.Util.EaseUtil;
+using static GalsaNia.UnityPlugins.Game.Util.EaseUtil;
 
 namespace GalsaNia.UnityPlugins.Game.GUI.Effects
 {

@@ -1,9 +1,7 @@
 using UnityEngine;
-using KaNetwork.Data.Binder;
 
 namespace GalsaNia.UnityPlugins.Game.GUI.Properties
 {
-	using GalsaNia.UnityPlugins.Game.ApplicationComponents.Serialization;
 	
 	
 	internal class TableProperties : ContainerProperties

@@ -2,7 +2,7 @@ using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Game;
 using GalsaNia.Game.Core.Util.EventArguments;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.InputManager;
+using static GalsaNia.UnityPlugins.Game.ApplicationComponents.InputManager;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Effects;
 using GalsaNia.UnityPlugins.Game.GUI.Interaction;

@@ -7,9 +7,8 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
     using GalsaNia.Game.Core.Assets.Pools;
     using GalsaNia.Game.Core.Game;
     using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-    using GalsaNia.UnityPlugins.Game.ApplicationComponents.Config;
+    using static GalsaNia.UnityPlugins.Game.ApplicationComponents.Config;
     using GalsaNia.UnityPlugins.Game.Behaviours.Gui;
-    using GalsaNia.UnityPlugins.Game.Common;
     using GalsaNia.UnityPlugins.Game.GUI;
     using GalsaNia.UnityPlugins.Game.GUI.Markup;
     using GalsaNia.UnityPlugins.Game.View.Properties;

@@ -6,7 +6,7 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
 	using GalsaNia.Game.Core.Assets;
 	using GalsaNia.Game.Core.Assets.Pools;
 	using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-	using GalsaNia.UnityPlugins.Game.ApplicationComponents.Config;
+	using static GalsaNia.UnityPlugins.Game.ApplicationComponents.Config;
 	using GalsaNia.UnityPlugins.Game.GUI;
 	using GalsaNia.UnityPlugins.Game.GUI.Effects;
 	using GalsaNia.UnityPlugins.Game.Util;

@@ -1,4 +1,3 @@
-using CoreLibrary.Interfaces;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using UnityEngine;
 

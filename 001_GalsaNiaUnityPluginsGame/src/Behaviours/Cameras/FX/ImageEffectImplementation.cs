@@ -1,7 +1,6 @@
 using UnityEngine;
-using GalsaNia.Lua;
 using GalsaNia.UnityPlugins.Game.Behaviours.Cameras.FX;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.QualityManager;
+using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours.Cameras.FX
 {

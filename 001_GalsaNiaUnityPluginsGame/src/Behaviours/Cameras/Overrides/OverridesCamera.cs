@@ -1,5 +1,4 @@
 using UnityEngine;
-using GalsaNia.UnityPlugins.Game.Behaviours.Cameras.Entities;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours.Cameras.Overrides
 {

@@ -1,10 +1,10 @@
 using System;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.Config;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.QualityManager;
+using static GalsaNia.UnityPlugins.Game.ApplicationComponents.Config;
+using static GalsaNia.UnityPlugins.Game.ApplicationComponents.QualityManager;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Book;
-using GalsaNia.UnityPlugins.Game.GUI.Utilities;
+using static GalsaNia.UnityPlugins.Game.GUI.Utilities;
 using GalsaNia.UnityPlugins.Game.Image;
 using GalsaNia.UnityPlugins.Game.View.Properties;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Book;
-using GalsaNia.UnityPlugins.Game.GUI.Utilities;
+using static GalsaNia.UnityPlugins.Game.GUI.Utilities;
 using GalsaNia.UnityPlugins.Game.View.Properties;
 
 using UnityEngine;

@@ -1,0 +1,135 @@
+// Stand-in for the Unity engine: Rect, a 2D rectangle (x, y, width, height) with Unity's min/max setters.
+namespace UnityEngine
+{
+    public struct Rect
+    {
+        private float m_XMin;
+        private float m_YMin;
+        private float m_Width;
+        private float m_Height;
+
+        public Rect(float left, float top, float width, float height)
+        {
+            m_XMin = left;
+            m_YMin = top;
+            m_Width = width;
+            m_Height = height;
+        }
+
+        public float x
+        {
+            get { return m_XMin; }
+            set { m_XMin = value; }
+        }
+
+        public float y
+        {
+            get { return m_YMin; }
+            set { m_YMin = value; }
+        }
+
+        public float width
+        {
+            get { return m_Width; }
+            set { m_Width = value; }
+        }
+
+        public float height
+        {
+            get { return m_Height; }
+            set { m_Height = value; }
+        }
+
+        /// <summary>Setting xMin moves the left edge and keeps xMax.</summary>
+        public float xMin
+        {
+            get { return m_XMin; }
+            set
+            {
+                float oldXMax = xMax;
+                m_XMin = value;
+                m_Width = oldXMax - m_XMin;
+            }
+        }
+
+        /// <summary>Setting yMin moves the top edge and keeps yMax.</summary>
+        public float yMin
+        {
+            get { return m_YMin; }
+            set
+            {
+                float oldYMax = yMax;
+                m_YMin = value;
+                m_Height = oldYMax - m_YMin;
+            }
+        }
+
+        /// <summary>Setting xMax changes the width and keeps xMin.</summary>
+        public float xMax
+        {
+            get { return m_Width + m_XMin; }
+            set { m_Width = value - m_XMin; }
+        }
+
+        /// <summary>Setting yMax changes the height and keeps yMin.</summary>
+        public float yMax
+        {
+            get { return m_Height + m_YMin; }
+            set { m_Height = value - m_YMin; }
+        }
+
+        /// <summary>Setting the center moves the rectangle and keeps its size.</summary>
+        public Vector2 center
+        {
+            get { return new Vector2(x + m_Width / 2f, y + m_Height / 2f); }
+            set
+            {
+                m_XMin = value.x - m_Width / 2f;
+                m_YMin = value.y - m_Height / 2f;
+            }
+        }
+
+        /// <summary>True when xMin &lt;= x &lt; xMax and yMin &lt;= y &lt; yMax.</summary>
+        public bool Contains(Vector2 point)
+        {
+            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
+        }
+
+        /// <summary>Tests x and y only; z is ignored.</summary>
+        public bool Contains(Vector3 point)
+        {
+            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
+        }
+
+        public static bool operator ==(Rect lhs, Rect rhs)
+        {
+            return lhs.x == rhs.x && lhs.y == rhs.y && lhs.width == rhs.width && lhs.height == rhs.height;
+        }
+
+        public static bool operator !=(Rect lhs, Rect rhs)
+        {
+            return !(lhs == rhs);
+        }
+
+        public override bool Equals(object other)
+        {
+            if (!(other is Rect))
+            {
+                return false;
+            }
+            Rect r = (Rect)other;
+            return x.Equals(r.x) && y.Equals(r.y) && width.Equals(r.width) && height.Equals(r.height);
+        }
+
+        public override int GetHashCode()
+        {
+            return x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1);
+        }
+
+        public override string ToString()
+        {
+            return "(x:" + MathFormat.F(x, "F2") + ", y:" + MathFormat.F(y, "F2") + ", width:" + MathFormat.F(width, "F2")
+                + ", height:" + MathFormat.F(height, "F2") + ")";
+        }
+    }
+}
