@@ -52,6 +52,7 @@ namespace GalsaNia.Game.Core.Game
         protected QuestSystem _questSystem;
         protected GlobalSystem _globalSystem;
         protected AchievementSystem _achievementSystem;
+        protected ActionSequencePlayer _seqPlayer;
         /// <summary>
         /// Set when a change of the current character leads into another scene, where that
         /// character already is; the next GoToScene does not move it there again.
@@ -76,6 +77,7 @@ namespace GalsaNia.Game.Core.Game
         public QuestSystem QuestSystem { get { return _questSystem; } }
         public GlobalSystem GlobalSystem { get { return _globalSystem; } }
         public AchievementSystem AchievementSystem { get { return _achievementSystem; } }
+        public ActionSequencePlayer SequencePlayer { get { return _seqPlayer; } }
 
         /// <summary>
         /// The character the game state names as current; null when it is not found.

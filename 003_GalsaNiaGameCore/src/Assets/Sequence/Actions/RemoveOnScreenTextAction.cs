@@ -1,0 +1,12 @@
+using GalsaNia.Game.Core.Assets;
+
+namespace GalsaNia.Game.Core.Assets.Sequence.Actions
+{
+    /// <summary>
+    /// Removes an on-screen text.
+    /// </summary>
+    public class RemoveOnScreenTextAction : SeqAction
+    {
+        public AssetReference Text { get; set; }
+    }
+}
