@@ -1,0 +1,4 @@
+namespace GalsaNia.Network
+{
+    public delegate void MessageHandler<T>(T message) where T : ProtoMessage;
+}

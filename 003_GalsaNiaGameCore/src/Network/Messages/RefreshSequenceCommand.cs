@@ -1,0 +1,9 @@
+using GalsaNia.Network;
+
+namespace GalsaNia.Network.Messages
+{
+    public class RefreshSequenceCommand : ProtoMessage
+    {
+        public string SequenceId { get; set; }
+    }
+}

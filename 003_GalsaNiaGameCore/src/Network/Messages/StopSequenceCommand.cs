@@ -1,0 +1,8 @@
+using GalsaNia.Network;
+
+namespace GalsaNia.Network.Messages
+{
+    public class StopSequenceCommand : ProtoMessage
+    {
+    }
+}

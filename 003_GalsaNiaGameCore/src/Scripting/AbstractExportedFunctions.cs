@@ -1,0 +1,79 @@
+using GalsaNia.Game.Core.Game;
+
+namespace GalsaNia.Game.Core.Scripting
+{
+    /// <summary>
+    /// The functions that state-chart and sequence scripts may call; every public method is a
+    /// function of the scripts. The game overrides what needs the engine.
+    /// </summary>
+    public abstract class AbstractExportedFunctions
+    {
+        protected GameContext Context { get; private set; }
+
+        public void SetGameContext(GameContext context)
+        {
+            Context = context;
+        }
+
+        public virtual void GoToScene(string assetId)
+        {
+        }
+
+        public virtual void SwitchToScene(string assetId)
+        {
+        }
+
+        public virtual void GoToShot(string assetId, string shotName)
+        {
+        }
+
+        public virtual void SpawnInScene(string assetId, string shotName, string position, string rotation)
+        {
+        }
+
+        public virtual void SetCurrentShot(string sceneId, string shotname)
+        {
+            Context.SetCurrentShot(shotname);
+        }
+
+        public virtual void GameOver()
+        {
+        }
+
+        public virtual bool HasGlobalFlag(string flag)
+        {
+            return Context.GlobalSystem.HasFlag(flag);
+        }
+
+        public void SetGlobalFlag(string flag)
+        {
+            Context.GlobalSystem.AddFlag(flag);
+        }
+
+        public void RemoveGlobalFlag(string flag)
+        {
+            Context.GlobalSystem.RemoveFlag(flag);
+        }
+
+        /// <summary>
+        /// Null where no avatar stands in a scene.
+        /// </summary>
+        public virtual string GetAvatarPosition()
+        {
+            return null;
+        }
+
+        public virtual string GetAvatarRotation()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Moves the character to another scene in the game state.
+        /// </summary>
+        public virtual void SetCurrentSceneOfCharacter(string assetId, string sceneparam)
+        {
+            Context.GameState.GetCharacterState(assetId).CurrentScene = sceneparam;
+        }
+    }
+}
