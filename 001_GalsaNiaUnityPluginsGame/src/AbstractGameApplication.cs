@@ -1073,9 +1073,9 @@ namespace GalsaNia.UnityPlugins.Game {
 			var episode = ChapterLoader.GetEpisodeInfo(episodeName);
 
 			// Outside the editor a chapter counts as available only if its episode is known, its
-			// status is at most Live in the enum order, and it lists that chapter name.
+			// status is Installed, and it lists that chapter name.
 			return episode != null &&
-				episode.Status <= EpisodeInfo.Availablity.Live &&
+				episode.Status <= EpisodeStatus.Installed &&
 				Array.Exists(episode.Chapters, delegate(ChapterInfo chapterInfo) {
 					return chapterInfo.ChapterName == chapter;
 				});

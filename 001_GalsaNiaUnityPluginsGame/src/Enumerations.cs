@@ -14,7 +14,12 @@ namespace GalsaNia.UnityPlugins.Game
 	public enum DebugLevel
 	{
 		None			= 0,
+		Editor			= 1,
+		Foundation		= 5,
 		QA				= 10,
+		Debug			= 20,
+		Dbg				= Debug,
+		AdvancedDebug	= 50,
 		Development		= 100
 	}
 
@@ -48,7 +53,8 @@ namespace GalsaNia.UnityPlugins.Game
 		Gui					= 16,
 		Inventory			= 32,
 		Minigame			= 64,
-		Notification		= 128
+		Notification		= 128,
+		Ingame				= ActiveSequence | DialogSystem | Gui | Inventory | Notification
 	};
 
 	/// <summary>
@@ -79,6 +85,7 @@ namespace GalsaNia.UnityPlugins.Game
 	public enum ApplicationState
 	{
 		None,
+		Undefined = None,
 
 
 		/// <summary>

@@ -11,5 +11,10 @@ namespace Pixelpracht.Geometry2D
             X = x;
             Y = y;
         }
+
+        public double Length
+        {
+            get { return System.Math.Sqrt(X * X + Y * Y); }
+        }
     }
 }

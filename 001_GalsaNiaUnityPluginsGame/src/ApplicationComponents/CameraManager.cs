@@ -317,7 +317,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
             var animation = CurrentCamera.Identifier.GetAnimationForTargetShot(targetShot);
             if (animation != null)
             {
-                Application.RunAsync(CurrentCamera.PlayAnimation(animation.name, blend: true, onComplete: result =>
+                Application.RunAsync(CurrentCamera.PlayAnimation(animation.name, resetCamPositon: true, onComplete: result =>
                 {
                     SetShot(targetShot, updateLogic);
                     if (onComplete != null) onComplete(ApplicationActionResult.Success);

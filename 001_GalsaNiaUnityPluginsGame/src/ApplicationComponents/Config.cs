@@ -25,6 +25,9 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
             Classic,
             Controller,
             Touch,
+            Mouse = Classic,
+            MouseKeyboard = Classic,
+            Keyboard = Classic,
         }
 
         /// <summary>

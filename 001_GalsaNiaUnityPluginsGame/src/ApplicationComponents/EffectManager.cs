@@ -27,7 +27,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
       return imageEffects.Values;
     }
 
-    public void PlayEffectAnimation<T>(object _dreamEffectParameters, float TweenDuration, AnimationFinishedCallback callback) where T : ImageEffectImplementation, new()
+    public void PlayEffectAnimation<T>(object _dreamEffectParameters, float TweenDuration = 0, AnimationFinishedCallback callback = null) where T : ImageEffectImplementation, new()
     {
       var effect = RetrieveEffect<T>();
       effect.PlayAnimation(_dreamEffectParameters, TweenDuration, callback);

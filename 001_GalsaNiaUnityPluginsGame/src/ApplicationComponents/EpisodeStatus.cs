@@ -10,6 +10,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
         Installed = 0,
         Installing = 10,
         Downloadable = 20,
+        ComingSoon = 25,
         Unavailable = 30,
         Unknown = 100
     }

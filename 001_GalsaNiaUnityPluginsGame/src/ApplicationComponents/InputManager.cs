@@ -50,7 +50,11 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 		public enum InputState
 		{
 			Activated,
-			Deactivated
+			Deactivated,
+			Started = Activated,
+			Down = Activated,
+			Pressed = Activated,
+			Began = Activated
 		}
 
 		public EventUtil<System.Action<Vector2>> OnMainVectorChanged = new EventUtil<System.Action<Vector2>>();

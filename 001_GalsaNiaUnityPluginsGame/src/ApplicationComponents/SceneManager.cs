@@ -171,7 +171,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
             }
 
 
-            return _sceneObjects.Find(sceneObjectId);
+            return _sceneObjects.Find(sceneObjectId, "");
         }
 
         public SceneItem GetItem(string itemId)

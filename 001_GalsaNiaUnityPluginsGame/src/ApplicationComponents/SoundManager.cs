@@ -12,6 +12,7 @@ using GalsaNia.UnityPlugins.Game.SceneChange;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 using GalsaNia.UnityPlugins.Game.Util;
 using UnityEngine;
+using static UnityEngine.Object;
 using LogType = UnityEngine.LogType;
 using Object = UnityEngine.Object;
 

@@ -207,7 +207,7 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
                 // it as the visual state.
                 if (GUILayout.Button(state.name, CreateFontStyle(14, FontStyle.Bold, isCurrentState ? FontColor.Orange : FontColor.Normal)))
                 {
-                    controller.SetVisualState(state.name);
+                    controller.SetVisualState(state.name, false, null);
                 }
 
                 DrawAnimations("[S]\t", state.Specials, controller);

@@ -17,6 +17,7 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
 			Black,
 			Yellow,
 			Red,
+			Orange,
 		}
 		
 		private DebugView _view;
@@ -58,17 +59,17 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
 		{
 			if (!color.HasValue)
 			{
-				color = GUI.backgroundColor;
+				color = UnityEngine.GUI.backgroundColor;
 			}
 			
-			GUI.backgroundColor = c;
+			UnityEngine.GUI.backgroundColor = c;
 		}
 		
 		protected void RestoreGuiBackgroundColor()
 		{
 			if (color.HasValue)
 			{
-				GUI.backgroundColor = color.Value;
+				UnityEngine.GUI.backgroundColor = color.Value;
 				color = null;
 			}
 		}
@@ -118,6 +119,10 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
 					
 				case FontColor.Red:
 					s.normal.textColor = Color.red;
+					break;
+					
+				case FontColor.Orange:
+					s.normal.textColor = new Color(1f, 0.5f, 0f);
 					break;
 					
 				case FontColor.Normal:

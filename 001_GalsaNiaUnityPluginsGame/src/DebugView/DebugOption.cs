@@ -27,8 +27,8 @@ namespace GalsaNia.UnityPlugins.Game.DebugView {
 
         protected void SetBackgroundColor(Color color) {
             // Changes GUI.contentColor (text tint), not the background, despite the method names.
-            previousColor = GUI.contentColor;
-            GUI.contentColor = color;
+            previousColor = UnityEngine.GUI.contentColor;
+            UnityEngine.GUI.contentColor = color;
         }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace GalsaNia.UnityPlugins.Game.DebugView {
         /// </summary>
         protected void RestoreBackgroundColor() {
             if (previousColor.HasValue) {
-                GUI.contentColor = previousColor.Value;
+                UnityEngine.GUI.contentColor = previousColor.Value;
                 previousColor = null;
             }
         }

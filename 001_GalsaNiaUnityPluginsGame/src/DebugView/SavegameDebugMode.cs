@@ -57,7 +57,7 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
 
             if (GUILayout.Button("new Save"))
             {
-                View.Application.SavegameManager.Save("Debug Save");
+                View.Application.SavegameManager.Save("Debug Save", null);
             }
 
             GUILayout.Label("--");
@@ -71,7 +71,7 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
                     // Set before Load so the scene loaded from the save gets its logic enter step;
                     // reversing the order would miss it.
                     View.Application.SceneManager.SendLogicEnter = true;
-                    View.Application.SavegameManager.Load(item);
+                    View.Application.SavegameManager.Load(item, null);
                 }
             }
         }

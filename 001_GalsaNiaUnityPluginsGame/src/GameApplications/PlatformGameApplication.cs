@@ -68,7 +68,7 @@ namespace GalsaNia.UnityPlugins.Game.GameApplications
                 this.DebugView.SetApplication(this);
             }
             // Animations are preloaded on this platform.
-            GalsaNia.UnityPlugins.Game.ApplicationComponents.SceneManager.PreloadAnimations = true;
+            this.SceneManager.PreloadAnimations = true;
 
             // This reads SecondaryGuiSystem, which CreateApplicationComponents assigns, so it
             // depends on that step having run first. The background fills the whole secondary

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 
 using UnityEngine;
+using static UnityEngine.Object;
 
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.Util;

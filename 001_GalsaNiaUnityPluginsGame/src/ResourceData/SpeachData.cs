@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using TextAsset = UnityEngine.TextAsset;
 using GalsaNia.Game.Core.Assets;
 using System.IO;
 using LumenWorks.Framework.IO.Csv;

@@ -137,7 +137,7 @@ namespace GalsaNia.UnityPlugins.Game.SceneObjects
 		internal IEnumerator PlayAnimation(string name, bool resetCamPositon = false, ApplicationActionCompleteCallback onComplete = null)
 		{
 			// Check if camera animation exist
-			Animation animComponent = _gameObject.GetComponent<Animation>();
+			UnityEngine.Animation animComponent = _gameObject.GetComponent<UnityEngine.Animation>();
 			// A missing component or clip reports Failed at once, without waiting a frame.
 			if(animComponent != null && animComponent[name] != null)
 			{

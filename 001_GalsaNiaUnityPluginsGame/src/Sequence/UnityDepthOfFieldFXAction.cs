@@ -21,7 +21,7 @@ namespace GalsaNia.UnityPlugins.Game.Sequence
             if (this._application.EffectManager.IsEffectSupportedByQuality<DepthOfFieldScatter>(currentQuality))
             {
                 // Done is set by the finish callback, not here.
-                this._application.EffectManager.PlayEffectAnimation<DepthOfFieldScatter>(this._depthOfFieldEffectParameters, base.TweenDuration, new AnimationFinishedCallback(this.AnimationFinished));
+                this._application.EffectManager.PlayEffectAnimation<DepthOfFieldScatter>(this._depthOfFieldEffectParameters, base.TweenDuration, this.AnimationFinished);
             }
             else
             {

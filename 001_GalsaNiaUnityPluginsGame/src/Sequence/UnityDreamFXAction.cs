@@ -18,7 +18,7 @@ namespace GalsaNia.UnityPlugins.Game.Sequence
 				Done = true;
 				return;
 			}
-			this._application.EffectManager.PlayEffectAnimation<DreamEffect>(this._dreamEffectParameters, base.TweenDuration, new AnimationFinishedCallback(this.AnimationFinished));
+			this._application.EffectManager.PlayEffectAnimation<DreamEffect>(this._dreamEffectParameters, base.TweenDuration, this.AnimationFinished);
 		}
 
 		/// <summary>

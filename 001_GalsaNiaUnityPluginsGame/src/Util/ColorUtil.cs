@@ -4,7 +4,7 @@ namespace GalsaNia.UnityPlugins.Game.Util
 {
 	public static class ColorUtil
 	{
-		public static Color ChangeAlpha(Color c, float a) {
+		public static Color ChangeAlpha(this Color c, float a) {
 			c.a = a;
 			return c;
 		}

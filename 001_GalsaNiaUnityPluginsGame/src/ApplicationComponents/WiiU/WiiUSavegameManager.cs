@@ -42,9 +42,8 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.WiiU
 
         public override void Autosave()
         {
-            // Storage is checked without showing a frame, so a background autosave does not show
-            // anything.
-            if (CanSave() && _application.Storage.CanSave(showFrame: false))
+            // Storage is checked without asking the savegame manager again.
+            if (CanSave() && _application.Storage.CanSave(false))
             {
                 UnityEngine.Debug.Log("[WIIU] Saving autosave!");
                 _application.Storage.SaveGame(_application.GetCurrentEpisodeName(), _application.GetCurrentChapterName(), Context.CopyGameState());
@@ -93,7 +92,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.WiiU
                 return false;
             }
 
-            if (!_application.Storage.CanSave(showFrame: false))
+            if (!_application.Storage.CanSave(false))
             {
                 return false;
             }

@@ -9,6 +9,7 @@ using GalsaNia.UnityPlugins.Game.InputProvider;
 using GalsaNia.UnityPlugins.Game.SceneChange;
 using GalsaNia.UnityPlugins.Game.Util;
 using UnityEngine;
+using static UnityEngine.Object;
 
 namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.WiiU
 {

@@ -108,7 +108,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Cameras
                     }
 
                     // Desenar pixel verde na area focada
-                    GUI.DrawTexture(_focusArea, focusAreaOverlay);
+                    UnityEngine.GUI.DrawTexture(_focusArea, focusAreaOverlay);
                 }
             }
         }

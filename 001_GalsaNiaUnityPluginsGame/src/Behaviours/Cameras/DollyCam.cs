@@ -300,7 +300,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Cameras
                 // 0.6.
                 float trackDistance = 0.1f + System.Math.Min(0.9f, System.Math.Abs(_trackPosition.Value - camToTargetBestTrackPos) / TrackLength);
                 float speed = trackDistance * GetDollySpeed() * _frames.Count / TrackLength;
-                _trackPosition.Change(camToTargetBestTrackPos, Time.deltaTime, speedLimit: speed);
+                _trackPosition.Change(camToTargetBestTrackPos, Time.deltaTime, speed);
             }
             else
             {

@@ -344,7 +344,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Character
 			return TurnThreshold;
 		}
 
-		internal void PlayAnimation( AnimationClip clip, AnimationReference reference )
+		internal void PlayAnimation( AnimationClip clip, AnimationReference reference = null )
 		{
 			_animationDriver.Queue( clip, reference );
 		}

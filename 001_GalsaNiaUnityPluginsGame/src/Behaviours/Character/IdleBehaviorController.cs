@@ -268,7 +268,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Character
 			{
 				return false;
 			}
-			if (_walkCtrl.GetMotionState() != AvatarController.MotionState.Still)
+			if (_walkCtrl.GetMotionState() != MotionState.Idle)
 			{
 				return false;
 			}

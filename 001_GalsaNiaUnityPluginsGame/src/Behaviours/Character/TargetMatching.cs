@@ -135,7 +135,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Character
                 _strategy = MatchingStrategy.SmallStep;
             else if (RotationalError > Math.Max(15, _targetAngleTolerance))
                 _strategy = MatchingStrategy.StandTurn;
-            else if (_ctrl.GetMotionState() == MotionState.StandIdle ||
+            else if (_ctrl.GetMotionState() == MotionState.Idle ||
                     (_ctrl.GetMotionState() == MotionState.SmallStep && Math.Abs(this.Strafe) < 0.01f && Math.Abs(this.Step) < 0.01f))
                 _strategy = MatchingStrategy.None;
             else

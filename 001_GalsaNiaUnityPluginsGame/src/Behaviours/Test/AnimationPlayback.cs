@@ -107,12 +107,12 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Test
         {
             if (_show)
             {
-                if( GUI.Button(new Rect(10,10, 300, 50), "Play Aimation!") ) 
+                if( UnityEngine.GUI.Button(new Rect(10,10, 300, 50), "Play Aimation!") ) 
                 {
                     Playback();
                 }
                 
-                if( GUI.Button(new Rect(10,70, 300, 50), "Time Scale: " + Time.timeScale) ) 
+                if( UnityEngine.GUI.Button(new Rect(10,70, 300, 50), "Time Scale: " + Time.timeScale) ) 
                 {
                     // Each press lowers the time scale by 0.1. At 0.1 or below it wraps back to 1.
                     if(Time.timeScale <= 0.1f) 
@@ -125,7 +125,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Test
                     }
                 }
                 
-                GUI.Label(new Rect(10,120, 300, 25), lastFps + " fps");
+                UnityEngine.GUI.Label(new Rect(10,120, 300, 25), lastFps + " fps");
             }
         }
         

@@ -97,10 +97,10 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.Poker
 			{
 				_stopped = true;
 				_background.Hide(false);
-				_factory.Destroy(_background, killHide: false);
+				_factory.Destroy(_background);
 				foreach (Button dice in _dices)
 				{
-					_factory.Destroy(dice, killHide: false);
+					_factory.Destroy(dice);
 				}
 				_background = null;
 				_dices.Clear();

@@ -61,6 +61,9 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Cameras.FX {
             this._oldParameters.FocalSize = this.focalSize;
             this._oldParameters.Aperture = this.aperture;
             this._targetParameters = fxParams;
+            if (tweenDuration <= 0) {
+                this.Clear();
+            }
         }
 
         public void Clear() {

@@ -86,7 +86,7 @@ namespace GalsaNia.UnityPlugins.Game.View.Menu.Common
 		/// </summary>
 		private void OnLoadOperationEventHandler(object sender, SavegameSaveOperationEventArgs e)
 		{
-			if (e.Result == SavegameSaveOperationEventArgs.SavegameSaveOperationResult.Completed)
+			if (e.Result == SaveOperationResult.Success)
 			{
 				base.Owner.Open(base.Owner.IngameMain, BookMenuView.FlipDirection.Right);
 			}

@@ -153,7 +153,7 @@ namespace GalsaNia.UnityPlugins.Game.View.Menu.Main
 
         private void OnLoadOperationEventHandler(object sender, SavegameLoadOperationEventArgs e)
         {
-            if (e.Result)
+            if (e.Result == LoadOperationResult.Success)
             { }
         }
 
