@@ -17,6 +17,10 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.AutoAnimation {
             return _player;
         }
 
+        public override void ForceTime(string name, float t) {
+            // Mecanim plays the avatar's states on its own clock, as in SimpleMecanimAnimationController.
+        }
+
         internal override bool IsPlayingLocalAnimation() {
             // Having no current animation counts as local for avatars.
             return _currentAnimation == null || _currentAnimation.isLocal;

@@ -16,5 +16,11 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.AutoAnimation {
         public override IAnimationPlaybackProvider GetAnimationPlayer() {
             return _player;
         }
+
+        public override void ForceTime(string name, float t) {
+            if (IsPlaying(name) && animation[_currentAnimation.Clip.name] != null) {
+                animation[_currentAnimation.Clip.name].time = t;
+            }
+        }
     }
 }

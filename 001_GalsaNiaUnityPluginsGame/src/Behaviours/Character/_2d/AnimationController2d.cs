@@ -22,6 +22,8 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Character._2d
         private Animator _animator;
 
         private string _currentVisualState = null;
+        private string _playing;
+        private float _playStart;
 
         #endregion
         #region UnityMethods
@@ -52,6 +54,8 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Character._2d
 
             if (animation != null)
             {
+                _playing = name;
+                _playStart = Time.time;
                 StartCoroutine(ShowSprite(animation.sprite, animation.duration, animation.flipped, onComplete));
             }
             else
@@ -94,8 +98,25 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Character._2d
                 }
             }
 
+            _playing = null;
+
             if (onComplete != null)
                 onComplete(ApplicationActionResult.Success);
+        }
+
+        public override bool IsPlaying(string name)
+        {
+            return _playing == name;
+        }
+
+        public override float GetTime(string name)
+        {
+            return IsPlaying(name) ? Time.time - _playStart : 0;
+        }
+
+        public override void ForceTime(string name, float t)
+        {
+            // A sprite is shown whole for its duration; there is no frame to move to.
         }
 
         public override bool GetAnimationOrigin(string animationName, out Vector3 pos, out Quaternion rot)

@@ -74,6 +74,37 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Character._2d
 			return 0;
         }
 
+        public float GetAvatarAngleViewSpace()
+        {
+			// A sprite faces the viewer's right or left only: 0 or pi radians.
+			return _fliped ? Mathf.PI : 0;
+        }
+
+        public float GetAnimationNormalizedTime(AnimationClip clip = null)
+        {
+			return _animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
+        }
+
+        public void MoveOnPathForceMotion(Path path)
+        {
+			MoveOnPath(path, 0);
+        }
+
+        public Vector3 GetPosition()
+        {
+			return transform.position;
+        }
+
+        public Quaternion GetRotation()
+        {
+			return transform.rotation;
+        }
+
+        public Vector3 GetForwardDir()
+        {
+			return _fliped ? Vector3.left : Vector3.right;
+        }
+
         public float GetTurnThreshold()
         {
             return 0;
