@@ -26,14 +26,14 @@ namespace GalsaNia.UnityPlugins.Game
 		{
 		}
 		/// <summary>
-		/// Switching projects stops the wrapped binding first; the first call only records the
-		/// name.
+		/// Switching projects stops the wrapped binding first; the name is passed on to it.
 		/// </summary>
 		public void SetProject (string projectName) {
            if (this.projectName != null) {
               Stop();
            }
            this.projectName = projectName;
+           _impl.SetProject(projectName);
         }
         public bool Start()
         {

@@ -43,7 +43,8 @@ namespace Player
                 }
             }
 
-            FrameLoop.SetPaths(Path.GetFullPath(data), user == null ? null : Path.GetFullPath(user));
+            // The data folder is both the build's data (Resources) and its StreamingAssets (lang, episodes).
+            FrameLoop.SetPaths(Path.GetFullPath(data), user == null ? null : Path.GetFullPath(user), Path.GetFullPath(data));
             Dictionary<int, List<string>> events = ParseInput(input);
 
             // The start scene: one GameObject with Starter, its fields set as the scene holds them.

@@ -43,7 +43,7 @@ namespace UnityEngine
                 }
                 Object obj = typeof(ScriptableObject).IsAssignableFrom(type)
                     ? ScriptableObject.Create(type)
-                    : (Object)Cloner.CreateBlank(type);
+                    : (Object)Construct(type);
                 if (obj == null)
                 {
                     return null;
@@ -55,6 +55,35 @@ namespace UnityEngine
                 }
                 return obj;
             }
+        }
+
+        // An engine object such as a Material or a RenderTexture is built through a constructor (the shortest one
+        // taking default arguments when it has no parameterless one), so its own fields are set up before filling.
+        private static object Construct(Type type)
+        {
+            if (type.GetConstructor(Members & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) == null)
+            {
+                ConstructorInfo[] ctors = type.GetConstructors();
+                Array.Sort(ctors, (a, b) => a.GetParameters().Length.CompareTo(b.GetParameters().Length));
+                foreach (ConstructorInfo ctor in ctors)
+                {
+                    ParameterInfo[] parameters = ctor.GetParameters();
+                    var args = new object[parameters.Length];
+                    for (int i = 0; i < args.Length; i++)
+                    {
+                        Type p = parameters[i].ParameterType;
+                        args[i] = p.IsValueType ? Activator.CreateInstance(p) : null;
+                    }
+                    try
+                    {
+                        return ctor.Invoke(args);
+                    }
+                    catch (TargetInvocationException)
+                    {
+                    }
+                }
+            }
+            return Cloner.CreateBlank(type);
         }
 
         /// <summary>A prefab template: out of the scene, its scripts get no messages until it is instantiated.</summary>

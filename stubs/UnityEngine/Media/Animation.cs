@@ -96,6 +96,33 @@ namespace UnityEngine
             get { return Find(name); }
         }
 
+        /// <summary>
+        /// The clips as the engine serializes them ("m_Animations" among a prefab component's
+        /// fields): each is added under its own name.
+        /// </summary>
+        private AnimationClip[] m_Animations
+        {
+            get
+            {
+                var clips = new List<AnimationClip>();
+                foreach (AnimationState state in _states)
+                {
+                    clips.Add(state.clip);
+                }
+                return clips.ToArray();
+            }
+            set
+            {
+                foreach (AnimationClip clip in value ?? new AnimationClip[0])
+                {
+                    if ((object)clip != null)
+                    {
+                        AddClip(clip, clip.name);
+                    }
+                }
+            }
+        }
+
         public void AddClip(AnimationClip clip, string newName)
         {
             if ((object)clip == null || newName == null)

@@ -24,9 +24,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.WiiU
 
         public override void Init()
         {
-            // If the console save system isn't ready, this call leaves the manager uninitialized.
-            if (!WiiUSave.saveSystemInitialized)
-                return;
+            // Loading waits in OnUpdate until the console save system is ready.
             SetInitialized();
         }
 
@@ -36,7 +34,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.WiiU
         /// </summary>
         public override void OnUpdate()
         {
-            if (!_dataLoaded)
+            if (!_dataLoaded && WiiUSave.saveSystemInitialized)
             {
                 string path = Path.Combine(UnityEngine.Application.persistentDataPath, FILE_NAME);
                 if (File.Exists(path))
