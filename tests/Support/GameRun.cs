@@ -1,0 +1,80 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using GalsaNia.UnityPlugins.Game;
+using UnityEngine;
+using Xunit;
+
+namespace GalsaNia.Tests.Support
+{
+    /// <summary>
+    /// The game as the host plays it: the start scene's GameObject with Starter on the engine
+    /// stand-in, over the data stand-in, started once for the tests of the "Game" collection.
+    /// The log is kept for the tests to read.
+    /// </summary>
+    public sealed class GameRun : IDisposable
+    {
+        private readonly StringWriter _log = new StringWriter();
+        private readonly TextWriter _console = Console.Out;
+
+        public GameRun()
+        {
+            FrameLoop.Reset();
+            string user = Path.Combine(Path.GetTempPath(), "galsania-tests-" + Guid.NewGuid().ToString("N"));
+            FrameLoop.SetPaths(Repository.Data, user, Repository.Data);
+            Console.SetOut(_log);
+
+            GameObject scene = new GameObject("Starter");
+            scene.SetActive(false);
+            Starter starter = scene.AddComponent<Starter>();
+            starter.startMode = ApplicationState.Splash;
+            starter.loadLogic = false;
+            scene.SetActive(true);
+        }
+
+        public AbstractGameApplication Application
+        {
+            get { return AbstractGameApplication.Instance; }
+        }
+
+        public string Log
+        {
+            get { return _log.ToString(); }
+        }
+
+        /// <summary>
+        /// Steps frames until the condition holds; the game also waits on the clock, so the limit
+        /// is in seconds.
+        /// </summary>
+        public void StepUntil(Func<bool> condition, double seconds = 30)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(clock.Elapsed.TotalSeconds < seconds, "the game did not get there in time; log:\n" + Log);
+                FrameLoop.Step();
+            }
+        }
+
+        /// <summary>
+        /// Presses a key for one frame.
+        /// </summary>
+        public void Press(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            FrameLoop.Step();
+            Input.SetKey(key, false);
+            FrameLoop.Step();
+        }
+
+        public void Dispose()
+        {
+            Console.SetOut(_console);
+        }
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameRun>
+    {
+    }
+}
