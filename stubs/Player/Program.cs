@@ -2,8 +2,10 @@
 // Starter, and runs the frame loop of the engine stand-in, printing the log.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Threading;
 using GalsaNia.UnityPlugins.Game;
 using UnityEngine;
 
@@ -61,8 +63,16 @@ namespace Player
 
             List<KeyCode> release = new List<KeyCode>();
             bool releaseMouse = false;
+            // Frames are paced in real time, as the engine's player does: the game also waits on
+            // the clock.
+            Stopwatch clock = Stopwatch.StartNew();
             for (int frame = 0; frame < frames && !FrameLoop.QuitRequested; frame++)
             {
+                int due = (int)(frame * FrameLoop.DeltaTime * 1000) - (int)clock.ElapsedMilliseconds;
+                if (due > 0)
+                {
+                    Thread.Sleep(due);
+                }
                 foreach (KeyCode key in release)
                 {
                     Input.SetKey(key, false);
@@ -73,10 +83,10 @@ namespace Player
                     Input.SetMouseButton(0, false);
                     releaseMouse = false;
                 }
-                List<string> due;
-                if (events.TryGetValue(frame, out due))
+                List<string> scripted;
+                if (events.TryGetValue(frame, out scripted))
                 {
-                    foreach (string e in due)
+                    foreach (string e in scripted)
                     {
                         Apply(e, release, ref releaseMouse);
                     }
