@@ -114,15 +114,11 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
         }
 
         /// <summary>
-        /// Asks the action to finish now; actions that complete themselves decide in their
-        /// override.
+        /// Finishes the action now; an action that must run to its end overrides this.
         /// </summary>
         public virtual void Skip()
         {
-            if (!CompletesItself)
-            {
-                Done = true;
-            }
+            Done = true;
         }
 
         /// <summary>
