@@ -30,6 +30,9 @@ namespace GalsaNia.Tests.Core
             context.GameState.SetCurrentSceneId("scene_yard");
             context.GameState.SetCurrentShot("gate");
             context.GameState.GetPersistenceState("lamp").SetData("visualState", "value", "on");
+            context.GameState.SetCurrentCharacterId("char_dog");
+            context.GameState.GetCharacterState("char_hero").CurrentScene = "scene_yard";
+            context.GameState.GetItemState("item_door").VisualState = "open";
 
             XmlDocument saved = context.CopyGameState();
             Assert.Contains("door_open", saved.OuterXml);
@@ -44,7 +47,9 @@ namespace GalsaNia.Tests.Core
             Assert.False(loadedGlobal.HasFlag("intro_seen"));
             Assert.Equal("scene_yard", loaded.GameState.GetCurrentSceneId());
             Assert.Equal("gate", loaded.GameState.GetCurrentShot());
-            Assert.Equal("char_hero", loaded.GameState.GetCurrentCharacterId());
+            Assert.Equal("char_dog", loaded.GameState.GetCurrentCharacterId());
+            Assert.Equal("scene_yard", loaded.GameState.GetCharacterState("char_hero").CurrentScene);
+            Assert.Equal("open", loaded.GameState.GetItemState("item_door").VisualState);
             Assert.Equal("on", loaded.GameState.GetPersistenceState("lamp").GetData("visualState"));
             Assert.Equal(saved.OuterXml, loaded.CopyGameState().OuterXml);
         }
