@@ -306,10 +306,17 @@ namespace UnityEngine
             return go;
         }
 
-        /// <summary>Plain: animation is not evaluated.</summary>
+        /// <summary>Plain: animation is not evaluated; the clip and time are kept for read-back.</summary>
         public void SampleAnimation(AnimationClip clip, float time)
         {
+            SampledClip = clip;
+            SampledTime = time;
         }
+
+        /// <summary>Stand-in read-back: the pose last set by SampleAnimation.</summary>
+        public AnimationClip SampledClip { get; private set; }
+
+        public float SampledTime { get; private set; }
 
         public Renderer renderer
         {

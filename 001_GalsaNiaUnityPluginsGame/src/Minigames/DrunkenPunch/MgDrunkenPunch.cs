@@ -259,7 +259,8 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.DrunkenPunch
 					_subState = SubState.AwaitingSequenceStop;			
 			}
 			else if (_subState == SubState.AwaitingSequenceStop) {
-				if (!Application.GameContext.SequencePlayer.IsActive)
+				// After the last round (Done) no target is left to spawn; the logic stops the game.
+				if (!Application.GameContext.SequencePlayer.IsActive && _state != State.Done)
 				{
 					_subState = SubState.AwaitingHit;
 					_subStateTimer = 0f;
@@ -356,10 +357,8 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.DrunkenPunch
 			int nw = (int)(_settings.TargetWidth * (1 - 0.5f * Math.Abs(_targetMotion.SpeedVector.x) / TARGET_MAX_SPEED));
 			int nh = (int)(_settings.TargetHeight * (1 - 0.5f * Math.Abs(_targetMotion.SpeedVector.y) / TARGET_MAX_SPEED));
 
-			// The width receives nh and the height receives nw, so the squash is applied across
-			// the opposite axes.
-			_targetSprite.Width = nh;
-			_targetSprite.Height = nw;
+			_targetSprite.Width = nw;
+			_targetSprite.Height = nh;
 
 			// The typo squashes half as much as the target. For example, with TargetWidth 100 and
 			// nw 50 it gets 75.
@@ -381,8 +380,8 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.DrunkenPunch
 				int nw = (int)(_settings.TargetWidth * (1f + Mathf.Sqrt(_subStateTimer) * 8f - 0.5f * Math.Abs(_targetMotion.SpeedVector.x) / TARGET_MAX_SPEED));
 				int nh = (int)(_settings.TargetHeight * (1f + Mathf.Sqrt(_subStateTimer) * 8f - 0.5f * Math.Abs(_targetMotion.SpeedVector.y) / TARGET_MAX_SPEED));
 
-				_targetSprite.Width = nh;
-				_targetSprite.Height = nw;
+				_targetSprite.Width = nw;
+				_targetSprite.Height = nh;
 
 				_targetTypo.Width = (int)Mathf.Lerp(_settings.TargetWidth, nw, 0.5f);
 				_targetTypo.Height = (int)Mathf.Lerp(_settings.TargetHeight, nh, 0.5f);

@@ -245,7 +245,7 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.Poker {
             } else {
                 // Opening call: a weak hand of TwoPair or lower is replaced by a random bluff from
                 // any hand above None.
-                if (pirateResult <= PokerRollResult.TwoPair) {
+                if (Flaten(pirateResult) <= PokerRollResult.TwoPair) {
                     pirateResult = PickRandom(PokerRollResult.None);
                 }
             }

@@ -156,15 +156,15 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.Poker
                     sDice.Add(sNumDice);
                 }
             }
-            // Sorted ascending so FirstOrDefault takes the smallest group with exactly the wanted
-            // size.
+            // Sorted ascending so FirstOrDefault takes the smallest group of at least the wanted
+            // size; the larger groups are asked for first.
             sDice.Sort();
-            int sTemp;
-            foreach (int number in numbers)
+            foreach (int number in numbers.OrderByDescending(n => n))
             {
                 int sNumber = number;
-                //go through dies 
-                while ((sTemp = sDice.FirstOrDefault(p => p == sNumber)) == 0)
+                int sTemp = 0;
+                //go through dies; once sNumber is 0 the jokers alone fill the group
+                while (sNumber > 0 && (sTemp = sDice.FirstOrDefault(p => p >= sNumber)) == 0)
                 {
                     //does not have 
                     if (sJoker <= 0)
