@@ -61,9 +61,9 @@ namespace GalsaNia.UnityPlugins.Game.Audio
 				return;
 			}
 
-			// With nothing playing and nothing queued, the item only waits in the queue; Update
-			// starts it on the next tick.
-			if (_currentMusic == null && _musicQueue.Count == 0) {
+			// With nothing playing, the item waits in the queue; Update starts it on the next
+			// tick.
+			if (_currentMusic == null) {
 				Enqueue(item);
 				return;
 			}

@@ -99,6 +99,7 @@ namespace GalsaNia.UnityPlugins.Game.GameApplications
             this.Storage = this.CreateComponent<WiiUStorageManager>();
             this.SecondaryGuiSystem = this.CreateComponent<SecondaryGuiSystem>();
             this.ScreenHandler = this.CreateComponent<WiiUScreenHandler>();
+            this.VideoPlayer = this.CreateComponent<GalsaNia.UnityPlugins.Game.Media.IosVideoPlayer>();
         }
 
         /// <summary>

@@ -1,0 +1,176 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+using GalsaNia.Game.Core.Assets;
+using GalsaNia.Game.Core.Assets.Pools;
+using GalsaNia.Tests.Support;
+using GalsaNia.UnityPlugins.Game;
+using GalsaNia.UnityPlugins.Game.ApplicationComponents;
+using GalsaNia.UnityPlugins.Game.Audio;
+using GalsaNia.UnityPlugins.Game.Behaviours.Audio;
+using GalsaNia.UnityPlugins.Game.Sequence;
+using UnityEngine;
+using Xunit;
+
+namespace GalsaNia.Tests.Sound
+{
+    [Collection("Game")]
+    public class SoundTests
+    {
+        private readonly GameRun _game;
+
+        public SoundTests(GameRun game)
+        {
+            _game = game;
+            _game.StepUntil(() => _game.Application != null && _game.Application.ApplicationState == ApplicationState.MainMenu);
+        }
+
+        private static AudioSource Playing(string clip)
+        {
+            return Object.FindObjectsOfType<AudioSource>().FirstOrDefault(s => s.clip != null && s.clip.name == clip && s.isPlaying);
+        }
+
+        private void LoadChapter()
+        {
+            var loader = _game.Application.ChapterLoader;
+            _game.Application.LoadingScreenView.SetTargetedChapter("chapter_1");
+            _game.Application.BusyView.SetTargetedChapter("chapter_1");
+            _game.Application.RunAsync(loader.LoadChapterAsync("episode_1", "chapter_1"));
+            _game.StepUntil(() => loader.LoadedChapter != null && loader.LoadedChapter.Pools != null);
+            // As StartChapterAsync does once the chapter is loaded.
+            _game.Application.ResourceManager.SetChapter("episode_1", "chapter_1");
+        }
+
+        [Fact]
+        public void TheMainThemePlaysInTheMainMenuAndFollowsTheMusicVolumeSetting()
+        {
+            _game.StepUntil(() => Playing("main_theme") != null);
+            AudioSource music = Playing("main_theme");
+
+            var config = _game.Application.Config;
+            float old = config.Data.MusicVolume;
+            // As the settings menu applies its spinners.
+            config.Data.MusicVolume = old > 0.5f ? 0.2f : 0.8f;
+            config.ApplyChanges(true);
+            float expected = config.Data.MusicVolume * SoundManager.MUSIC_VOLUME_MOD;
+            _game.StepUntil(() => Mathf.Abs(music.volume - expected) < 0.001f, 10);
+
+            config.Data.MusicVolume = old;
+            config.ApplyChanges(true);
+        }
+
+        [Fact]
+        public void MusicAskedForWhileNothingPlaysFollowsTheQueue()
+        {
+            var sounds = _game.Application.SoundManager;
+            sounds.StopAllMusic(0f);
+            _game.StepUntil(() => Playing("main_theme") == null, 10);
+
+            // Nothing plays and the first item is still queued: the second waits behind it.
+            sounds.PlayMusic("main_theme", 1, 1f, 0f, false);
+            sounds.PlayMusic("main_theme", 1, 1f, 0f, true);
+            for (int i = 0; i < 30; i++)
+            {
+                FrameLoop.Step();
+            }
+
+            AudioSource music = Playing("main_theme");
+            Assert.NotNull(music);
+        }
+
+        [Fact]
+        public void ASpeechLinePlaysItsRecordingAndReportsSuccess()
+        {
+            LoadChapter();
+            var text = (SpokenTextAsset)PoolManager.Instance.GetAssetById("spk_hello");
+            var sounds = _game.Application.SoundManager;
+            var player = new CharacterSpeechPlayer(sounds.CreateAudioSource(), sounds, _game.Application.ResourceManager);
+            var results = new List<ApplicationActionResult>();
+            bool heard = false;
+
+            player.PlaySpeech(text, 0f, false, r => results.Add(r));
+            _game.StepUntil(() =>
+            {
+                player.Update();
+                heard |= Playing("spk_hello") != null;
+                return results.Count > 0;
+            }, 10);
+
+            Assert.True(heard);
+            Assert.Equal(new[] { ApplicationActionResult.Success }, results);
+            Assert.False(player.IsSpeaking());
+        }
+
+        [Fact]
+        public void AFootstepPlaysOnAGroundLayer()
+        {
+            GameObject ground = new GameObject("ground");
+            ground.AddComponent<BoxCollider>().size = new Vector3(10, 1, 10);
+            ground.transform.position = new Vector3(0, -0.5f, 0);
+            ground.AddComponent<StepSoundGroundSource>().type = "stone";
+
+            GameObject walker = new GameObject("walker");
+            GameObject left = new GameObject("left");
+            GameObject right = new GameObject("right");
+            left.transform.parent = walker.transform;
+            right.transform.parent = walker.transform;
+            left.transform.position = right.transform.position = new Vector3(0, 0.02f, 0);
+            StepSoundSet set = ScriptableObject.CreateInstance<StepSoundSet>();
+            AudioClip step = Resources.Load<AudioClip>("Sounds/Steps/step_stone");
+            set.leftSounds = new List<AudioClip> { step };
+            set.rightSounds = new List<AudioClip> { step };
+            StepSoundController steps = walker.AddComponent<StepSoundController>();
+            steps.pitch = 1f;
+            steps.LeftFoot = left;
+            steps.RightFoot = right;
+            steps.groundTypes = new List<StepSoundController.GroundTypeSet> { new StepSoundController.GroundTypeSet { groundType = "stone#default", sounds = set } };
+            steps.SetComponent(_game.Application.SoundManager);
+
+            // The foot lifts, then comes down on the ground.
+            left.transform.position = new Vector3(0, 0.2f, 0);
+            for (int i = 0; i < 15; i++)
+            {
+                FrameLoop.Step();
+            }
+            Assert.Null(Playing("step_stone"));
+            left.transform.position = new Vector3(0, 0.02f, 0);
+            FrameLoop.Step();
+
+            AudioSource played = Playing("step_stone");
+            Assert.NotNull(played);
+            Assert.Same(left.transform, played.transform.parent);
+            Object.Destroy(walker);
+            Object.Destroy(ground);
+        }
+
+        [Fact]
+        public void AVideoActionPlaysItsAudioAndSubtitlesAndCompletes()
+        {
+            LoadChapter();
+            var factory = new UnitySequenceActionFactory(_game.Application);
+            factory.Initialize(StateChartPool.DataBindingFactory);
+            var context = new UnityGameContext(_game.Application);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<sequence id='seq_video'><action type='Video' videoid='vid_intro'/></sequence>");
+            ActionSequence seq = ActionSequence.FromXml(doc.DocumentElement, factory);
+            bool heard = false;
+            string subtitle = null;
+            var subtitles = (GalsaNia.UnityPlugins.Game.Media.SubtitlePlayer)typeof(GalsaNia.UnityPlugins.Game.Media.AbstractVideoPlayer)
+                .GetField("_subtitle", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(_game.Application.VideoPlayer);
+
+            context.SequencePlayer.PlaySequence(seq);
+            _game.StepUntil(() =>
+            {
+                FrameLoop.Step();
+                context.SequencePlayer.Update((int)(1000 * Time.deltaTime));
+                heard |= Playing("vid_intro") != null;
+                subtitle = subtitle ?? subtitles.Current;
+                return !context.SequencePlayer.IsActive;
+            }, 10);
+
+            Assert.True(heard);
+            Assert.Equal("vid_intro_line1", subtitle);
+        }
+    }
+}
