@@ -734,6 +734,7 @@ namespace GalsaNia.UnityPlugins.Game {
 				// start and returns to the main menu.
 				if (ChapterLoader.LoadedChapter == null || ChapterLoader.LoadedChapter.ChapterName != chapter) {
 					AbortStart();
+					BusyView.Hide(BusyView.Cause.LoadingChapter);
 					yield break;
 				}
 				ResourceManager.SetChapter(episode, chapter);
@@ -745,7 +746,7 @@ namespace GalsaNia.UnityPlugins.Game {
 				AbortStart();
 			}
 			// Also reached after a failed EnsureEpisode, so the busy view is hidden on that path
-			// too. After a failed chapter load the early exit above leaves it as it is.
+			// too; the early exit above after a failed chapter load hides it as well.
 			BusyView.Hide(BusyView.Cause.LoadingChapter);
 		}
 		

@@ -17,7 +17,7 @@ namespace Player
             "Player [--data DIR] [--user DIR] [--chapter ID] [--mode STATE] [--no-logic] [--frames N]\n" +
             "       [--input \"FRAME:EVENT;...\"]\n" +
             "EVENT: key:KEYCODE (pressed for one frame), down:KEYCODE, up:KEYCODE,\n" +
-            "       move:X,Y, click:X,Y (left button at the point for one frame), quit";
+            "       move:X,Y, click:X,Y (left button at the point for one frame), axis:NAME,VALUE (held until set again), quit";
 
         public static int Main(string[] args)
         {
@@ -136,6 +136,10 @@ namespace Player
                     Input.SetMousePosition(ParsePoint(arg));
                     Input.SetMouseButton(0, true);
                     releaseMouse = true;
+                    break;
+                case "axis":
+                    string[] axis = arg.Split(',');
+                    Input.SetAxis(axis[0], float.Parse(axis[1], CultureInfo.InvariantCulture));
                     break;
                 case "quit":
                     Application.Quit();

@@ -71,6 +71,8 @@ namespace GalsaNia.StateChart.Engine.LuaDataBinding
                 return true;
             }
             var script = new Script(CoreModules.Preset_Default);
+            // <log> runs print: its text goes to the process output (MoonSharp's default under the engine drops it).
+            script.Options.DebugPrint = s => Console.WriteLine(s);
             if (ScriptFolder != null)
             {
                 var paths = new List<string>();

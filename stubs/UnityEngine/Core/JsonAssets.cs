@@ -149,6 +149,10 @@ namespace UnityEngine
                         Debug.LogWarning("Prefab '" + go.name + "': unknown component type '" + typeName + "'.");
                         continue;
                     }
+                    if (c is MonoBehaviour)
+                    {
+                        SerializedDefaults(c, 0);
+                    }
                     if (entry.TryGetProperty("enabled", out JsonElement enabled) && c is Behaviour)
                     {
                         ((Behaviour)c).m_Enabled = enabled.GetBoolean();
@@ -167,6 +171,43 @@ namespace UnityEngine
                 }
             }
             return go;
+        }
+
+        /// <summary>
+        /// As Unity's serializer: a script's serialized fields are never null after loading
+        /// (strings "", arrays and lists empty, [Serializable] classes built), up to its depth limit.
+        /// </summary>
+        private static void SerializedDefaults(object target, int depth)
+        {
+            for (Type t = target.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(Members))
+                {
+                    if (!Cloner.IsSerialized(f) || f.GetValue(target) != null || typeof(Object).IsAssignableFrom(f.FieldType))
+                    {
+                        continue;
+                    }
+                    Type ft = f.FieldType;
+                    if (ft == typeof(string))
+                    {
+                        f.SetValue(target, "");
+                    }
+                    else if (ft.IsArray)
+                    {
+                        f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+                    }
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+                    {
+                        f.SetValue(target, Activator.CreateInstance(ft));
+                    }
+                    else if (ft.IsClass && depth < 7)
+                    {
+                        object value = Cloner.CreateBlank(ft);
+                        SerializedDefaults(value, depth + 1);
+                        f.SetValue(target, value);
+                    }
+                }
+            }
         }
 
         /// <summary>A type by full name from any loaded assembly; a bare name is tried in UnityEngine.</summary>

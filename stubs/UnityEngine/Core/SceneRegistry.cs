@@ -281,8 +281,33 @@ namespace UnityEngine
             }
             Application.s_LoadedLevelName = levelName;
             Application.s_LoadedLevel = index;
+            LoadSceneDescription(levelName);
             Time.s_LevelLoadTime = Time.s_Time;
             SendToScripts(ActiveComponents(), "OnLevelWasLoaded", false, index);
+        }
+
+        /// <summary>
+        /// An engine scene is not written: the level's objects come from an optional
+        /// <dataPath>/Scenes/<levelName>.prefab (the Resources prefab JSON), instantiated into the
+        /// scene as the level's root object (named as the level). No file: an empty level.
+        /// </summary>
+        private static void LoadSceneDescription(string levelName)
+        {
+            if (string.IsNullOrEmpty(levelName) || string.IsNullOrEmpty(Application.dataPath))
+            {
+                return;
+            }
+            string folder = System.IO.Path.Combine(Application.dataPath, "Scenes");
+            if (!System.IO.Directory.Exists(folder))
+            {
+                return;
+            }
+            GameObject template = new AssetStore(folder, false).Load(levelName, typeof(GameObject)) as GameObject;
+            if (template != null)
+            {
+                GameObject root = (GameObject)Cloner.Instantiate(template, false, Vector3.zero, Quaternion.identity);
+                root.name = template.name;
+            }
         }
 
         /// <summary>Forgets the whole scene without sending messages (for tests).</summary>

@@ -34,10 +34,10 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.Consoles
             // later save once the current one completes.
             if (_isDirty && !_isSaving)
             {
-                StartSave();
-
                 _isSaving = true;
                 _isDirty = false;
+
+                StartSave();
             }
             // The same frame that starts a save may already see it complete if the platform
             // finishes synchronously.
@@ -109,13 +109,12 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.Consoles
             config.SetAttribute("vm", data.MusicVolume);
             config.SetAttribute("ve", data.EffectVolume);
 
-            // Each entry goes through GetOrCreateChildNode, which returns the existing unlock
-            // node, so every value overwrites the previous one and only the last unlock ends up
-            // stored.
+            // One unlock node per entry, replacing the stored list.
+            config.DestoyElement("unlocks");
+            XmlHelper unlocks = config.GetOrCreateChildNode("unlocks");
             foreach (string unlock in data.Unlocks)
             {
-                XmlHelper unlocks = config.GetOrCreateChildNode("unlocks").GetOrCreateChildNode("unlock");
-                unlocks.SetValue(unlock);
+                unlocks.CreateChildNode("unlock").SetValue(unlock);
             }
 
             _isDirty = true;

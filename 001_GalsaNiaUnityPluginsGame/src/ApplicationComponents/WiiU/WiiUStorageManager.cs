@@ -45,6 +45,13 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.WiiU
                 {
                     _data.FromString("<savedata />");
                 }
+                // The config read its values in Init, before this load: the stored settings and
+                // unlocks are applied now.
+                if (HasConfig)
+                {
+                    FillConfigData(this.Application.Config.Data);
+                    this.Application.Config.ApplyChanges();
+                }
                 this.Application.BookMenuViewManager.Main.RefeshSavegames();
                 this._dataLoaded = true;
             }
@@ -72,6 +79,9 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.WiiU
             // starting a save.
             if (!CanSave())
             {
+                // Nothing was written: the data stays dirty for a later save.
+                _isSaving = false;
+                _isDirty = true;
                 return;
             }
 
