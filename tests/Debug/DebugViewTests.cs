@@ -60,7 +60,7 @@ namespace GalsaNia.Tests.Debug
             var factory = new UnitySequenceActionFactory(_game.Application);
             factory.Initialize(StateChartPool.DataBindingFactory);
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml("<sequence id='seq_dump'><action type='Wait' id='wait' duration='5'/></sequence>");
+            doc.LoadXml("<sequence id='seq_dump'><action type='Fade' id='wait' targetcolor='0 0 0 1' time='5'/></sequence>");
             ActionSequence seq = ActionSequence.FromXml(doc.DocumentElement, factory);
             var context = new UnityGameContext(_game.Application);
             context.SequencePlayer.PlaySequence(seq);

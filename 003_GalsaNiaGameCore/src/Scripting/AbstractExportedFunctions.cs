@@ -1,3 +1,4 @@
+using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Game;
 
 namespace GalsaNia.Game.Core.Scripting
@@ -53,6 +54,29 @@ namespace GalsaNia.Game.Core.Scripting
         public void RemoveGlobalFlag(string flag)
         {
             Context.GlobalSystem.RemoveFlag(flag);
+        }
+
+        /// <summary>
+        /// Puts the item into the current character's inventory.
+        /// </summary>
+        public void AddItem(string itemId)
+        {
+            Context.Inventory.Add((ItemAsset)Asset.Find(itemId));
+        }
+
+        public void RemoveItem(string itemId)
+        {
+            Context.Inventory.Remove((ItemAsset)Asset.Find(itemId));
+        }
+
+        public void PlaySequence(string sequenceId)
+        {
+            Context.SequencePlayer.PlaySequence((ActionSequence)Asset.Find(sequenceId));
+        }
+
+        public void StartMinigame(string minigameId)
+        {
+            Context.MinigameSystem.Start((Minigame)Asset.Find(minigameId));
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace GalsaNia.Game.Core.Assets.Pools
 {
     /// <summary>
     /// The action sequences. Each &lt;asset&gt; element is one sequence
-    /// (&lt;asset id="seq_intro" blocking="true"&gt;&lt;action type="Wait" duration="0.5"/&gt;&lt;/asset&gt;)
+    /// (&lt;asset id="seq_intro" blocking="true"&gt;&lt;action type="Fade" targetcolor="0 0 0 1" time="0.5"/&gt;&lt;/asset&gt;)
     /// or holds &lt;sequence&gt; elements of that form, one sequence each.
     /// </summary>
     public class ActionSequencePool : AssetPool<ActionSequence>
