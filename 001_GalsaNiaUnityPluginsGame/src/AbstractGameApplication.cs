@@ -699,7 +699,7 @@ namespace GalsaNia.UnityPlugins.Game {
 					Config.UnlockEpisode(nextEpisode);
 					SavegameManager.EpisodeAutosave(nextEpisode);
 					EpisodeInfo nextEpisodeInfo = ChapterLoader.GetEpisodeInfo(nextEpisode);
-					if (nextEpisodeInfo != null) {
+					if (nextEpisodeInfo != null && nextEpisodeInfo.Chapters.Length > 0) {
 						nextChapter = nextEpisodeInfo.Chapters[0];
 					}
 				}

@@ -75,6 +75,14 @@ namespace GalsaNia.Tests.Game
         }
 
         [Fact]
+        public void AnEpisodeWithoutChaptersIsNotStarted()
+        {
+            App.StartEpisode(new GalsaNia.UnityPlugins.Game.ApplicationComponents.EpisodeInfo("episode_without_info"));
+            FrameLoop.Run(5);
+            Assert.Equal(ApplicationState.MainMenu, App.ApplicationState);
+        }
+
+        [Fact]
         public void ACompletedChapterWithNoneAfterItEndsInTheMainMenu()
         {
             App.StartEpisode("episode_1");

@@ -32,10 +32,11 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
             this.Id = id;
             this.Locked = false;
             this.NextEpisode = "";
+            this.Chapters = new ChapterInfo[0];
         }
 
         /// <summary>
-        /// Returns null when no chapter has this name. Chapters stays null until FromXml has run.
+        /// Returns null when no chapter has this name. Chapters stays empty until FromXml has run.
         /// </summary>
         public ChapterInfo GetChapterByName(string name)
         {

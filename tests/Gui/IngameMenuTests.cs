@@ -1,0 +1,37 @@
+using GalsaNia.Tests.Support;
+using GalsaNia.UnityPlugins.Game;
+using GalsaNia.UnityPlugins.Game.GUI;
+using Xunit;
+
+namespace GalsaNia.Tests.Gui
+{
+    [Collection("Game")]
+    public class IngameMenuTests
+    {
+        private readonly GameRun _game;
+
+        public IngameMenuTests(GameRun game)
+        {
+            _game = game;
+            GuiSteps.ToIngame(_game);
+        }
+
+        [Fact]
+        public void TheIngameMenuReturnsToTheMainMenuAfterConfirmation()
+        {
+            var manager = _game.Application.BookMenuViewManager;
+            _game.Press(GuiSteps.Menu);
+            Assert.Equal(ApplicationState.IngameMenu, _game.Application.ApplicationState);
+            _game.StepUntil(() => _game.Application.BookView.CurrentView == manager.IngameMain && !_game.Application.BookView.IsBlocking());
+            Assert.Same(GuiSteps.Field<LabelButton>(manager.IngameMain, "_continue"), GuiSteps.Picked(_game));
+
+            // Main menu asks first; the notification's first option confirms.
+            GuiSteps.Choose(_game, GuiSteps.Field<LabelButton>(manager.IngameMain, "_mainmenu"));
+            _game.StepUntil(() => _game.Application.NotificationView.IsActive());
+            Assert.Equal(ApplicationState.IngameMenu, _game.Application.ApplicationState);
+            GuiSteps.WaitIdle(_game);
+            _game.Press(GuiSteps.Accept);
+            _game.StepUntil(() => _game.Application.ApplicationState == ApplicationState.MainMenu);
+        }
+    }
+}
