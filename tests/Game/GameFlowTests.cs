@@ -31,13 +31,14 @@ namespace GalsaNia.Tests.Game
         }
 
         /// <summary>
-        /// The secondary button examines the door that the controller picking focuses in front of
-        /// the avatar; the accept button uses it.
+        /// This edition's controller picking makes the door in front of the avatar the mouse-over
+        /// item; once the entry fade no longer holds input off, the accept button uses it.
         /// </summary>
         private void UseDoor()
         {
-            _game.Press(KeyCode.Joystick2Button1);
-            FrameLoop.Run(30);
+            _game.StepUntil(() => App.GameContext.MouseOverItem != null);
+            Assert.Equal("item_door", App.GameContext.MouseOverItem.Id);
+            _game.StepUntil(() => !App.GuiSystem.IsBlocking());
             _game.Press(KeyCode.Joystick2Button2);
             _game.StepUntil(() => App.GameContext.GlobalSystem.HasFlag("door_open"));
         }

@@ -80,6 +80,14 @@ namespace GalsaNia.Game.Core.Scripting
         }
 
         /// <summary>
+        /// Ends the running minigame, e.g. once its logic heard win, lose or quit.
+        /// </summary>
+        public void StopMinigame()
+        {
+            Context.MinigameSystem.Stop();
+        }
+
+        /// <summary>
         /// Null where no avatar stands in a scene.
         /// </summary>
         public virtual string GetAvatarPosition()
