@@ -1,4 +1,33 @@
-// Stand-in for the Unity engine: the Mecanim Animator (parameters, per-layer current/next state advanced over frames, target matching).
+// Stand-in for the Unity engine: the Mecanim Animator (parameters, per-layer current/next state advanced over frames, target matching, a small locomotion rule table with root motion).
+//
+// Locomotion rules (layer 0, checked every frame step after the state times advance, only while
+// the layer is not in a cross-fade and its current state is none or one of the states below; the
+// names are those the game's Mecanim wrapper sets and waits for):
+//
+//   from                    when                         to
+//   (none) / Idle           bool StartWalk               Move
+//   Move                    bool TurnAround              TurnAround
+//   Move                    bool StopWalk                Stop Left Foot
+//   TurnAround              played once, StopWalk        Stop Left Foot
+//   TurnAround              played once, else            Move
+//   Stop Left Foot          bool StartWalk               Move
+//   Stop Left Foot          bool TurnAround              TurnAround
+//   Stop Left Foot          played once                  Idle
+//
+// "Played once" is normalized time >= 1 (the state's clip length, else 1 s). A state entered by a
+// rule starts at time 0. StandTurn, SmallStep and the gesture/posture states have no rule.
+//
+// Root motion (the one motion rule), per frame step of dt seconds (times Animator.speed):
+//   Move, Stop Left Foot:  deltaPosition = forward * Speed * WalkMetresPerSecond * dt,
+//                          yaw = Dir * TurnDegreesPerSecond * dt (Move),
+//                          yaw = TurnDir * 180 * dt / length (Stop Left Foot: the stop turns by
+//                          TurnDir half-turns over the clip);
+//   TurnAround:            no translation, yaw = 180 * dt / length, to the side of Dir's sign
+//                          (right when Dir >= 0);
+//   any other state:       zero.
+// Positive yaw turns clockwise seen from above (to the right). With applyRootMotion (true by
+// default, as on a new Animator) the delta is added to the transform in the same step; the game's
+// scripts have no OnAnimatorMove, so nothing else consumes it.
 
 using System.Collections.Generic;
 using System.Text;
@@ -10,12 +39,24 @@ namespace UnityEngine
     /// last played (Play/CrossFade) whose normalized time advances every frame by
     /// deltaTime * speed / length, the length being that of the clip the controller names for the
     /// state, else 1 s. A CrossFade keeps the layer in transition for its duration (normalized to
-    /// the current state's length, as in Unity 4), then the next state becomes current. There is
-    /// no state machine, no skeleton and no root motion (deltaPosition is zero).
+    /// the current state's length, as in Unity 4), then the next state becomes current. Layer 0 also
+    /// follows the locomotion rule table at the top of this file and gives its states root motion;
+    /// there is no skeleton and no blending.
     /// </summary>
     public class Animator : Behaviour
     {
         private const string BaseLayerName = "Base Layer";
+
+        /// <summary>Stand-in: metres per second of the Move state at Speed 1.</summary>
+        public const float WalkMetresPerSecond = 1f;
+
+        /// <summary>Stand-in: degrees per second of the Move state's turn at Dir 1.</summary>
+        public const float TurnDegreesPerSecond = 180f;
+
+        private const string IdleState = "Idle";
+        private const string MoveState = "Move";
+        private const string StopState = "Stop Left Foot";
+        private const string TurnAroundState = "TurnAround";
 
         // Names seen by the stand-in (Play, IsName, controllers), so Play(hash) can find the
         // state's name again.
@@ -51,6 +92,9 @@ namespace UnityEngine
         private readonly Dictionary<int, Layer> _layers = new Dictionary<int, Layer>();
         private RuntimeAnimatorController _controller;
         private float _speed = 1f;
+        private bool _applyRootMotion = true;
+        private Vector3 _deltaPosition;
+        private Quaternion _deltaRotation = Quaternion.identity;
 
         private bool _matching;
         private Vector3 _matchPosition;
@@ -114,11 +158,29 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Root motion of the last frame: always zero (no clips are evaluated).
+        /// Whether the frame step adds the root motion to the transform (true, as on a new
+        /// Animator).
+        /// </summary>
+        public bool applyRootMotion
+        {
+            get { return _applyRootMotion; }
+            set { _applyRootMotion = value; }
+        }
+
+        /// <summary>
+        /// Root motion of the last frame step (world space), by the rule at the top of this file.
         /// </summary>
         public Vector3 deltaPosition
         {
-            get { return Vector3.zero; }
+            get { return _deltaPosition; }
+        }
+
+        /// <summary>
+        /// Root rotation change of the last frame step (a yaw).
+        /// </summary>
+        public Quaternion deltaRotation
+        {
+            get { return _deltaRotation; }
         }
 
         /// <summary>
@@ -483,6 +545,93 @@ namespace UnityEngine
                     _matching = false;
                     ApplyMatch();
                 }
+            }
+
+            FollowRules();
+            RootMotion(dt);
+        }
+
+        // ---- locomotion rules and root motion (table at the top of the file) ----------------
+
+        private void FollowRules()
+        {
+            Layer l = GetLayer(0);
+            if (l.Next != null)
+            {
+                return;
+            }
+
+            StateRecord current = l.Current;
+            string name = current != null ? current.ShortName : null;
+            bool played = current != null && current.NormalizedTime >= 1f;
+            string to = null;
+            if (current == null || name == IdleState)
+            {
+                // A state kept by hash only (Play with an unknown hash) is no locomotion state.
+                if (current == null || current.FullHash == StringToHash(BaseLayerName + "." + IdleState))
+                {
+                    to = GetBool("StartWalk") ? MoveState : null;
+                }
+            }
+            else if (name == MoveState)
+            {
+                to = GetBool("TurnAround") ? TurnAroundState : GetBool("StopWalk") ? StopState : null;
+            }
+            else if (name == TurnAroundState)
+            {
+                to = played ? (GetBool("StopWalk") ? StopState : MoveState) : null;
+            }
+            else if (name == StopState)
+            {
+                to = GetBool("StartWalk") ? MoveState : GetBool("TurnAround") ? TurnAroundState : played ? IdleState : null;
+            }
+
+            if (to != null)
+            {
+                Enter(0, to, 0f);
+            }
+        }
+
+        private void RootMotion(float dt)
+        {
+            _deltaPosition = Vector3.zero;
+            _deltaRotation = Quaternion.identity;
+            Layer l = GetLayer(0);
+            StateRecord current = l.Current;
+            if (current == null || dt <= 0f)
+            {
+                return;
+            }
+
+            float length = current.Length > 0f ? current.Length : 1f;
+            float yaw = 0f;
+            float metres = 0f;
+            if (current.ShortName == MoveState)
+            {
+                metres = GetFloat("Speed") * WalkMetresPerSecond * dt;
+                yaw = GetFloat("Dir") * TurnDegreesPerSecond * dt;
+            }
+            else if (current.ShortName == StopState)
+            {
+                metres = GetFloat("Speed") * WalkMetresPerSecond * dt;
+                yaw = GetFloat("TurnDir") * 180f * dt / length;
+            }
+            else if (current.ShortName == TurnAroundState)
+            {
+                yaw = (GetFloat("Dir") < 0f ? -180f : 180f) * dt / length;
+            }
+            else
+            {
+                return;
+            }
+
+            Transform t = transform;
+            _deltaPosition = t.forward * metres;
+            _deltaRotation = Quaternion.Euler(0f, yaw, 0f);
+            if (_applyRootMotion)
+            {
+                t.position = t.position + _deltaPosition;
+                t.rotation = t.rotation * _deltaRotation;
             }
         }
 

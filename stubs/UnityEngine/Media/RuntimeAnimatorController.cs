@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: RuntimeAnimatorController, the state machine an Animator runs (here: state clip lengths and layer count).
+// Stand-in for the Unity engine: RuntimeAnimatorController, the state machine an Animator runs (here: state clip lengths and layer count; the locomotion rules live in Animator).
 
 using System.Collections.Generic;
 
@@ -6,8 +6,8 @@ namespace UnityEngine
 {
     /// <summary>
     /// Holds what the stand-in Animator needs from a controller: which clip a state plays (for its
-    /// length), how many layers there are, and the state entered at start. There is no state
-    /// machine: states change only through Play and CrossFade.
+    /// length), how many layers there are, and the state entered at start. The states change
+    /// through Play and CrossFade and the Animator's own locomotion rule table (Animator.cs).
     /// </summary>
     public class RuntimeAnimatorController : Object
     {
