@@ -34,7 +34,7 @@ namespace GalsaNia.Tests.Game
         [Fact]
         public void AChapterLoadsItsPoolsFromTheDataFolder()
         {
-            Assert.Contains(_game.Application.ChapterLoader.Episodes, e => e.Id == "episode_1" && e.Chapters.Length == 1);
+            Assert.Contains(_game.Application.ChapterLoader.Episodes, e => e.Id == "episode_1" && e.Chapters.Length == 2);
 
             LoadChapter();
 

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using GalsaNia.Game.Core.Assets;
 using GalsaNia.Tests.Support;
 using GalsaNia.UnityPlugins.Game;
@@ -83,14 +84,47 @@ namespace GalsaNia.Tests.Game
             Assert.Equal(ApplicationState.MainMenu, App.ApplicationState);
         }
 
-        [Fact]
-        public void ACompletedChapterWithNoneAfterItEndsInTheMainMenu()
+        private bool Offered(string episode)
         {
+            // As the main menu's New Game counts the episodes it offers.
+            var main = App.BookMenuViewManager.Main;
+            typeof(GalsaNia.UnityPlugins.Game.View.Menu.Main.MainMenuView).GetMethod("UpdateActiveEpisodes", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, null);
+            return main.GetActiveEpisodes().Any(e => e.Id == episode);
+        }
+
+        private void CompleteChapter(string episode, string chapter)
+        {
+            App.ChapterComplete();
+            _game.StepUntil(() => App.ApplicationState == ApplicationState.Ingame && App.GetCurrentEpisodeName() == episode && App.GetCurrentChapterName() == chapter);
+        }
+
+        [Fact]
+        public void CompletedChaptersLeadToTheNextChapterAndEpisodeAndTheLastEndsInTheMainMenu()
+        {
+            // The second episode is locked until the first is completed.
+            Assert.True(App.ChapterLoader.GetEpisodeInfo("episode_2").Locked);
+            Assert.False(Offered("episode_2"));
             App.StartEpisode("episode_1");
             _game.StepUntil(() => App.ApplicationState == ApplicationState.Ingame);
+            Assert.Same(App.Achievements, App.GameContext.AchievementSystem.OnAchievementGranted.Target);
+
+            CompleteChapter("episode_1", "chapter_2");
+            Assert.True(App.Achievements.GetAchievementState("complete_chapter_1"));
+            Assert.False(App.Config.IsUnlocked("episode_2"));
+
+            CompleteChapter("episode_2", "chapter_1");
+            Assert.True(App.Config.IsUnlocked("episode_2"));
+            Assert.True(Offered("episode_2"));
+            string save = Path.Combine(UnityEngine.Application.persistentDataPath, "BouT2_Save.bin");
+            _game.StepUntil(() => File.Exists(save) && File.ReadAllText(save).Contains("<unlock value=\"episode_2\" />"));
+            Assert.Contains("complete=\"True\" episode=\"episode_2\"", File.ReadAllText(save));
 
             App.ChapterComplete();
             _game.StepUntil(() => App.ApplicationState == ApplicationState.MainMenu && App.GameContext == null);
+
+            // Back to the first episode alone for the other tests.
+            App.Config.Data.Unlocks.Remove("episode_2");
+            App.Config.ApplyChanges(false);
         }
     }
 }

@@ -172,5 +172,37 @@ namespace GalsaNia.Tests.Sound
             Assert.True(heard);
             Assert.Equal("vid_intro_line1", subtitle);
         }
+
+        [Fact]
+        public void ASequencesSpeechLinePlaysWithItsSubtitleAndCompletes()
+        {
+            var app = _game.Application;
+            app.StartEpisode("episode_1");
+            _game.StepUntil(() => app.ApplicationState == ApplicationState.Ingame);
+            var factory = new UnitySequenceActionFactory(app);
+            factory.Initialize(StateChartPool.DataBindingFactory);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<sequence id='seq_speak'><action type='Speach' text='spk_hello'/></sequence>");
+            ActionSequence seq = ActionSequence.FromXml(doc.DocumentElement, factory);
+            var labels = (Dictionary<string, GalsaNia.UnityPlugins.Game.GUI.BorderedLabel>)typeof(GalsaNia.UnityPlugins.Game.View.InGame.SpokenTextView)
+                .GetField("_spokenTexts", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(app.InGameViewManager.SpokenTextView);
+            bool heard = false;
+            string subtitle = null;
+
+            app.GameContext.SequencePlayer.PlaySequence(seq);
+            _game.StepUntil(() =>
+            {
+                heard |= Playing("spk_hello") != null;
+                subtitle = subtitle ?? (labels.ContainsKey("spk_hello") ? labels["spk_hello"].Text : null);
+                return !app.GameContext.SequencePlayer.IsActive;
+            }, 10);
+
+            Assert.True(heard);
+            Assert.Equal("Hello.", subtitle);
+            Assert.Empty(labels);
+            app.StopGame(true, ApplicationState.MainMenu);
+            _game.StepUntil(() => app.ApplicationState == ApplicationState.MainMenu && app.GameContext == null);
+        }
     }
 }
