@@ -21,14 +21,14 @@ namespace GalsaNia.Tests.Game
             _game.StepUntil(() => _game.Application != null && _game.Application.ApplicationState == ApplicationState.MainMenu);
         }
 
-        private void LoadChapter()
+        private void LoadChapter(string chapter = "chapter_1")
         {
             var loader = _game.Application.ChapterLoader;
             // As StartChapterAsync does before it loads.
-            _game.Application.LoadingScreenView.SetTargetedChapter("chapter_1");
-            _game.Application.BusyView.SetTargetedChapter("chapter_1");
-            _game.Application.RunAsync(loader.LoadChapterAsync("episode_1", "chapter_1"));
-            _game.StepUntil(() => loader.LoadedChapter != null && loader.LoadedChapter.Pools != null);
+            _game.Application.LoadingScreenView.SetTargetedChapter(chapter);
+            _game.Application.BusyView.SetTargetedChapter(chapter);
+            _game.Application.RunAsync(loader.LoadChapterAsync("episode_1", chapter));
+            _game.StepUntil(() => loader.LoadedChapter != null && loader.LoadedChapter.ChapterName == chapter && loader.LoadedChapter.Pools != null);
         }
 
         [Fact]
@@ -43,9 +43,12 @@ namespace GalsaNia.Tests.Game
             Assert.IsType<Scene>(pools.GetAssetById("scene_start"));
             Assert.NotNull(pools.GetPool<ActionSequencePool>().GetTypedAssetById("seq_intro"));
             Assert.NotNull(_game.Application.ChapterLoader.LoadedChapter.DefaultGameState);
-            // No topics file: the pool is there, and empty.
-            Assert.True(pools.HasPool<TopicPool>());
-            Assert.Empty(pools.GetPool<TopicPool>().GetAssets());
+            Assert.NotNull(pools.GetPool<TopicPool>().GetTypedAssetById("topic_hello"));
+
+            // chapter_2 has no items file: the pool is there, and empty.
+            LoadChapter("chapter_2");
+            Assert.True(PoolManager.Instance.HasPool<ItemPool>());
+            Assert.Empty(PoolManager.Instance.GetPool<ItemPool>().GetAssets());
         }
 
         [Fact]
