@@ -1,8 +1,11 @@
 using System.Collections.Generic;
+using System.Xml;
+using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Game;
 using GalsaNia.Tests.Support;
 using GalsaNia.UnityPlugins.Game.GUI;
+using GalsaNia.UnityPlugins.Game.Sequence;
 using Xunit;
 
 namespace GalsaNia.Tests.Gui
@@ -23,15 +26,22 @@ namespace GalsaNia.Tests.Gui
         {
             var view = _game.Application.InGameViewManager.OnScreenTextView;
             var texts = GuiSteps.Field<Dictionary<string, AbstractGuiElement>>(view, "_texts");
-            var text = PoolManager.Instance.GetPool<TextPool>().GetTypedAssetById("txt_ask");
-            view.Add(text.Id, text, 0.5f, 0.2f, string.Empty);
+            var factory = new UnitySequenceActionFactory(_game.Application);
+            factory.Initialize(StateChartPool.DataBindingFactory);
+            var doc = new XmlDocument();
+            doc.LoadXml("<sequence id='seq_texts'>" +
+                "<action type='OnScreenText' text='txt_ask' x='0.5' y='0.2' duration='0.2'/>" +
+                "<action type='OnScreenText' text='txt_bye' x='0.5' y='0.8' duration='0.2' persistent='true'/>" +
+                "</sequence>");
+            var seq = ActionSequence.FromXml(doc.DocumentElement, factory);
+            _game.Application.GameContext.SequencePlayer.PlaySequence(seq);
+            _game.StepUntil(() => texts.ContainsKey("txt_ask"), 10);
             var label = Assert.IsType<Label>(texts["txt_ask"]);
             Assert.Equal("How are you?", label.Text);
-            Assert.Equal("OnScreenTextView/Label(txt_ask)", label.Name);
-            view.Remove("txt_ask");
-            Assert.Empty(texts);
+            _game.StepUntil(() => !_game.Application.GameContext.SequencePlayer.IsActive, 10);
+            // The plain text went with its action; the persistent one stays.
+            Assert.Equal(new[] { "txt_bye" }, texts.Keys);
 
-            _game.Application.GameContext.GameState.AddPersistentOnScreenText("txt_bye", 0.5f, 0.8f);
             var saved = _game.Application.GameContext.CopyGameState();
             _game.Application.StartChapter("episode_1", "chapter_1", GameState.Create(saved, null), null, null);
             _game.StepUntil(() => _game.Application.SceneManager.IsLoading || _game.Application.GuiSystem.Curtain.IsDown, 10);

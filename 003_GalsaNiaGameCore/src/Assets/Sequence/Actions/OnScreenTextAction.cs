@@ -12,5 +12,17 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
         public float Y { get; set; }
         public string TargetScreen { get; set; }
         public bool Persistent { get; set; }
+
+        /// <summary>
+        /// A persistent text is kept in the game state, so a load shows it again.
+        /// </summary>
+        protected override void Complete()
+        {
+            base.Complete();
+            if (Persistent)
+            {
+                context.GameState.AddPersistentOnScreenText(Text.AssetId, X, Y);
+            }
+        }
     }
 }

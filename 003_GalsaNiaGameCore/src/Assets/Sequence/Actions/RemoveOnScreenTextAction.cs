@@ -8,5 +8,11 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
     public class RemoveOnScreenTextAction : SeqAction
     {
         public AssetReference Text { get; set; }
+
+        protected override void Start()
+        {
+            base.Start();
+            context.GameState.RemovePersistentOnScreenText(Text.AssetId);
+        }
     }
 }
