@@ -14,7 +14,7 @@ namespace GalsaNia.Tests.Debug
         public DebugKeysTests(GameRun game)
         {
             _game = game;
-            _game.StepUntil(() => _game.Application != null && _game.Application.ApplicationState == ApplicationState.MainMenu);
+            _game.UntilMainMenu();
         }
 
         [Fact]

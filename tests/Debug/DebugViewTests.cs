@@ -20,7 +20,7 @@ namespace GalsaNia.Tests.Debug
         public DebugViewTests(GameRun game)
         {
             _game = game;
-            _game.StepUntil(() => _game.Application != null && _game.Application.ApplicationState == ApplicationState.MainMenu);
+            _game.UntilMainMenu();
         }
 
         /// <summary>

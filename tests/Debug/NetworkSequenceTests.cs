@@ -44,7 +44,7 @@ namespace GalsaNia.Tests.Debug
         public NetworkSequenceTests(GameRun game)
         {
             _game = game;
-            _game.StepUntil(() => _game.Application != null && _game.Application.ApplicationState == ApplicationState.MainMenu);
+            _game.UntilMainMenu();
         }
 
         [Fact]
@@ -52,10 +52,7 @@ namespace GalsaNia.Tests.Debug
         {
             AbstractGameApplication app = _game.Application;
             // The chapter's sequences, loaded as StartChapterAsync loads them.
-            app.LoadingScreenView.SetTargetedChapter("chapter_1");
-            app.BusyView.SetTargetedChapter("chapter_1");
-            app.RunAsync(app.ChapterLoader.LoadChapterAsync("episode_1", "chapter_1"));
-            _game.StepUntil(() => app.ChapterLoader.LoadedChapter != null && app.ChapterLoader.LoadedChapter.Pools != null);
+            _game.LoadChapter();
 
             var provider = new MemoryProvider();
             app.Network.SetNetworkSource(provider);

@@ -18,17 +18,7 @@ namespace GalsaNia.Tests.Game
         public ChapterTests(GameRun game)
         {
             _game = game;
-            _game.StepUntil(() => _game.Application != null && _game.Application.ApplicationState == ApplicationState.MainMenu);
-        }
-
-        private void LoadChapter(string chapter = "chapter_1")
-        {
-            var loader = _game.Application.ChapterLoader;
-            // As StartChapterAsync does before it loads.
-            _game.Application.LoadingScreenView.SetTargetedChapter(chapter);
-            _game.Application.BusyView.SetTargetedChapter(chapter);
-            _game.Application.RunAsync(loader.LoadChapterAsync("episode_1", chapter));
-            _game.StepUntil(() => loader.LoadedChapter != null && loader.LoadedChapter.ChapterName == chapter && loader.LoadedChapter.Pools != null);
+            _game.UntilMainMenu();
         }
 
         [Fact]
@@ -36,7 +26,7 @@ namespace GalsaNia.Tests.Game
         {
             Assert.Contains(_game.Application.ChapterLoader.Episodes, e => e.Id == "episode_1" && e.Chapters.Length == 2);
 
-            LoadChapter();
+            _game.LoadChapter();
 
             PoolManager pools = PoolManager.Instance;
             Assert.IsType<ItemAsset>(pools.GetAssetById("item_door"));
@@ -46,7 +36,7 @@ namespace GalsaNia.Tests.Game
             Assert.NotNull(pools.GetPool<TopicPool>().GetTypedAssetById("topic_hello"));
 
             // chapter_2 has no items file: the pool is there, and empty.
-            LoadChapter("chapter_2");
+            _game.LoadChapter("chapter_2");
             Assert.True(PoolManager.Instance.HasPool<ItemPool>());
             Assert.Empty(PoolManager.Instance.GetPool<ItemPool>().GetAssets());
         }
@@ -54,7 +44,7 @@ namespace GalsaNia.Tests.Game
         [Fact]
         public void AnItemsLogicRunsItsLuaConditionAndAction()
         {
-            LoadChapter();
+            _game.LoadChapter();
             var chapter = _game.Application.ChapterLoader.LoadedChapter;
             var context = new UnityGameContext(_game.Application);
             context.GameState = GameState.Create(chapter.DefaultGameState, chapter.DataBinding);

@@ -21,7 +21,7 @@ namespace GalsaNia.Tests.Game
         public SequenceTests(GameRun game)
         {
             _game = game;
-            _game.StepUntil(() => _game.Application != null && _game.Application.ApplicationState == ApplicationState.MainMenu);
+            _game.UntilMainMenu();
             _context = new UnityGameContext(_game.Application);
             _factory = new UnitySequenceActionFactory(_game.Application);
             _factory.Initialize(StateChartPool.DataBindingFactory);

@@ -17,7 +17,7 @@ namespace GalsaNia.Tests.Game
         public SettingsTests(GameRun game)
         {
             _game = game;
-            _game.StepUntil(() => _game.Application != null && _game.Application.ApplicationState == ApplicationState.MainMenu);
+            _game.UntilMainMenu();
         }
 
         private static string StoredMusicVolume(string save)

@@ -19,7 +19,7 @@ namespace GalsaNia.Tests.Game
         [Fact]
         public void TheStartSceneReachesTheMainMenu()
         {
-            _game.StepUntil(() => _game.Application != null && _game.Application.ApplicationState == ApplicationState.MainMenu);
+            _game.UntilMainMenu();
 
             Assert.IsType<WiiUGameApplication>(_game.Application);
             Assert.Contains("Inizialized", _game.Log);

@@ -15,7 +15,7 @@ namespace GalsaNia.Tests.Minigames
         public DrunkenPunchInGameTests(GameRun game)
         {
             _game = game;
-            _game.StepUntil(() => _game.Application != null && _game.Application.ApplicationState == ApplicationState.MainMenu);
+            _game.UntilMainMenu();
         }
 
         private AbstractGameApplication App

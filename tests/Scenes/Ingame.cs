@@ -11,7 +11,7 @@ namespace GalsaNia.Tests.Scenes
     {
         public static void Start(GameRun game, string scene = "scene_start")
         {
-            game.StepUntil(() => game.Application != null && game.Application.ApplicationState == ApplicationState.MainMenu);
+            game.UntilMainMenu();
             game.Application.StartChapter("episode_1", "chapter_1", null, scene);
             game.StepUntil(() => game.Application.ApplicationState == ApplicationState.Ingame
                 && !game.Application.SceneManager.IsLoading && game.Application.SceneManager.LoadedScene == scene);

@@ -22,7 +22,7 @@ namespace GalsaNia.Tests.Sound
         public SoundTests(GameRun game)
         {
             _game = game;
-            _game.StepUntil(() => _game.Application != null && _game.Application.ApplicationState == ApplicationState.MainMenu);
+            _game.UntilMainMenu();
         }
 
         private static AudioSource Playing(string clip)
@@ -32,11 +32,7 @@ namespace GalsaNia.Tests.Sound
 
         private void LoadChapter()
         {
-            var loader = _game.Application.ChapterLoader;
-            _game.Application.LoadingScreenView.SetTargetedChapter("chapter_1");
-            _game.Application.BusyView.SetTargetedChapter("chapter_1");
-            _game.Application.RunAsync(loader.LoadChapterAsync("episode_1", "chapter_1"));
-            _game.StepUntil(() => loader.LoadedChapter != null && loader.LoadedChapter.Pools != null);
+            _game.LoadChapter();
             // As StartChapterAsync does once the chapter is loaded.
             _game.Application.ResourceManager.SetChapter("episode_1", "chapter_1");
         }

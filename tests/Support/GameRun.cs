@@ -56,6 +56,23 @@ namespace GalsaNia.Tests.Support
             }
         }
 
+        public void UntilMainMenu()
+        {
+            StepUntil(() => Application != null && Application.ApplicationState == ApplicationState.MainMenu);
+        }
+
+        /// <summary>
+        /// Loads a chapter of episode_1 as StartChapterAsync loads it.
+        /// </summary>
+        public void LoadChapter(string chapter = "chapter_1")
+        {
+            var loader = Application.ChapterLoader;
+            Application.LoadingScreenView.SetTargetedChapter(chapter);
+            Application.BusyView.SetTargetedChapter(chapter);
+            Application.RunAsync(loader.LoadChapterAsync("episode_1", chapter));
+            StepUntil(() => loader.LoadedChapter != null && loader.LoadedChapter.ChapterName == chapter && loader.LoadedChapter.Pools != null);
+        }
+
         /// <summary>
         /// Presses a key for one frame.
         /// </summary>
