@@ -62,7 +62,7 @@ namespace GalsaNia.Tests.Support
         }
 
         /// <summary>
-        /// Loads a chapter of episode_1 as StartChapterAsync loads it.
+        /// Loads a chapter of episode_1 as StartChapterAsync loads it, and hides the busy view as it does.
         /// </summary>
         public void LoadChapter(string chapter = "chapter_1")
         {
@@ -71,6 +71,7 @@ namespace GalsaNia.Tests.Support
             Application.BusyView.SetTargetedChapter(chapter);
             Application.RunAsync(loader.LoadChapterAsync("episode_1", chapter));
             StepUntil(() => loader.LoadedChapter != null && loader.LoadedChapter.ChapterName == chapter && loader.LoadedChapter.Pools != null);
+            Application.BusyView.Hide(GalsaNia.UnityPlugins.Game.View.BusyView.Cause.LoadingChapter);
         }
 
         /// <summary>
