@@ -214,6 +214,9 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 
 			if (element is Drawable)
 			{ // can be passive when not being substantial and invisible
+				// Not pulled into its properties: they are the loaded asset that the next element of
+				// this name gets.
+				element.UpdatePropertiesOnChange = false;
 				(element as Drawable).Substantial = false;
 				(element as Drawable).Visible = false;
 			}
