@@ -158,5 +158,39 @@ namespace GalsaNia.Tests.Minigames
             App.StopGame(true, ApplicationState.MainMenu);
             _game.StepUntil(() => App.ApplicationState == ApplicationState.MainMenu && App.GameContext == null);
         }
+
+        /// <summary>
+        /// Nothing can be called above FiveOfAKind, so when the pirate calls it the decision panel
+        /// offers only No, and the challenge ends the game for the logic.
+        /// </summary>
+        [Fact]
+        public void AFiveOfAKindCallCanOnlyBeChallenged()
+        {
+            App.StartEpisode("episode_1");
+            _game.StepUntil(() => App.ApplicationState == ApplicationState.Ingame);
+            App.ChapterLoader.LoadedChapter.ExportedFunctions.StartMinigame("minigames_poker");
+            MgPoker poker = (MgPoker)Field<AbstractMinigame>(App.Minigames, "_currentMinigame");
+            PokerViewDecision decision = Field<PokerViewDecision>(poker, "_viewDecision");
+            FieldInfo pirateCall = typeof(MgPoker).GetField("_pirateCall", BindingFlags.NonPublic | BindingFlags.Instance);
+            // The pirate's call is random: it is made FiveOfAKind while its call sequence plays.
+            _game.StepUntil(() =>
+            {
+                var sequence = App.GameContext.SequencePlayer.PlayingMainSequence;
+                if (sequence != null && sequence.Id.StartsWith("sequences_poker_pirate_call"))
+                {
+                    pirateCall.SetValue(poker, (PokerRollResult?)PokerRollResult.FiveOfAKind);
+                }
+                return Field<bool>(decision, "_active");
+            });
+            LabelButton yes = Field<LabelButton>(decision, "_yesButton");
+            Assert.False(yes.Pickable || yes.Clickable);
+
+            Choose(Field<LabelButton>(decision, "_noButton"));
+            _game.StepUntil(() => !App.GameContext.MinigameSystem.IsActive);
+            Assert.True(App.GameContext.GlobalSystem.HasFlag("poker_won") || App.GameContext.GlobalSystem.HasFlag("poker_lost"));
+
+            App.StopGame(true, ApplicationState.MainMenu);
+            _game.StepUntil(() => App.ApplicationState == ApplicationState.MainMenu && App.GameContext == null);
+        }
     }
 }

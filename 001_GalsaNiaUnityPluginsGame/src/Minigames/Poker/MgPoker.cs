@@ -339,10 +339,12 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.Poker {
 
         protected virtual IEnumerator PlayerDecide() {
             // Accepting a FiveOfAKind call is not offered, since nothing can be called above it;
-            // the player must challenge.
+            // the player must challenge. AllowYes follows the panel's Show, which turns Yes on.
+            IEnumerator decision = WaitInput(_viewDecision);
+            decision.MoveNext();
             _viewDecision.AllowYes(_pirateCall.Value != PokerRollResult.FiveOfAKind);
 
-            yield return Application.RunAsync(WaitInput(_viewDecision));
+            yield return Application.RunAsync(decision);
 
             if (_state == GameState.TerminateGame) { yield break; }
 
