@@ -25,12 +25,6 @@ namespace GalsaNia.Tests.Game
             get { return _game.Application; }
         }
 
-        private void ToMainMenu()
-        {
-            App.StopGame(true, ApplicationState.MainMenu);
-            _game.StepUntil(() => App.ApplicationState == ApplicationState.MainMenu && App.GameContext == null);
-        }
-
         /// <summary>
         /// This edition's controller picking makes the door in front of the avatar the mouse-over
         /// item; once the entry fade no longer holds input off, the accept button uses it.
@@ -55,7 +49,7 @@ namespace GalsaNia.Tests.Game
             UseDoor();
             Assert.Contains("sc_door: item.Use, door_open=true", _game.Log);
 
-            ToMainMenu();
+            _game.StopToMainMenu();
         }
 
         [Fact]
@@ -67,13 +61,13 @@ namespace GalsaNia.Tests.Game
             App.SavegameManager.Autosave();
             string save = Path.Combine(UnityEngine.Application.persistentDataPath, "BouT2_Save.bin");
             _game.StepUntil(() => File.Exists(save) && File.ReadAllText(save).Contains("door_open"));
-            ToMainMenu();
+            _game.StopToMainMenu();
 
             App.SavegameManager.Load(App.SavegameManager.GetSavegames().First(), null);
             _game.StepUntil(() => App.ApplicationState == ApplicationState.Ingame);
             Assert.True(App.GameContext.GlobalSystem.HasFlag("door_open"));
 
-            ToMainMenu();
+            _game.StopToMainMenu();
         }
 
         [Fact]

@@ -59,14 +59,14 @@ namespace GalsaNia.Tests.Gui
         }
 
         /// <summary>A view's own field (its buttons are kept in protected or private fields).</summary>
-        public static T Field<T>(object owner, string name) where T : class
+        public static T Field<T>(object owner, string name)
         {
             for (System.Type t = owner.GetType(); t != null; t = t.BaseType)
             {
                 var f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
                 if (f != null)
                 {
-                    return f.GetValue(owner) as T;
+                    return (T)f.GetValue(owner);
                 }
             }
             throw new System.MissingFieldException(owner.GetType().Name, name);

@@ -44,12 +44,6 @@ namespace GalsaNia.Tests.Gui
             FrameLoop.Step();
         }
 
-        private void ToMainMenu()
-        {
-            App.StopGame(true, ApplicationState.MainMenu);
-            _game.StepUntil(() => App.ApplicationState == ApplicationState.MainMenu && App.GameContext == null);
-        }
-
         /// <summary>Whether the element's mesh was drawn in the last frame.</summary>
         private static bool Drawn(object element)
         {
@@ -82,7 +76,7 @@ namespace GalsaNia.Tests.Gui
             var label = GuiSteps.Field<Label>(Views.MouseOverTextView, "_mouseOverTextLabel");
             Assert.Equal("A door.", label.Text);
             Assert.True(Drawn(label));
-            ToMainMenu();
+            _game.StopToMainMenu();
         }
 
         /// <summary>ControllerPickingView: the focused item in range is marked with its interaction icon and the accept button's icon.</summary>
@@ -99,7 +93,7 @@ namespace GalsaNia.Tests.Gui
             Assert.Equal("Use", marker.TextureAtlas.name);
             Assert.Equal("mainaction", accept.TextureAtlas.name);
             Assert.True(Drawn(marker) && Drawn(accept));
-            ToMainMenu();
+            _game.StopToMainMenu();
         }
 
         /// <summary>HotspotView: the hotspot button marks every item of the scene for the controller picking, and toggles them off.</summary>
@@ -126,7 +120,7 @@ namespace GalsaNia.Tests.Gui
             Assert.False(Views.HotspotView.IsActive);
             _game.StepUntil(() => PickingItems().Length == 1);
             Assert.Equal("item_door", App.GameContext.MouseOverItem.Id);
-            ToMainMenu();
+            _game.StopToMainMenu();
         }
 
         /// <summary>EdgeMenuView: in the game the menu and inventory buttons show with their gamepad hints, hidden while a dialog runs.</summary>
@@ -151,7 +145,7 @@ namespace GalsaNia.Tests.Gui
             _game.StepUntil(() => !menu.Visible && !inventory.Visible);
             App.GameContext.DialogSystem.Stop();
             _game.StepUntil(() => menu.Visible && inventory.Visible);
-            ToMainMenu();
+            _game.StopToMainMenu();
         }
 
         /// <summary>RetroTextView: a sequence's retro-speech action types its spoken line, appending where asked.</summary>
@@ -173,7 +167,7 @@ namespace GalsaNia.Tests.Gui
             Assert.Equal("Hello. Hello.", label.Text);
             FrameLoop.Step();
             Assert.True(Drawn(label));
-            ToMainMenu();
+            _game.StopToMainMenu();
         }
     }
 }

@@ -24,12 +24,6 @@ namespace GalsaNia.Tests.Gui
             get { return _game.Application; }
         }
 
-        private void ToMainMenu()
-        {
-            App.StopGame(true, ApplicationState.MainMenu);
-            _game.StepUntil(() => App.ApplicationState == ApplicationState.MainMenu && App.GameContext == null);
-        }
-
         /// <summary>Accepts the notification that has just opened (its first option).</summary>
         private void Confirm()
         {
@@ -72,7 +66,7 @@ namespace GalsaNia.Tests.Gui
                 App.Config.Data.Unlocks.Remove("episode_2");
                 App.Config.ApplyChanges(false);
             }
-            ToMainMenu();
+            _game.StopToMainMenu();
         }
 
         /// <summary>
@@ -103,7 +97,7 @@ namespace GalsaNia.Tests.Gui
             _game.StepUntil(() => App.ApplicationState == ApplicationState.Ingame && App.GameContext != null && App.GameContext.GlobalSystem.HasFlag("before_save"));
             Assert.False(App.GameContext.GlobalSystem.HasFlag("after_save"));
 
-            ToMainMenu();
+            _game.StopToMainMenu();
         }
     }
 }

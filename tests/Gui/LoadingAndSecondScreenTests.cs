@@ -57,8 +57,7 @@ namespace GalsaNia.Tests.Gui
             Assert.Equal(0, Drawn("chapter_1", App.GuiSystem.GuiCamera, 0));
             Assert.Equal(0, Drawn("gears", App.GuiSystem.GuiCamera, 0));
 
-            App.StopGame(true, ApplicationState.MainMenu);
-            _game.StepUntil(() => App.ApplicationState == ApplicationState.MainMenu && App.GameContext == null);
+            _game.StopToMainMenu();
         }
 
         /// <summary>
@@ -86,8 +85,7 @@ namespace GalsaNia.Tests.Gui
             Assert.True(Time.realtimeSinceStartup - shown >= 3f);
             Assert.Equal(0, Drawn("scroll", App.GuiSystem.GuiCamera, 0));
 
-            App.StopGame(true, ApplicationState.MainMenu);
-            _game.StepUntil(() => App.ApplicationState == ApplicationState.MainMenu && App.GameContext == null);
+            _game.StopToMainMenu();
         }
 
         /// <summary>

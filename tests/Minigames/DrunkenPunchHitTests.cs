@@ -68,8 +68,7 @@ namespace GalsaNia.Tests.Minigames
             Assert.Null(current.GetValue(App.Minigames));
             Assert.True(App.Achievements.GetAchievementState("mg_punch"));
 
-            App.StopGame(true, ApplicationState.MainMenu);
-            _game.StepUntil(() => App.ApplicationState == ApplicationState.MainMenu && App.GameContext == null);
+            _game.StopToMainMenu();
         }
     }
 }

@@ -43,8 +43,7 @@ namespace GalsaNia.Tests.Minigames
             Assert.Null(current.GetValue(App.Minigames));
             Assert.Contains("DrunkenPunch stopped!", _game.Log);
 
-            App.StopGame(true, ApplicationState.MainMenu);
-            _game.StepUntil(() => App.ApplicationState == ApplicationState.MainMenu && App.GameContext == null);
+            _game.StopToMainMenu();
         }
     }
 }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
+using GalsaNia.Tests.Gui;
 using GalsaNia.Tests.Support;
 using GalsaNia.UnityPlugins.Game;
 using GalsaNia.UnityPlugins.Game.GUI;
@@ -32,32 +32,21 @@ namespace GalsaNia.Tests.Minigames
             get { return _game.Application; }
         }
 
-        private static T Field<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
-        }
-
         private MgPickingStones StartNim()
         {
             App.StartEpisode("episode_1");
             _game.StepUntil(() => App.ApplicationState == ApplicationState.Ingame);
             App.ChapterLoader.LoadedChapter.ExportedFunctions.StartMinigame("minigames_nim");
             Assert.True(App.GameContext.MinigameSystem.IsActive);
-            MgPickingStones nim = Field<AbstractMinigame>(App.Minigames, "_currentMinigame") as MgPickingStones;
+            MgPickingStones nim = GuiSteps.Field<AbstractMinigame>(App.Minigames, "_currentMinigame") as MgPickingStones;
             Assert.NotNull(nim);
             return nim;
-        }
-
-        private void ToMainMenu()
-        {
-            App.StopGame(true, ApplicationState.MainMenu);
-            _game.StepUntil(() => App.ApplicationState == ApplicationState.MainMenu && App.GameContext == null);
         }
 
         private void AssertStopped()
         {
             Assert.False(App.GameContext.MinigameSystem.IsActive);
-            Assert.Null(Field<AbstractMinigame>(App.Minigames, "_currentMinigame"));
+            Assert.Null(GuiSteps.Field<AbstractMinigame>(App.Minigames, "_currentMinigame"));
         }
 
         [Fact]
@@ -66,11 +55,11 @@ namespace GalsaNia.Tests.Minigames
             MgPickingStones nim = StartNim();
             FrameLoop.Run(10);
 
-            Field<Button>(nim, "_cancelBtn").Click();
+            GuiSteps.Field<Button>(nim, "_cancelBtn").Click();
 
             Assert.True(App.GameContext.GlobalSystem.HasFlag("nim_quit"));
             AssertStopped();
-            ToMainMenu();
+            _game.StopToMainMenu();
         }
 
         /// <summary>
@@ -80,20 +69,20 @@ namespace GalsaNia.Tests.Minigames
         /// </summary>
         private void Play(MgPickingStones nim, System.Func<List<int>, int[]> move)
         {
-            List<List<GuiMarble>> rows = Field<List<List<GuiMarble>>>(nim, "_marbleRows");
+            List<List<GuiMarble>> rows = GuiSteps.Field<List<List<GuiMarble>>>(nim, "_marbleRows");
             Assert.Equal(new[] { 1, 3, 5, 7 }, rows.Select(r => r.Count));
-            Button ready = Field<Button>(nim, "_readyBtn");
+            Button ready = GuiSteps.Field<Button>(nim, "_readyBtn");
 
             int turns = 0;
             while (true)
             {
-                _game.StepUntil(() => Field<object>(nim, "_state").ToString() == "PlayerTurn" || !App.GameContext.MinigameSystem.IsActive);
+                _game.StepUntil(() => GuiSteps.Field<object>(nim, "_state").ToString() == "PlayerTurn" || !App.GameContext.MinigameSystem.IsActive);
                 if (!App.GameContext.MinigameSystem.IsActive)
                 {
                     break;
                 }
                 FrameLoop.Run(15);
-                NimGame model = Field<NimGame>(nim, "_game");
+                NimGame model = GuiSteps.Field<NimGame>(nim, "_game");
                 Assert.Equal(model._rows, rows.Select(r => r.Count(m => m.Visible)));
                 int[] take = move(model._rows);
                 foreach (GuiMarble marble in rows[take[0]].Where(m => m.Visible).Take(take[1]))
@@ -123,7 +112,7 @@ namespace GalsaNia.Tests.Minigames
             Assert.True(App.GameContext.GlobalSystem.HasFlag("nim_lost"));
             Assert.False(App.GameContext.GlobalSystem.HasFlag("nim_won"));
             AssertStopped();
-            ToMainMenu();
+            _game.StopToMainMenu();
         }
 
         /// <summary>
@@ -140,7 +129,7 @@ namespace GalsaNia.Tests.Minigames
             Assert.True(App.GameContext.GlobalSystem.HasFlag("nim_won"));
             Assert.False(App.GameContext.GlobalSystem.HasFlag("nim_lost"));
             AssertStopped();
-            ToMainMenu();
+            _game.StopToMainMenu();
         }
 
         private static int[] Misere(List<int> rows)

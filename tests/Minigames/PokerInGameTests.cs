@@ -34,11 +34,6 @@ namespace GalsaNia.Tests.Minigames
             get { return _game.Application; }
         }
 
-        private static T Field<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
-        }
-
         /// <summary>
         /// Moves the controller's pick to a button and presses accept, each once the GUI's effects
         /// (a panel fading in, a picked die's focus) no longer swallow input.
@@ -68,12 +63,12 @@ namespace GalsaNia.Tests.Minigames
             App.GameContext.GlobalSystem.RemoveFlag("poker_won");
             App.GameContext.GlobalSystem.RemoveFlag("poker_lost");
             App.ChapterLoader.LoadedChapter.ExportedFunctions.StartMinigame("minigames_poker");
-            MgPoker poker = Field<AbstractMinigame>(App.Minigames, "_currentMinigame") as MgPoker;
+            MgPoker poker = GuiSteps.Field<AbstractMinigame>(App.Minigames, "_currentMinigame") as MgPoker;
             Assert.NotNull(poker);
-            PokerViewDecision decision = Field<PokerViewDecision>(poker, "_viewDecision");
-            PokerRerollView reroll = Field<PokerRerollView>(poker, "_rerollView");
-            PokerViewCall call = Field<PokerViewCall>(poker, "_viewCall");
-            PokerViewDie dice = Field<PokerViewDie>(poker, "_viewDie");
+            PokerViewDecision decision = GuiSteps.Field<PokerViewDecision>(poker, "_viewDecision");
+            PokerRerollView reroll = GuiSteps.Field<PokerRerollView>(poker, "_rerollView");
+            PokerViewCall call = GuiSteps.Field<PokerViewCall>(poker, "_viewCall");
+            PokerViewDie dice = GuiSteps.Field<PokerViewDie>(poker, "_viewDie");
             bool challenged = false;
             bool opening = true;
 
@@ -81,33 +76,33 @@ namespace GalsaNia.Tests.Minigames
             {
                 Assert.True(turn < 40);
                 _game.StepUntil(() => !App.GameContext.MinigameSystem.IsActive
-                    || Field<bool>(decision, "_active") || Field<bool>(reroll, "_active") || Field<bool>(call, "_active"));
+                    || GuiSteps.Field<bool>(decision, "_active") || GuiSteps.Field<bool>(reroll, "_active") || GuiSteps.Field<bool>(call, "_active"));
                 if (!App.GameContext.MinigameSystem.IsActive)
                 {
                     break;
                 }
-                PokerRoll playerRoll = Field<PokerRoll>(poker, "_playerRoll");
-                if (Field<bool>(decision, "_active"))
+                PokerRoll playerRoll = GuiSteps.Field<PokerRoll>(poker, "_playerRoll");
+                if (GuiSteps.Field<bool>(decision, "_active"))
                 {
-                    PokerRollResult pirateCall = Field<PokerRollResult?>(poker, "_pirateCall").Value;
+                    PokerRollResult pirateCall = GuiSteps.Field<PokerRollResult?>(poker, "_pirateCall").Value;
                     bool believe = pirateCall != PokerRollResult.FiveOfAKind
-                        && (opening && !forWin || Holds(Field<PokerRoll>(poker, "_pirateRoll"), pirateCall) == forWin);
+                        && (opening && !forWin || Holds(GuiSteps.Field<PokerRoll>(poker, "_pirateRoll"), pirateCall) == forWin);
                     challenged = !believe;
                     opening = false;
-                    Choose(Field<LabelButton>(decision, challenged ? "_noButton" : "_yesButton"));
-                    Assert.False(Field<bool>(decision, "_active"));
+                    Choose(GuiSteps.Field<LabelButton>(decision, challenged ? "_noButton" : "_yesButton"));
+                    Assert.False(GuiSteps.Field<bool>(decision, "_active"));
                 }
-                else if (Field<bool>(reroll, "_active"))
+                else if (GuiSteps.Field<bool>(reroll, "_active"))
                 {
-                    Choose(Field<List<Button>>(dice, "_dices")[0]);
+                    Choose(GuiSteps.Field<List<Button>>(dice, "_dices")[0]);
                     Assert.Equal(new[] { 0 }, dice.SelectedDices);
-                    Choose(Field<LabelButton>(reroll, "_rerollButton"));
-                    Assert.False(Field<bool>(reroll, "_active"));
+                    Choose(GuiSteps.Field<LabelButton>(reroll, "_rerollButton"));
+                    Assert.False(GuiSteps.Field<bool>(reroll, "_active"));
                 }
                 else
                 {
                     // The dice shown in the view and in the scene are the player's roll.
-                    List<Button> buttons = Field<List<Button>>(dice, "_dices");
+                    List<Button> buttons = GuiSteps.Field<List<Button>>(dice, "_dices");
                     Dictionary<int, string> labels = Object.FindObjectsOfType<PokerDieIdentifier>()
                         .ToDictionary(d => d.index, d => d.GetComponentInChildren<TextMesh>().text);
                     for (int i = 0; i < 5; i++)
@@ -116,10 +111,10 @@ namespace GalsaNia.Tests.Minigames
                         Assert.Equal("dice" + value + "_n", buttons[i].StateNames[0]);
                         Assert.Equal(value == 6 ? "*" : value.ToString(), labels[i]);
                     }
-                    var open = Field<Dictionary<LabelButton, PokerRollResult>>(call, "_buttons").Where(b => b.Key.Pickable).ToList();
+                    var open = GuiSteps.Field<Dictionary<LabelButton, PokerRollResult>>(call, "_buttons").Where(b => b.Key.Pickable).ToList();
                     var pick = open.FirstOrDefault(b => Holds(playerRoll, b.Value) == forWin);
                     Choose(pick.Key ?? open[0].Key);
-                    Assert.False(Field<bool>(call, "_active"));
+                    Assert.False(GuiSteps.Field<bool>(call, "_active"));
                     challenged = false;
                 }
             }
@@ -127,11 +122,11 @@ namespace GalsaNia.Tests.Minigames
             // Who challenged last decides: the player wins a challenge of a false pirate's call, and
             // the pirate's challenge of a true player's call.
             bool won = challenged
-                ? !Holds(Field<PokerRoll>(poker, "_pirateRoll"), Field<PokerRollResult?>(poker, "_pirateCall").Value)
-                : Holds(Field<PokerRoll>(poker, "_playerRoll"), Field<PokerRollResult?>(poker, "_playerCall").Value);
+                ? !Holds(GuiSteps.Field<PokerRoll>(poker, "_pirateRoll"), GuiSteps.Field<PokerRollResult?>(poker, "_pirateCall").Value)
+                : Holds(GuiSteps.Field<PokerRoll>(poker, "_playerRoll"), GuiSteps.Field<PokerRollResult?>(poker, "_playerCall").Value);
             Assert.Equal(won, App.GameContext.GlobalSystem.HasFlag("poker_won"));
             Assert.Equal(!won, App.GameContext.GlobalSystem.HasFlag("poker_lost"));
-            Assert.Null(Field<AbstractMinigame>(App.Minigames, "_currentMinigame"));
+            Assert.Null(GuiSteps.Field<AbstractMinigame>(App.Minigames, "_currentMinigame"));
             return won;
         }
 
@@ -155,8 +150,7 @@ namespace GalsaNia.Tests.Minigames
                 }
             }
 
-            App.StopGame(true, ApplicationState.MainMenu);
-            _game.StepUntil(() => App.ApplicationState == ApplicationState.MainMenu && App.GameContext == null);
+            _game.StopToMainMenu();
         }
 
         /// <summary>
@@ -169,8 +163,8 @@ namespace GalsaNia.Tests.Minigames
             App.StartEpisode("episode_1");
             _game.StepUntil(() => App.ApplicationState == ApplicationState.Ingame);
             App.ChapterLoader.LoadedChapter.ExportedFunctions.StartMinigame("minigames_poker");
-            MgPoker poker = (MgPoker)Field<AbstractMinigame>(App.Minigames, "_currentMinigame");
-            PokerViewDecision decision = Field<PokerViewDecision>(poker, "_viewDecision");
+            MgPoker poker = (MgPoker)GuiSteps.Field<AbstractMinigame>(App.Minigames, "_currentMinigame");
+            PokerViewDecision decision = GuiSteps.Field<PokerViewDecision>(poker, "_viewDecision");
             FieldInfo pirateCall = typeof(MgPoker).GetField("_pirateCall", BindingFlags.NonPublic | BindingFlags.Instance);
             // The pirate's call is random: it is made FiveOfAKind while its call sequence plays.
             _game.StepUntil(() =>
@@ -180,17 +174,16 @@ namespace GalsaNia.Tests.Minigames
                 {
                     pirateCall.SetValue(poker, (PokerRollResult?)PokerRollResult.FiveOfAKind);
                 }
-                return Field<bool>(decision, "_active");
+                return GuiSteps.Field<bool>(decision, "_active");
             });
-            LabelButton yes = Field<LabelButton>(decision, "_yesButton");
+            LabelButton yes = GuiSteps.Field<LabelButton>(decision, "_yesButton");
             Assert.False(yes.Pickable || yes.Clickable);
 
-            Choose(Field<LabelButton>(decision, "_noButton"));
+            Choose(GuiSteps.Field<LabelButton>(decision, "_noButton"));
             _game.StepUntil(() => !App.GameContext.MinigameSystem.IsActive);
             Assert.True(App.GameContext.GlobalSystem.HasFlag("poker_won") || App.GameContext.GlobalSystem.HasFlag("poker_lost"));
 
-            App.StopGame(true, ApplicationState.MainMenu);
-            _game.StepUntil(() => App.ApplicationState == ApplicationState.MainMenu && App.GameContext == null);
+            _game.StopToMainMenu();
         }
     }
 }

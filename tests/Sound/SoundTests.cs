@@ -197,8 +197,7 @@ namespace GalsaNia.Tests.Sound
             Assert.True(heard);
             Assert.Equal("Hello.", subtitle);
             Assert.Empty(labels);
-            app.StopGame(true, ApplicationState.MainMenu);
-            _game.StepUntil(() => app.ApplicationState == ApplicationState.MainMenu && app.GameContext == null);
+            _game.StopToMainMenu();
         }
     }
 }

@@ -62,6 +62,15 @@ namespace GalsaNia.Tests.Support
         }
 
         /// <summary>
+        /// Stops the running game back to the main menu, where each test leaves the game.
+        /// </summary>
+        public void StopToMainMenu()
+        {
+            Application.StopGame(true, ApplicationState.MainMenu);
+            StepUntil(() => Application.ApplicationState == ApplicationState.MainMenu && Application.GameContext == null);
+        }
+
+        /// <summary>
         /// Loads a chapter of episode_1 as StartChapterAsync loads it, and hides the busy view as it does.
         /// </summary>
         public void LoadChapter(string chapter = "chapter_1")
