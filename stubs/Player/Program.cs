@@ -14,7 +14,7 @@ namespace Player
     public static class Program
     {
         private const string Usage =
-            "Player [--data DIR] [--user DIR] [--chapter ID] [--mode STATE] [--no-logic] [--frames N]\n" +
+            "Player [--data DIR] [--streaming DIR] [--user DIR] [--level NAME] [--chapter ID] [--mode STATE] [--no-logic] [--frames N]\n" +
             "       [--input \"FRAME:EVENT;...\"]\n" +
             "EVENT: key:KEYCODE (pressed for one frame), down:KEYCODE, up:KEYCODE,\n" +
             "       move:X,Y, click:X,Y (left button at the point for one frame), axis:NAME,VALUE (held until set again), quit";
@@ -22,7 +22,9 @@ namespace Player
         public static int Main(string[] args)
         {
             string data = "stubs/data";
+            string streaming = null;
             string user = null;
+            string level = null;
             string chapter = "";
             string mode = null;
             bool loadLogic = true;
@@ -33,7 +35,9 @@ namespace Player
                 switch (args[i])
                 {
                     case "--data": data = args[++i]; break;
+                    case "--streaming": streaming = args[++i]; break;
                     case "--user": user = args[++i]; break;
+                    case "--level": level = args[++i]; break;
                     case "--chapter": chapter = args[++i]; break;
                     case "--mode": mode = args[++i]; break;
                     case "--no-logic": loadLogic = false; break;
@@ -46,8 +50,14 @@ namespace Player
             }
 
             // The data folder is both the build's data (Resources) and its StreamingAssets (lang, episodes).
-            FrameLoop.SetPaths(Path.GetFullPath(data), user == null ? null : Path.GetFullPath(user), Path.GetFullPath(data));
+            FrameLoop.SetPaths(Path.GetFullPath(data), user == null ? null : Path.GetFullPath(user), Path.GetFullPath(streaming ?? data));
             Dictionary<int, List<string>> events = ParseInput(input);
+            // The level opened in the engine, as the editor opens a scene: the start scene's Starter
+            // starts its chapter there.
+            if (level != null)
+            {
+                FrameLoop.OpenLevel(level);
+            }
 
             // The start scene: one GameObject with Starter, its fields set as the scene holds them.
             GameObject scene = new GameObject("Starter");

@@ -58,6 +58,8 @@ namespace GalsaNia.Tests.Game
             App.StartEpisode("episode_1");
             _game.StepUntil(() => App.ApplicationState == ApplicationState.Ingame);
             UseDoor();
+            // The door's logic plays a sequence that switches off the bell's rope (a sub-object).
+            _game.StepUntil(() => !GameObject.Find("rope").renderer.enabled);
             App.SavegameManager.Autosave();
             string save = Path.Combine(UnityEngine.Application.persistentDataPath, "BouT2_Save.bin");
             _game.StepUntil(() => File.Exists(save) && File.ReadAllText(save).Contains("door_open"));
@@ -66,6 +68,7 @@ namespace GalsaNia.Tests.Game
             App.SavegameManager.Load(App.SavegameManager.GetSavegames().First(), null);
             _game.StepUntil(() => App.ApplicationState == ApplicationState.Ingame);
             Assert.True(App.GameContext.GlobalSystem.HasFlag("door_open"));
+            Assert.False(GameObject.Find("rope").renderer.enabled);
 
             _game.StopToMainMenu();
         }

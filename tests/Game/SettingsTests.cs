@@ -1,5 +1,3 @@
-using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Xml;
@@ -27,26 +25,6 @@ namespace GalsaNia.Tests.Game
             return doc.SelectSingleNode("savedata/config/@vm").Value;
         }
 
-        /// <summary>
-        /// The host's player started a second time on the same save folder.
-        /// </summary>
-        private static string RunPlayer(string user)
-        {
-            string player = Path.Combine(Repository.Root, "stubs", "Player", "bin", "Debug", "net10.0", "Player.dll");
-            var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet");
-            foreach (string arg in new[] { player, "--data", Repository.Data, "--user", user, "--mode", "Splash", "--no-logic", "--frames", "120" })
-            {
-                start.ArgumentList.Add(arg);
-            }
-            start.RedirectStandardOutput = true;
-            using (Process process = Process.Start(start))
-            {
-                string output = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(60000));
-                return output;
-            }
-        }
-
         [Fact]
         public void AStoredSettingIsReadBackAndAppliedAtTheNextStart()
         {
@@ -61,7 +39,7 @@ namespace GalsaNia.Tests.Game
 
             // The next start reads the file after its config took the defaults and applies what
             // it read to its components: the sound manager reports the music volume it gets.
-            string output = RunPlayer(UnityEngine.Application.persistentDataPath);
+            string output = PlayerProcess.Run("--data", Repository.Data, "--user", UnityEngine.Application.persistentDataPath, "--mode", "Splash", "--no-logic", "--frames", "120");
             int read = output.IndexOf("[WIIU] Read Data");
             Assert.True(read >= 0, output);
             Assert.True(output.IndexOf("new config: " + config.Data.MusicVolume, read) > read, output);

@@ -26,5 +26,18 @@ namespace GalsaNia.Tests.Game
             Assert.Contains("Splash -> Start", _game.Log);
             Assert.Contains("Start -> MainMenu", _game.Log);
         }
+
+        [Fact]
+        public void ADirectChapterStartPlaysTheChapterInTheOpenedLevel()
+        {
+            string user = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "galsania-direct-" + System.Guid.NewGuid().ToString("N"));
+            string output = PlayerProcess.Run("--data", Repository.Data, "--streaming", System.IO.Path.Combine(Repository.Data, "episode_1"), "--user", user,
+                "--level", "scene_start", "--chapter", "chapter_1", "--frames", "200", "--input", "100:key:Joystick2Button2;190:quit");
+
+            Assert.Contains("scene change requested from '' to 'scene_start'", output);
+            Assert.Contains("Loading -> Ingame", output);
+            // The avatar's controller picking has the door under it: accept uses it.
+            Assert.Contains("sc_door: item.Use", output);
+        }
     }
 }

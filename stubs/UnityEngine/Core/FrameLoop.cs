@@ -61,6 +61,15 @@ namespace UnityEngine
             Application.s_LoadedLevel = 0;
         }
 
+        /// <summary>
+        /// Opens a level before the start scene's scripts run, as the editor opens a scene: its
+        /// scene description is loaded and it is the loaded level.
+        /// </summary>
+        public static void OpenLevel(string name)
+        {
+            SceneRegistry.LoadLevel(name, Math.Max(0, Application.s_Levels.IndexOf(name)));
+        }
+
         public static void Step()
         {
             Coroutine.s_Phase = Coroutine.Phase.Fixed;
