@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using GalsaNia.Game.Core.Assets;
-using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Tests.Support;
 using GalsaNia.UnityPlugins.Game.GUI;
 using Xunit;
@@ -20,26 +19,29 @@ namespace GalsaNia.Tests.Gui
             GuiSteps.ToIngame(_game);
         }
 
+        /// <summary>
+        /// A dialog started as the chapter's logic starts it: the stick moves down to the second
+        /// option and accept gives it to the topic's logic (sc_topic_hello).
+        /// </summary>
         [Fact]
-        public void ADialogOptionChosenInTheViewReachesTheTopicLogic()
+        public void ADialogOptionChosenByStickAndAcceptReachesTheTopicLogic()
         {
             var context = _game.Application.GameContext;
-            Asset topic = PoolManager.Instance.GetAssetById("topic_hello");
-            var heard = new List<string>();
-            topic.Logic = new AssetLogic(topic, (name, data) => heard.Add(name + ":" + data));
-            var pool = PoolManager.Instance.GetPool<TextPool>();
-            context.DialogSystem.Start(topic.GetLogic(), new[] { pool.GetTypedAssetById("txt_ask"), pool.GetTypedAssetById("txt_bye") });
+            int start = _game.Log.Length;
+            _game.Application.ChapterLoader.LoadedChapter.ExportedFunctions.StartDialog("topic_hello", "txt_ask", "txt_bye");
 
             var view = _game.Application.InGameViewManager.DialogView;
             var options = GuiSteps.Field<List<Container>>(view, "_options");
-            Assert.Equal(2, options.Count);
+            Assert.Equal(new[] { "How are you?", "Goodbye." }, options.Select(o => ((Label)o).Text).ToArray());
             GuiSteps.WaitIdle(_game);
-            _game.Application.GuiSystem.PickDrawable((Drawable)options[1]);
+            UnityEngine.Input.SetAxis("Axis 1 2", -1f);
+            UnityEngine.FrameLoop.Step();
+            UnityEngine.Input.SetAxis("Axis 1 2", 0f);
+            UnityEngine.FrameLoop.Step();
             _game.Press(GuiSteps.Accept);
 
-            Assert.Equal(new[] { "dialog.Select:txt_bye" }, heard);
+            Assert.Contains("sc_topic_hello: dialog.Select txt_bye", _game.Log.Substring(start));
             Assert.False(context.DialogSystem.IsActive);
-            topic.Logic = null;
             GuiSteps.ToMainMenu(_game);
         }
 

@@ -1,7 +1,4 @@
-using GalsaNia.Game.Core.Assets;
-using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Tests.Support;
-using GalsaNia.UnityPlugins.Game.GUI;
 using Xunit;
 
 namespace GalsaNia.Tests.Gui
@@ -17,26 +14,30 @@ namespace GalsaNia.Tests.Gui
             GuiSteps.ToIngame(_game);
         }
 
+        /// <summary>
+        /// The new game's key: the inventory button opens the bag with the key picked, accept puts it
+        /// into the hand, and accept on the door the controller picking points at (the logic-less
+        /// window stands in the scene too) hands the key to the door's logic, which starts a dialog.
+        /// </summary>
         [Fact]
-        public void TheInventoryButtonOpensTheBagAndAnItemGoesIntoTheHand()
+        public void AnItemTakenFromTheBagIsUsedOnTheDoorAndReachesItsLogic()
         {
             var context = _game.Application.GameContext;
             var view = _game.Application.InGameViewManager.InventoryView;
-            ItemAsset door = (ItemAsset)PoolManager.Instance.GetAssetById("item_door");
-            context.Inventory.Add(door);
+            int start = _game.Log.Length;
 
             _game.Press(UnityEngine.KeyCode.Joystick2Button3);
             Assert.True(view.IsActive);
-            var slots = GuiSteps.Field<System.Collections.IDictionary>(view, "_slots");
-            var slot = (ItemAssetButton)slots["item_door"];
-            Assert.Same(door, slot.ItemAsset);
-
             GuiSteps.WaitIdle(_game);
-            _game.Application.GuiSystem.PickDrawable(slot);
             _game.Press(GuiSteps.Accept);
-            Assert.Same(door, context.HandItem);
+            Assert.Equal("item_key", context.HandItem.Id);
 
-            context.Inventory.Remove(door);
+            _game.StepUntil(() => context.MouseOverItem != null && context.MouseOverItem.Id == "item_door");
+            GuiSteps.WaitIdle(_game);
+            _game.Press(GuiSteps.Accept);
+            Assert.Contains("sc_door: item.UsedBy item_key", _game.Log.Substring(start));
+            // The door's logic answers with a dialog (StartDialog from Lua).
+            Assert.True(context.DialogSystem.IsActive);
             GuiSteps.ToMainMenu(_game);
         }
     }

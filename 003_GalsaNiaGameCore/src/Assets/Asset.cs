@@ -13,7 +13,7 @@ namespace GalsaNia.Game.Core.Assets
         public string Id { get; set; }
 
         /// <summary>
-        /// The asset's state chart side; null for assets without logic.
+        /// The asset's state chart side; a pooled asset without logic has one without receiver.
         /// </summary>
         public AssetLogic Logic { get; set; }
 

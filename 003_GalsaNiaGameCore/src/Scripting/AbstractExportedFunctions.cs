@@ -1,3 +1,4 @@
+using System.Linq;
 using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Game;
 
@@ -85,6 +86,23 @@ namespace GalsaNia.Game.Core.Scripting
         public void StopMinigame()
         {
             Context.MinigameSystem.Stop();
+        }
+
+        /// <summary>
+        /// Makes the party member the current character, as its logic does on "character.Activate".
+        /// </summary>
+        public void SetCurrentCharacter(string characterId)
+        {
+            Context.SetCurrentCharacter((Character)Asset.Find(characterId));
+        }
+
+        /// <summary>
+        /// Offers the texts as dialog options; the chosen one's id goes to the topic's logic as
+        /// "dialog.Select".
+        /// </summary>
+        public void StartDialog(string topicId, params string[] optionTextIds)
+        {
+            Context.DialogSystem.Start(Asset.Find(topicId).GetLogic(), optionTextIds.Select(id => (TextAsset)Asset.Find(id)));
         }
 
         /// <summary>

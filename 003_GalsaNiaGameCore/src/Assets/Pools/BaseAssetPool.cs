@@ -82,7 +82,8 @@ namespace GalsaNia.Game.Core.Assets.Pools
 
         /// <summary>
         /// Adds the asset, or replaces the one with its id; a global asset does not replace a
-        /// chapter asset. False when the asset was not taken.
+        /// chapter asset. An asset taken gets a logic without receiver until BindLogic binds one.
+        /// False when the asset was not taken.
         /// </summary>
         protected bool AddAsset(Asset asset, bool global)
         {
@@ -106,6 +107,7 @@ namespace GalsaNia.Game.Core.Assets.Pools
                 _assets.Add(asset);
             }
             _assetsById[asset.Id] = asset;
+            asset.Logic = new AssetLogic(asset, null);
             return true;
         }
 
