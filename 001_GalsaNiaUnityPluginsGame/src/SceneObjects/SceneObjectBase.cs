@@ -527,8 +527,10 @@ namespace GalsaNia.UnityPlugins.Game.SceneObjects
             }
             else
             {
-                // With no saved enabled flag, the auto-animation runs unless the identifier is
-                // disabled by default.
+                // With no saved enabled flag, an enabled asset is refreshed so its saved sub-object
+                // flags apply, and the auto-animation runs unless the identifier is disabled by default.
+                if (Identifier.IsEnabled)
+                    Identifier.EnableAsset();
                 Behaviours.AutoAnimation.AbstractAutoAnimationController autoControl = GameObject.GetComponent<Behaviours.AutoAnimation.AbstractAutoAnimationController>();
                 if (autoControl != null)
                     autoControl.SetStatus(!Identifier.defaultDisabled);
