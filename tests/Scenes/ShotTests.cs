@@ -26,11 +26,12 @@ namespace GalsaNia.Tests.Scenes
                 app.CameraManager.ShotChanged += onShot;
                 Assert.Equal("default", app.CameraManager.CurrentCamera.ShotName);
 
-                // The engine sends OnTriggerEnter when the avatar's collider enters the trigger.
-                GameObject trigger = GameObject.Find("Trigger_far");
-                Collider avatar = app.SceneManager.GetAvatarCharacter().GameObject.GetComponent<Collider>();
-                trigger.GetComponent<GalsaNia.UnityPlugins.Game.Behaviours.Trigger.ShotChangeTrigger>().OnTriggerEnter(avatar);
-                FrameLoop.Step();
+                // The stick walks the avatar away from the camera into the trigger, and the
+                // engine's physics step sends OnTriggerEnter.
+                Input.SetAxis("Axis 1 2", 1f);
+                _game.StepUntil(() => switched != null);
+                Input.SetAxis("Axis 1 2", 0f);
+                Assert.True(app.SceneManager.GetAvatarCharacter().Position.z > 4f);
 
                 Assert.Equal("far", app.CameraManager.CurrentCamera.ShotName);
                 Assert.Equal("far", switched);

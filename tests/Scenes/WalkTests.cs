@@ -75,6 +75,37 @@ namespace GalsaNia.Tests.Scenes
             }
         }
 
+        [Fact]
+        public void ASequenceWalksTheAvatarOntoARotatedSpotAndEndsThere()
+        {
+            Ingame.Start(_game);
+            var app = _game.Application;
+            try
+            {
+                var hero = app.SceneManager.GetAvatarCharacter();
+                Transform spot = GameObject.Find("spot_turn").transform;
+                var player = app.GameContext.SequencePlayer;
+                app.ChapterLoader.LoadedChapter.ExportedFunctions.PlaySequence("seq_walk_spot");
+                FrameLoop.Step();
+                Assert.True(player.IsActive);
+
+                // The walk's stop leaves the avatar turned away from the spot: a stand turn ends it.
+                _game.StepUntil(() => !player.IsActive);
+                Assert.True(Flat(hero.Position - spot.position) <= 0.15f, Flat(hero.Position - spot.position) + " m off");
+                Assert.True(Quaternion.Angle(hero.GameObject.transform.rotation, spot.rotation) <= 15f);
+
+                // A later walk still starts and ends.
+                app.GameControl.MoveAvatarCloseTo(new Vector3(-2f, 0f, -2f));
+                FrameLoop.Step();
+                _game.StepUntil(() => !app.GameControl.IsAvatarMoving() && hero.GameObject.GetComponent<AvatarController>().GetMotionState() == MotionState.Idle);
+                Assert.True(Flat(hero.Position - new Vector3(-2f, 0f, -2f)) <= StopDistance);
+            }
+            finally
+            {
+                Ingame.Leave(_game);
+            }
+        }
+
         private static Vector3 Flat3(Vector3 v)
         {
             return new Vector3(v.x, 0f, v.z);

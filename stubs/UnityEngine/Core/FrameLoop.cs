@@ -7,7 +7,7 @@ namespace UnityEngine
     /// <summary>
     /// Host side. Step() runs one frame in Unity's order: input edges, Time, Graphics.BeginFrame,
     /// finished level loads and async operations, pending Start calls, WaitForFixedUpdate
-    /// coroutines, EngineFrame of the holders, Update, the other coroutines, LateUpdate, OnGUI,
+    /// coroutines, EngineFrame of the holders, the trigger overlaps (Physics), Update, the other coroutines, LateUpdate, OnGUI,
     /// WaitForEndOfFrame coroutines, then the pending Destroy calls. Run(maxFrames) steps until
     /// maxFrames or Application.Quit, then sends OnApplicationQuit. Reset() forgets everything.
     /// </summary>
@@ -86,6 +86,7 @@ namespace UnityEngine
                     Debug.LogException(e);
                 }
             }
+            Physics.StepTriggers();
             SceneRegistry.SendToScripts(SceneRegistry.ActiveComponents(), "Update", true);
             Coroutine.RunPhase(Coroutine.Phase.Update);
             SceneRegistry.SendToScripts(SceneRegistry.ActiveComponents(), "LateUpdate", true);

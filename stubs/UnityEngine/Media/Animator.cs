@@ -13,9 +13,12 @@
 //   Stop Left Foot          bool StartWalk               Move
 //   Stop Left Foot          bool TurnAround              TurnAround
 //   Stop Left Foot          played once                  Idle
+//   (none) / Idle           bool StandTurn               StandTurn
+//   (none) / Idle           bool SmallStep               SmallStepLeft (Strafe < 0), else SmallStepRight
+//   StandTurn, SmallStep*   played once                  Idle
 //
 // "Played once" is normalized time >= 1 (the state's clip length, else 1 s). A state entered by a
-// rule starts at time 0. StandTurn, SmallStep and the gesture/posture states have no rule.
+// rule starts at time 0. The gesture/posture states have no rule.
 //
 // Root motion (the one motion rule), per frame step of dt seconds (times Animator.speed):
 //   Move, Stop Left Foot:  deltaPosition = forward * Speed * WalkMetresPerSecond * dt,
@@ -24,6 +27,10 @@
 //                          TurnDir half-turns over the clip);
 //   TurnAround:            no translation, yaw = 180 * dt / length, to the side of Dir's sign
 //                          (right when Dir >= 0);
+//   StandTurn:             no translation, yaw = TurnDir * 180 * dt / length (TurnDir half-turns
+//                          over the clip);
+//   SmallStepLeft/Right:   deltaPosition = (right * Strafe + forward * Step) * SmallStepMetres
+//                          * dt / length, no yaw;
 //   any other state:       zero.
 // Positive yaw turns clockwise seen from above (to the right). With applyRootMotion (true by
 // default, as on a new Animator) the delta is added to the transform in the same step; the game's
@@ -53,10 +60,16 @@ namespace UnityEngine
         /// <summary>Stand-in: degrees per second of the Move state's turn at Dir 1.</summary>
         public const float TurnDegreesPerSecond = 180f;
 
+        /// <summary>Stand-in: metres of a small step at Step or Strafe 1 (the Mecanim wrapper's default StepRatio maps 1/8 m to 1).</summary>
+        public const float SmallStepMetres = 0.125f;
+
         private const string IdleState = "Idle";
         private const string MoveState = "Move";
         private const string StopState = "Stop Left Foot";
         private const string TurnAroundState = "TurnAround";
+        private const string StandTurnState = "StandTurn";
+        private const string StepLeftState = "SmallStepLeft";
+        private const string StepRightState = "SmallStepRight";
 
         // Names seen by the stand-in (Play, IsName, controllers), so Play(hash) can find the
         // state's name again.
@@ -570,8 +583,13 @@ namespace UnityEngine
                 // A state kept by hash only (Play with an unknown hash) is no locomotion state.
                 if (current == null || current.FullHash == StringToHash(BaseLayerName + "." + IdleState))
                 {
-                    to = GetBool("StartWalk") ? MoveState : null;
+                    to = GetBool("StartWalk") ? MoveState : GetBool("StandTurn") ? StandTurnState
+                        : GetBool("SmallStep") ? (GetFloat("Strafe") < 0f ? StepLeftState : StepRightState) : null;
                 }
+            }
+            else if (name == StandTurnState || name == StepLeftState || name == StepRightState)
+            {
+                to = played ? IdleState : null;
             }
             else if (name == MoveState)
             {
@@ -606,6 +624,7 @@ namespace UnityEngine
             float length = current.Length > 0f ? current.Length : 1f;
             float yaw = 0f;
             float metres = 0f;
+            Vector3 step = Vector3.zero;
             if (current.ShortName == MoveState)
             {
                 metres = GetFloat("Speed") * WalkMetresPerSecond * dt;
@@ -620,13 +639,21 @@ namespace UnityEngine
             {
                 yaw = (GetFloat("Dir") < 0f ? -180f : 180f) * dt / length;
             }
+            else if (current.ShortName == StandTurnState)
+            {
+                yaw = GetFloat("TurnDir") * 180f * dt / length;
+            }
+            else if (current.ShortName == StepLeftState || current.ShortName == StepRightState)
+            {
+                step = new Vector3(GetFloat("Strafe"), 0f, GetFloat("Step")) * (SmallStepMetres * dt / length);
+            }
             else
             {
                 return;
             }
 
             Transform t = transform;
-            _deltaPosition = t.forward * metres;
+            _deltaPosition = t.forward * (metres + step.z) + t.right * step.x;
             _deltaRotation = Quaternion.Euler(0f, yaw, 0f);
             if (_applyRootMotion)
             {

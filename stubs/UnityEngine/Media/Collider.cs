@@ -5,7 +5,7 @@ namespace UnityEngine
     /// <summary>
     /// A shape on a GameObject. The subclasses describe the shape in the transform's local space;
     /// bounds and ray tests are computed from it in world space. There is no simulation: no
-    /// contacts, no trigger messages.
+    /// contacts; trigger messages come from the overlap test of Physics.StepTriggers.
     /// </summary>
     public class Collider : Component
     {

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Physics ray tests against the colliders in the scene (no simulation).
+// Stand-in for the Unity engine: Physics ray tests against the colliders in the scene and trigger overlaps each frame (no simulation).
 
 using System.Collections.Generic;
 
@@ -16,6 +16,10 @@ namespace UnityEngine
         /// Every layer but "Ignore Raycast" (layer 2).
         /// </summary>
         internal const int DefaultRaycastLayers = ~(1 << 2);
+
+        // Trigger pairs overlapping at the last physics step, and each collider's bounds then.
+        private static HashSet<(Collider, Collider)> s_Touching = new HashSet<(Collider, Collider)>();
+        private static Dictionary<Collider, Bounds> s_Bounds = new Dictionary<Collider, Bounds>();
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
@@ -93,6 +97,75 @@ namespace UnityEngine
                 }
             }
             return hits;
+        }
+    
+        /// <summary>
+        /// The physics step (once a frame, before Update): each trigger collider is tested
+        /// against the other enabled colliders of active GameObjects by their world bounds, and
+        /// OnTriggerEnter/OnTriggerExit go to the scripts of both GameObjects when a pair starts or
+        /// stops overlapping. The stand-in has no rigid bodies: a new overlap counts when one of
+        /// the two has moved since the last step (two still colliders never trigger, as two static
+        /// ones in the engine); a pair whose collider is gone or inactive gets no exit.
+        /// </summary>
+        internal static void StepTriggers()
+        {
+            var bounds = new Dictionary<Collider, Bounds>();
+            foreach (Component c in SceneRegistry.ActiveComponents())
+            {
+                Collider collider = c as Collider;
+                if (collider != null && collider.enabled && !c.m_Destroyed)
+                {
+                    bounds[collider] = collider.bounds;
+                }
+            }
+
+            var touching = new HashSet<(Collider, Collider)>();
+            var colliders = new List<Collider>(bounds.Keys);
+            for (int i = 0; i < colliders.Count; i++)
+            {
+                for (int j = i + 1; j < colliders.Count; j++)
+                {
+                    Collider a = colliders[i], b = colliders[j];
+                    Bounds ba = bounds[a], bb = bounds[b];
+                    if ((!a.isTrigger && !b.isTrigger) || a.m_GameObject == b.m_GameObject
+                        || ba.min.x > bb.max.x || bb.min.x > ba.max.x || ba.min.y > bb.max.y
+                        || bb.min.y > ba.max.y || ba.min.z > bb.max.z || bb.min.z > ba.max.z)
+                    {
+                        continue;
+                    }
+                    if (s_Touching.Contains((a, b)) || s_Touching.Contains((b, a)))
+                    {
+                        touching.Add(s_Touching.Contains((a, b)) ? (a, b) : (b, a));
+                    }
+                    else if (Moved(a, ba) || Moved(b, bb))
+                    {
+                        touching.Add((a, b));
+                        SendTrigger("OnTriggerEnter", a, b);
+                    }
+                }
+            }
+
+            foreach ((Collider a, Collider b) in s_Touching)
+            {
+                if (!touching.Contains((a, b)) && bounds.ContainsKey(a) && bounds.ContainsKey(b))
+                {
+                    SendTrigger("OnTriggerExit", a, b);
+                }
+            }
+            s_Touching = touching;
+            s_Bounds = bounds;
+        }
+
+        private static bool Moved(Collider collider, Bounds now)
+        {
+            Bounds before;
+            return s_Bounds.TryGetValue(collider, out before) && before != now;
+        }
+
+        private static void SendTrigger(string message, Collider a, Collider b)
+        {
+            SceneRegistry.SendToScripts(new List<Component>(a.m_GameObject.m_Components), message, false, b);
+            SceneRegistry.SendToScripts(new List<Component>(b.m_GameObject.m_Components), message, false, a);
         }
     }
 }
