@@ -7,9 +7,10 @@ namespace UnityEngine
     /// <summary>
     /// Host side. Step() runs one frame in Unity's order: input edges, Time, Graphics.BeginFrame,
     /// finished level loads and async operations, pending Start calls, WaitForFixedUpdate
-    /// coroutines, EngineFrame of the holders, the trigger overlaps (Physics), Update, the other coroutines, LateUpdate, OnGUI,
-    /// WaitForEndOfFrame coroutines, then the pending Destroy calls. Run(maxFrames) steps until
-    /// maxFrames or Application.Quit, then sends OnApplicationQuit. Reset() forgets everything.
+    /// coroutines, EngineFrame of the holders, the trigger overlaps (Physics), Update, the other
+    /// coroutines, LateUpdate, the cameras' OnRenderImage, OnGUI, WaitForEndOfFrame coroutines,
+    /// then the pending Destroy calls. Run(maxFrames) steps until maxFrames or Application.Quit,
+    /// then sends OnApplicationQuit. Reset() forgets everything.
     /// </summary>
     public static class FrameLoop
     {
@@ -90,6 +91,7 @@ namespace UnityEngine
             SceneRegistry.SendToScripts(SceneRegistry.ActiveComponents(), "Update", true);
             Coroutine.RunPhase(Coroutine.Phase.Update);
             SceneRegistry.SendToScripts(SceneRegistry.ActiveComponents(), "LateUpdate", true);
+            Camera.RenderImageEffects();
             Event.current = new Event { keyCode = Input.FirstKeyDown() };
             SceneRegistry.SendToScripts(SceneRegistry.ActiveComponents(), "OnGUI", true);
             Event.current = null;

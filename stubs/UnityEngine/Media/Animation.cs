@@ -13,8 +13,8 @@ namespace UnityEngine
 
     /// <summary>
     /// Legacy animation holder. It keeps named <see cref="AnimationState"/>s, one per added clip;
-    /// playing states advance their time by deltaTime * speed every frame. There is no skeleton:
-    /// Sample poses nothing.
+    /// playing states advance their time by deltaTime * speed every frame, sending the events of
+    /// their clips that they pass. There is no skeleton: Sample poses nothing.
     /// </summary>
     public class Animation : Behaviour, IEnumerable
     {
@@ -326,7 +326,9 @@ namespace UnityEngine
                     continue;
                 }
 
+                float before = state.time;
                 state.Advance(deltaTime);
+                SendEvents(state, before);
 
                 if (state.Fading)
                 {
@@ -349,6 +351,25 @@ namespace UnityEngine
                         }
                     }
                 }
+            }
+        }
+
+        // The events of the state's clip that its advance passed, on to the clip's end when it
+        // ended or wrapped (and from the start after a wrap).
+        private void SendEvents(AnimationState state, float before)
+        {
+            AnimationClip clip = state.clip;
+            float after = state.time;
+            if ((object)clip == null || state.speed < 0f || (state.enabled && after == before))
+            {
+                return;
+            }
+            bool wrapped = state.enabled && after < before;
+            bool ended = !state.enabled || after >= state.length;
+            clip.SendEvents(gameObject, before, wrapped || ended ? float.PositiveInfinity : after);
+            if (wrapped)
+            {
+                clip.SendEvents(gameObject, 0f, after);
             }
         }
 

@@ -1,4 +1,6 @@
-// Stand-in for the Unity engine: AnimationClip (a named clip of a given length, no curves) and WrapMode.
+// Stand-in for the Unity engine: AnimationClip (a named clip of a given length with its events, no curves) and WrapMode.
+
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -14,8 +16,9 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A clip holder: it keeps a name, a length in seconds, a frame rate and a wrap mode. It holds
-    /// no curves, so sampling it poses nothing.
+    /// A clip holder: it keeps a name, a length in seconds, a frame rate, a wrap mode and its
+    /// events (a clip asset gives "_length" and "events"). It holds no curves, so sampling it
+    /// poses nothing.
     /// </summary>
     public class AnimationClip : Object
     {
@@ -58,6 +61,23 @@ namespace UnityEngine
         {
             get { return _wrapMode; }
             set { _wrapMode = value; }
+        }
+
+        public AnimationEvent[] events { get; set; }
+
+        /// <summary>
+        /// Sends the events whose time lies in [from, to) to the scripts of the GameObject, as the
+        /// engine does when the playing clip passes them (Animation and Animator call it).
+        /// </summary>
+        internal void SendEvents(GameObject target, float from, float to)
+        {
+            foreach (AnimationEvent e in events ?? new AnimationEvent[0])
+            {
+                if (e != null && e.time >= from && e.time < to && !string.IsNullOrEmpty(e.functionName))
+                {
+                    SceneRegistry.SendToScripts(new List<Component>(target.m_Components), e.functionName, false, e.stringParameter);
+                }
+            }
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the Mecanim Animator (parameters, per-layer current/next state advanced over frames, target matching, a small locomotion rule table with root motion).
+// Stand-in for the Unity engine: the Mecanim Animator (parameters, per-layer current/next state advanced over frames, sending their clips' events, target matching, a small locomotion rule table with root motion).
 //
 // Locomotion rules (layer 0, checked every frame step after the state times advance, only while
 // the layer is not in a cross-fade and its current state is none or one of the states below; the
@@ -84,6 +84,7 @@ namespace UnityEngine
             public string ShortName;
             public float Length = 1f;
             public float NormalizedTime;
+            public AnimationClip Clip;
 
             public AnimatorStateInfo ToInfo()
             {
@@ -662,14 +663,35 @@ namespace UnityEngine
             }
         }
 
-        private static void AdvanceState(StateRecord state, float dt)
+        // Advances the state's time and sends the events of its clip that it passed: on every
+        // pass of a looping clip, on the first pass of any other.
+        private void AdvanceState(StateRecord state, float dt)
         {
             if (state == null)
             {
                 return;
             }
             float length = state.Length > 0f ? state.Length : 1f;
+            float before = state.NormalizedTime;
             state.NormalizedTime += dt / length;
+            AnimationClip clip = state.Clip;
+            if ((object)clip == null || dt <= 0f)
+            {
+                return;
+            }
+            float after = state.NormalizedTime;
+            if (clip.wrapMode != WrapMode.Loop)
+            {
+                if (before < 1f)
+                {
+                    clip.SendEvents(gameObject, before * length, after >= 1f ? float.PositiveInfinity : after * length);
+                }
+                return;
+            }
+            for (float pass = Mathf.Floor(before); pass < after; pass++)
+            {
+                clip.SendEvents(gameObject, (Mathf.Max(before, pass) - pass) * length, (Mathf.Min(after, pass + 1f) - pass) * length);
+            }
         }
 
         private void ApplyMatch()
@@ -753,6 +775,7 @@ namespace UnityEngine
                 return;
             }
             AnimationClip clip = _controller != null ? _controller.FindStateClip(record.ShortName) : null;
+            record.Clip = clip;
             record.Length = clip != null && clip.length > 0f ? clip.length : 1f;
         }
 

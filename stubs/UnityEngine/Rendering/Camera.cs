@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Camera (real view/projection math, no rendering) and its enums.
+// Stand-in for the Unity engine: Camera (real view/projection math, no rendering but the image-effect calls) and its enums.
 using System;
 using System.Collections.Generic;
 
@@ -178,6 +178,37 @@ namespace UnityEngine
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// The frame loop's rendering (after LateUpdate): for each enabled camera, the enabled
+        /// scripts of its GameObject that have OnRenderImage get it in component order, each
+        /// reading the previous one's texture: the first a temporary of the camera's pixel size,
+        /// the last writing to the camera's target texture (null: the screen). No pixels are
+        /// computed.
+        /// </summary>
+        internal static void RenderImageEffects()
+        {
+            foreach (Camera cam in EnabledCameras())
+            {
+                var effects = new List<MonoBehaviour>();
+                foreach (Component c in cam.m_GameObject.m_Components)
+                {
+                    MonoBehaviour mb = c as MonoBehaviour;
+                    if (mb != null && mb.m_Enabled && !mb.m_Destroyed && ScriptMessages.Find(mb.GetType(), "OnRenderImage", 2) != null)
+                    {
+                        effects.Add(mb);
+                    }
+                }
+                RenderTexture source = effects.Count > 0 ? RenderTexture.GetTemporary(cam.pixelWidth, cam.pixelHeight, 24) : null;
+                for (int i = 0; i < effects.Count; i++)
+                {
+                    RenderTexture destination = i == effects.Count - 1 ? cam.targetTexture : RenderTexture.GetTemporary(cam.pixelWidth, cam.pixelHeight, 24);
+                    ScriptMessages.Send(effects[i], "OnRenderImage", source, destination);
+                    RenderTexture.ReleaseTemporary(source);
+                    source = destination;
+                }
+            }
         }
 
         /// <summary>No image is produced; a target texture counts as created.</summary>
