@@ -32,7 +32,7 @@ namespace GalsaNia.Tests.Game
         {
             string user = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "galsania-direct-" + System.Guid.NewGuid().ToString("N"));
             string output = PlayerProcess.Run("--data", Repository.Data, "--streaming", System.IO.Path.Combine(Repository.Data, "episode_1"), "--user", user,
-                "--level", "scene_start", "--chapter", "chapter_1", "--frames", "200", "--input", "100:key:Joystick2Button2;190:quit");
+                "--level", "scene_start", "--chapter", "chapter_1", "--frames", "300", "--input", "120:key:Joystick2Button2;180:key:Joystick2Button2;240:key:Joystick2Button2;290:quit");
 
             Assert.Contains("scene change requested from '' to 'scene_start'", output);
             Assert.Contains("Loading -> Ingame", output);
