@@ -3,8 +3,10 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Xml;
+using GalsaNia.Tests.Gui;
 using GalsaNia.Tests.Support;
 using GalsaNia.UnityPlugins.Game;
+using GalsaNia.UnityPlugins.Game.Behaviours.Audio;
 using Xunit;
 
 namespace GalsaNia.Tests.Game
@@ -17,7 +19,7 @@ namespace GalsaNia.Tests.Game
         public SettingsTests(GameRun game)
         {
             _game = game;
-            _game.UntilMainMenu();
+            GuiSteps.ToMainMenu(_game);
         }
 
         private static string StoredMusicVolume(string save)
@@ -25,6 +27,14 @@ namespace GalsaNia.Tests.Game
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(File.ReadAllText(save));
             return doc.SelectSingleNode("savedata/config/@vm").Value;
+        }
+
+        private void Stick(int stepsDown)
+        {
+            for (int i = 0; i < stepsDown; i++)
+            {
+                GuiSteps.Stick(_game, 0f, -1f);
+            }
         }
 
         /// <summary>
@@ -48,15 +58,23 @@ namespace GalsaNia.Tests.Game
         }
 
         [Fact]
-        public void AStoredSettingIsReadBackAndAppliedAtTheNextStart()
+        public void TheMusicVolumeSetOnTheSettingsPageIsStoredAndReadBackAtTheNextStart()
         {
             var config = _game.Application.Config;
             float old = config.Data.MusicVolume;
             string save = Path.Combine(UnityEngine.Application.persistentDataPath, "BouT2_Save.bin");
-            // As the settings menu applies its spinners.
-            config.Data.MusicVolume = old == 0.4f ? 0.6f : 0.4f;
+            // Settings is the main menu's last entry. Its page opens on the speech volume, two
+            // steps above the music volume, which accept turns on; Apply is two steps below.
+            Stick(3);
+            _game.Press(GuiSteps.Accept);
+            // The page turn is the book's own sound, heard although the menu fades the effects.
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<PlayAndDestroy>(), s => s.audio.volume > 0f);
+            Stick(2);
+            _game.Press(GuiSteps.Accept);
+            Stick(2);
+            _game.Press(GuiSteps.Accept);
+            Assert.NotEqual(old, config.Data.MusicVolume);
             string stored = config.Data.MusicVolume.ToString(CultureInfo.InvariantCulture);
-            config.ApplyChanges(true);
             _game.StepUntil(() => File.Exists(save) && StoredMusicVolume(save) == stored, 10);
 
             // The next start reads the file after its config took the defaults and applies what

@@ -52,6 +52,18 @@ namespace GalsaNia.Tests.Gui
             game.Press(Accept);
         }
 
+        /// <summary>Tilts the stick for a frame and lets it go, as the player steps the selection.</summary>
+        public static void Stick(GameRun game, float x, float y)
+        {
+            WaitIdle(game);
+            Input.SetAxis("Axis 1 1", x);
+            Input.SetAxis("Axis 1 2", y);
+            FrameLoop.Step();
+            Input.SetAxis("Axis 1 1", 0f);
+            Input.SetAxis("Axis 1 2", 0f);
+            FrameLoop.Step();
+        }
+
         /// <summary>The element the book has under its pointer (what the accept button clicks).</summary>
         public static Drawable Picked(GameRun game)
         {

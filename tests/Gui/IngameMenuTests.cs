@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using GalsaNia.Tests.Support;
 using GalsaNia.UnityPlugins.Game;
 using GalsaNia.UnityPlugins.Game.GUI;
@@ -32,6 +34,28 @@ namespace GalsaNia.Tests.Gui
             GuiSteps.WaitIdle(_game);
             _game.Press(GuiSteps.Accept);
             _game.StepUntil(() => _game.Application.ApplicationState == ApplicationState.MainMenu);
+        }
+
+        /// <summary>
+        /// Save, one step below Continue, writes the autosave and closes the book back to play:
+        /// the game is no longer paused and accept uses the door in front of the avatar.
+        /// </summary>
+        [Fact]
+        public void SaveByTheStickWritesTheSlotAndPlayGoesOn()
+        {
+            var app = _game.Application;
+            string save = Path.Combine(UnityEngine.Application.persistentDataPath, "BouT2_Save.bin");
+            DateTime saved = File.GetLastWriteTimeUtc(save);
+            _game.Press(GuiSteps.Menu);
+            GuiSteps.Stick(_game, 0f, -1f);
+            Assert.Same(GuiSteps.Field<LabelButton>(app.BookMenuViewManager.IngameMain, "_save"), GuiSteps.Picked(_game));
+            _game.Press(GuiSteps.Accept);
+            _game.StepUntil(() => app.ApplicationState == ApplicationState.Ingame && !app.Paused && File.GetLastWriteTimeUtc(save) > saved);
+
+            _game.StepUntil(() => app.GameContext.MouseOverItem != null && !app.GuiSystem.IsBlocking());
+            _game.Press(GuiSteps.Accept);
+            _game.StepUntil(() => app.GameContext.GlobalSystem.HasFlag("door_open"));
+            _game.StopToMainMenu();
         }
     }
 }

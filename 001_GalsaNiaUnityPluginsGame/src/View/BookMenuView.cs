@@ -454,7 +454,7 @@ namespace GalsaNia.UnityPlugins.Game.View
                 UnityLogger.Log(this, "Missing sfx for: '" + name + "'", UnityLogger.Level.Warning);
                 return;
             }
-            var sfxGo = Application.SoundManager.PlaySfx(rectSfx);
+            var sfxGo = Application.SoundManager.PlaySfx(rectSfx, includeGlobalFade: false);
             if (sfxGo == null)
             {
                 UnityLogger.Log(this, "Couldn't paly sfx.", UnityLogger.Level.Warning);
