@@ -7,12 +7,16 @@ using Xunit;
 
 namespace GalsaNia.Tests.Behaviours
 {
+    /// <summary>
+    /// What the engine does for a sequence's actions each frame in the running game: the camera's
+    /// image effects render, and a playing clip sends its events.
+    /// </summary>
     [Collection("Game")]
-    public class ImageEffectInGameTests
+    public class SequenceEffectsInGameTests
     {
         private readonly GameRun _game;
 
-        public ImageEffectInGameTests(GameRun game)
+        public SequenceEffectsInGameTests(GameRun game)
         {
             _game = game;
         }
@@ -38,6 +42,26 @@ namespace GalsaNia.Tests.Behaviours
                 DepthOfFieldScatter dof = app.EffectManager.RetrieveEffects().OfType<DepthOfFieldScatter>().Single();
                 Assert.Equal(10f, dream.distortionFactor);
                 Assert.Equal(2f, dof.aperture);
+            }
+            finally
+            {
+                Ingame.Leave(_game);
+            }
+        }
+
+        [Fact]
+        public void AClipsSfxEventPlaysItsSoundAtTheAnimatedObject()
+        {
+            Ingame.Start(_game);
+            var app = _game.Application;
+            try
+            {
+                Transform shutter = GameObject.Find("prop_shutter").transform;
+                app.ChapterLoader.LoadedChapter.ExportedFunctions.PlaySequence("seq_shutter");
+
+                // The clip's "sfx" event (at 0.25 s) plays the scene's sound at the object.
+                _game.StepUntil(() => Object.FindObjectsOfType<AudioSource>().Any(s => s.clip != null && s.clip.name == "page" && s.isPlaying && s.transform.parent == shutter), 5);
+                _game.StepUntil(() => !app.GameContext.SequencePlayer.IsActive, 5);
             }
             finally
             {
