@@ -1,12 +1,9 @@
 using System.IO;
 using System.Linq;
-using System.Xml;
 using GalsaNia.Game.Core.Assets;
-using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Tests.Support;
 using GalsaNia.UnityPlugins.Game;
 using GalsaNia.UnityPlugins.Game.DebugView;
-using GalsaNia.UnityPlugins.Game.Sequence;
 using UnityEngine;
 using Xunit;
 
@@ -57,11 +54,7 @@ namespace GalsaNia.Tests.Debug
         [Fact]
         public void TheSequencePageDumpsAPlayingSequence()
         {
-            var factory = new UnitySequenceActionFactory(_game.Application);
-            factory.Initialize(StateChartPool.DataBindingFactory);
-            XmlDocument doc = new XmlDocument();
-            doc.LoadXml("<sequence id='seq_dump'><action type='Fade' id='wait' targetcolor='0 0 0 1' time='5'/></sequence>");
-            ActionSequence seq = ActionSequence.FromXml(doc.DocumentElement, factory);
+            ActionSequence seq = _game.Sequence("<sequence id='seq_dump'><action type='Fade' id='wait' targetcolor='0 0 0 1' time='5'/></sequence>");
             var context = new UnityGameContext(_game.Application);
             context.SequencePlayer.PlaySequence(seq);
             context.SequencePlayer.Update(10);

@@ -1,11 +1,8 @@
 using System.Collections.Generic;
-using System.Xml;
 using GalsaNia.Game.Core.Assets;
-using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Assets.Sequence.Actions;
 using GalsaNia.Tests.Support;
 using GalsaNia.UnityPlugins.Game;
-using GalsaNia.UnityPlugins.Game.Sequence;
 using UnityEngine;
 using Xunit;
 
@@ -16,22 +13,12 @@ namespace GalsaNia.Tests.Game
     {
         private readonly GameRun _game;
         private readonly UnityGameContext _context;
-        private readonly UnitySequenceActionFactory _factory;
 
         public SequenceTests(GameRun game)
         {
             _game = game;
             _game.UntilMainMenu();
             _context = new UnityGameContext(_game.Application);
-            _factory = new UnitySequenceActionFactory(_game.Application);
-            _factory.Initialize(StateChartPool.DataBindingFactory);
-        }
-
-        private ActionSequence Build(string xml)
-        {
-            XmlDocument doc = new XmlDocument();
-            doc.LoadXml(xml);
-            return ActionSequence.FromXml(doc.DocumentElement, _factory);
         }
 
         /// <summary>
@@ -50,7 +37,7 @@ namespace GalsaNia.Tests.Game
         [Fact]
         public void ASequencePlaysGroupByGroupAndBlocksWhileItPlays()
         {
-            ActionSequence seq = Build(
+            ActionSequence seq = _game.Sequence(
                 "<sequence id='seq_fade' blocking='true'>" +
                 "<action type='Fade' id='out' targetcolor='0 0 0 1' time='0.2' sync='a'/>" +
                 "<action type='Stub' id='stub' sync='a'/>" +
@@ -76,14 +63,14 @@ namespace GalsaNia.Tests.Game
         [Fact]
         public void SkipFinishesAndAbortDropsTheSequence()
         {
-            ActionSequence skipped = Build("<sequence id='seq_long'><action type='Fade' targetcolor='0 0 0 1' time='30'/></sequence>");
+            ActionSequence skipped = _game.Sequence("<sequence id='seq_long'><action type='Fade' targetcolor='0 0 0 1' time='30'/></sequence>");
             _context.SequencePlayer.PlaySequence(skipped);
             Play(2);
             _context.SequencePlayer.Skip();
             Play(5);
             Assert.False(_context.SequencePlayer.IsActive);
 
-            ActionSequence aborted = Build("<sequence id='seq_long2'><action type='Fade' targetcolor='0 0 0 1' time='30'/></sequence>");
+            ActionSequence aborted = _game.Sequence("<sequence id='seq_long2'><action type='Fade' targetcolor='0 0 0 1' time='30'/></sequence>");
             _context.SequencePlayer.PlaySequence(aborted);
             Play(2);
             Assert.True(_context.SequencePlayer.IsActive);

@@ -1,14 +1,12 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Xml;
 using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Tests.Support;
 using GalsaNia.UnityPlugins.Game;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.GUI;
-using GalsaNia.UnityPlugins.Game.Sequence;
 using GalsaNia.UnityPlugins.Game.View.InGame;
 using UnityEngine;
 using Xunit;
@@ -153,14 +151,10 @@ namespace GalsaNia.Tests.Gui
         public void ARetroSpeechActionTypesItsSpokenLineIntoTheRetroText()
         {
             GuiSteps.ToIngame(_game);
-            var factory = new UnitySequenceActionFactory(App);
-            factory.Initialize(StateChartPool.DataBindingFactory);
-            var doc = new XmlDocument();
-            doc.LoadXml("<sequence id='seq_retro'>" +
+            App.GameContext.SequencePlayer.PlaySequence(_game.Sequence("<sequence id='seq_retro'>" +
                 "<action type='RetroSpeech' text='spk_hello' sync='a'/>" +
                 "<action type='RetroSpeech' text='spk_hello' append='true' sync='b'/>" +
-                "</sequence>");
-            App.GameContext.SequencePlayer.PlaySequence(ActionSequence.FromXml(doc.DocumentElement, factory));
+                "</sequence>"));
             // Each action ends once its line is typed; the second one appends to the same line.
             _game.StepUntil(() => !App.GameContext.SequencePlayer.IsActive, 10);
             var label = Assert.Single(GuiSteps.Field<Queue<Label>>(Views.RetroTextView, "_labels"));

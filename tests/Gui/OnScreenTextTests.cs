@@ -1,11 +1,8 @@
 using System.Collections.Generic;
-using System.Xml;
 using GalsaNia.Game.Core.Assets;
-using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Game;
 using GalsaNia.Tests.Support;
 using GalsaNia.UnityPlugins.Game.GUI;
-using GalsaNia.UnityPlugins.Game.Sequence;
 using Xunit;
 
 namespace GalsaNia.Tests.Gui
@@ -26,14 +23,10 @@ namespace GalsaNia.Tests.Gui
         {
             var view = _game.Application.InGameViewManager.OnScreenTextView;
             var texts = GuiSteps.Field<Dictionary<string, AbstractGuiElement>>(view, "_texts");
-            var factory = new UnitySequenceActionFactory(_game.Application);
-            factory.Initialize(StateChartPool.DataBindingFactory);
-            var doc = new XmlDocument();
-            doc.LoadXml("<sequence id='seq_texts'>" +
+            var seq = _game.Sequence("<sequence id='seq_texts'>" +
                 "<action type='OnScreenText' text='txt_ask' x='0.5' y='0.2' duration='0.2'/>" +
                 "<action type='OnScreenText' text='txt_bye' x='0.5' y='0.8' duration='0.2' persistent='true'/>" +
                 "</sequence>");
-            var seq = ActionSequence.FromXml(doc.DocumentElement, factory);
             _game.Application.GameContext.SequencePlayer.PlaySequence(seq);
             _game.StepUntil(() => texts.ContainsKey("txt_ask"), 10);
             var label = Assert.IsType<Label>(texts["txt_ask"]);

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
-using System.Reflection;
 using GalsaNia.Game.Core.Assets;
+using GalsaNia.Tests.Gui;
 using GalsaNia.Tests.Support;
 using GalsaNia.UnityPlugins.Game;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents;
+using GalsaNia.UnityPlugins.Game.Minigames;
 using GalsaNia.UnityPlugins.Game.Minigames.DrunkenPunch;
 using GalsaNia.UnityPlugins.Game.Util;
 using UnityEngine;
@@ -39,9 +39,8 @@ namespace GalsaNia.Tests.Minigames
             App.StartEpisode("episode_1");
             _game.StepUntil(() => App.ApplicationState == ApplicationState.Ingame);
             App.ChapterLoader.LoadedChapter.ExportedFunctions.StartMinigame("minigames_drunkenpunch");
-            FieldInfo current = typeof(MinigameManager).GetField("_currentMinigame", BindingFlags.NonPublic | BindingFlags.Instance);
-            MgDrunkenPunch punch = Assert.IsType<MgDrunkenPunch>(current.GetValue(App.Minigames));
-            ZoneChase cursor = (ZoneChase)typeof(MgDrunkenPunch).GetField("_cursorMotion", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(punch);
+            MgDrunkenPunch punch = Assert.IsType<MgDrunkenPunch>(GuiSteps.Field<AbstractMinigame>(App.Minigames, "_currentMinigame"));
+            ZoneChase cursor = GuiSteps.Field<ZoneChase>(punch, "_cursorMotion");
 
             List<string> played = new List<string>();
             for (int frame = 0; App.GameContext.MinigameSystem.IsActive; frame++)
@@ -65,7 +64,7 @@ namespace GalsaNia.Tests.Minigames
 
             Assert.Equal(new[] { "seq_punch01", "seq_punch02", "seq_punch03", "seq_punch04" }, played);
             Assert.True(App.GameContext.GlobalSystem.HasFlag("punch_done"));
-            Assert.Null(current.GetValue(App.Minigames));
+            Assert.Null(GuiSteps.Field<AbstractMinigame>(App.Minigames, "_currentMinigame"));
             Assert.True(App.Achievements.GetAchievementState("mg_punch"));
 
             _game.StopToMainMenu();

@@ -1,7 +1,7 @@
-using System.Reflection;
+using GalsaNia.Tests.Gui;
 using GalsaNia.Tests.Support;
 using GalsaNia.UnityPlugins.Game;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents;
+using GalsaNia.UnityPlugins.Game.Minigames;
 using GalsaNia.UnityPlugins.Game.Minigames.DrunkenPunch;
 using Xunit;
 
@@ -34,13 +34,12 @@ namespace GalsaNia.Tests.Minigames
             App.StartEpisode("episode_1");
             _game.StepUntil(() => App.ApplicationState == ApplicationState.Ingame);
             App.ChapterLoader.LoadedChapter.ExportedFunctions.StartMinigame("minigames_drunkenpunch");
-            FieldInfo current = typeof(MinigameManager).GetField("_currentMinigame", BindingFlags.NonPublic | BindingFlags.Instance);
-            Assert.IsType<MgDrunkenPunch>(current.GetValue(App.Minigames));
+            Assert.IsType<MgDrunkenPunch>(GuiSteps.Field<AbstractMinigame>(App.Minigames, "_currentMinigame"));
 
             _game.StepUntil(() => !App.GameContext.MinigameSystem.IsActive, 120);
 
             Assert.True(App.GameContext.GlobalSystem.HasFlag("punch_done"));
-            Assert.Null(current.GetValue(App.Minigames));
+            Assert.Null(GuiSteps.Field<AbstractMinigame>(App.Minigames, "_currentMinigame"));
             Assert.Contains("DrunkenPunch stopped!", _game.Log);
 
             _game.StopToMainMenu();

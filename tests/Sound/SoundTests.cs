@@ -1,14 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Xml;
 using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Assets.Pools;
+using GalsaNia.Tests.Gui;
 using GalsaNia.Tests.Support;
 using GalsaNia.UnityPlugins.Game;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.Audio;
 using GalsaNia.UnityPlugins.Game.Behaviours.Audio;
-using GalsaNia.UnityPlugins.Game.Sequence;
 using UnityEngine;
 using Xunit;
 
@@ -143,17 +142,11 @@ namespace GalsaNia.Tests.Sound
         public void AVideoActionPlaysItsAudioAndSubtitlesAndCompletes()
         {
             LoadChapter();
-            var factory = new UnitySequenceActionFactory(_game.Application);
-            factory.Initialize(StateChartPool.DataBindingFactory);
             var context = new UnityGameContext(_game.Application);
-            XmlDocument doc = new XmlDocument();
-            doc.LoadXml("<sequence id='seq_video'><action type='Video' videoid='vid_intro'/></sequence>");
-            ActionSequence seq = ActionSequence.FromXml(doc.DocumentElement, factory);
+            ActionSequence seq = _game.Sequence("<sequence id='seq_video'><action type='Video' videoid='vid_intro'/></sequence>");
             bool heard = false;
             string subtitle = null;
-            var subtitles = (GalsaNia.UnityPlugins.Game.Media.SubtitlePlayer)typeof(GalsaNia.UnityPlugins.Game.Media.AbstractVideoPlayer)
-                .GetField("_subtitle", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .GetValue(_game.Application.VideoPlayer);
+            var subtitles = GuiSteps.Field<GalsaNia.UnityPlugins.Game.Media.SubtitlePlayer>(_game.Application.VideoPlayer, "_subtitle");
 
             context.SequencePlayer.PlaySequence(seq);
             _game.StepUntil(() =>
@@ -175,14 +168,8 @@ namespace GalsaNia.Tests.Sound
             var app = _game.Application;
             app.StartEpisode("episode_1");
             _game.StepUntil(() => app.ApplicationState == ApplicationState.Ingame);
-            var factory = new UnitySequenceActionFactory(app);
-            factory.Initialize(StateChartPool.DataBindingFactory);
-            XmlDocument doc = new XmlDocument();
-            doc.LoadXml("<sequence id='seq_speak'><action type='Speach' text='spk_hello'/></sequence>");
-            ActionSequence seq = ActionSequence.FromXml(doc.DocumentElement, factory);
-            var labels = (Dictionary<string, GalsaNia.UnityPlugins.Game.GUI.BorderedLabel>)typeof(GalsaNia.UnityPlugins.Game.View.InGame.SpokenTextView)
-                .GetField("_spokenTexts", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .GetValue(app.InGameViewManager.SpokenTextView);
+            ActionSequence seq = _game.Sequence("<sequence id='seq_speak'><action type='Speach' text='spk_hello'/></sequence>");
+            var labels = GuiSteps.Field<Dictionary<string, GalsaNia.UnityPlugins.Game.GUI.BorderedLabel>>(app.InGameViewManager.SpokenTextView, "_spokenTexts");
             bool heard = false;
             string subtitle = null;
 

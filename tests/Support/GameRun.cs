@@ -1,7 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Xml;
+using GalsaNia.Game.Core.Assets;
+using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.UnityPlugins.Game;
+using GalsaNia.UnityPlugins.Game.Sequence;
 using UnityEngine;
 using Xunit;
 
@@ -81,6 +85,19 @@ namespace GalsaNia.Tests.Support
             Application.RunAsync(loader.LoadChapterAsync("episode_1", chapter));
             StepUntil(() => loader.LoadedChapter != null && loader.LoadedChapter.ChapterName == chapter && loader.LoadedChapter.Pools != null);
             Application.BusyView.Hide(GalsaNia.UnityPlugins.Game.View.BusyView.Cause.LoadingChapter);
+        }
+
+        /// <summary>
+        /// A sequence from its XML form, its actions built by the application's action factory as
+        /// the chapter's sequences are.
+        /// </summary>
+        public ActionSequence Sequence(string xml)
+        {
+            var factory = new UnitySequenceActionFactory(Application);
+            factory.Initialize(StateChartPool.DataBindingFactory);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(xml);
+            return ActionSequence.FromXml(doc.DocumentElement, factory);
         }
 
         /// <summary>
