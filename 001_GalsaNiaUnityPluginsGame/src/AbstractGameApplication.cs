@@ -865,6 +865,7 @@ namespace GalsaNia.UnityPlugins.Game {
 						yield return null;
 					}
 					stopwatch.Reset();
+					stopwatch.Start();
 				}
 			}
 			MemoryUtil.ForceGarbageCollection("assets started");
