@@ -79,7 +79,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
         {
             UpdateScreenShotTextures(Screen.width, Screen.height);
 
-            RefreshCurrentShot();
+            if (CurrentCamera != null) RefreshCurrentShot();
         }
 
         public override void OnGameContextChanged(GameContext oldContext, GameContext newContext, UnityGameControl oldControl, UnityGameControl newControl)
