@@ -135,7 +135,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
             }
 
             // unload chapter if it was already open
-            if (LoadedChapter == null || LoadedChapter.ChapterName != chapter)
+            if (LoadedChapter == null || LoadedChapter.ChapterName != chapter || oldEpisode == null || oldEpisode.Id != episode)
             {
                 UnloadChapter();
 
@@ -361,14 +361,19 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
                     // A single document is reused for every scxml element, and LoadXml replaces
                     // its content each time.
                     doc = new XmlDocument();
-                    while (reader.Read())
+                    reader.Read();
+                    while (!reader.EOF)
                     {
-                        if (reader.Name == "scxml")
+                        if (reader.NodeType == XmlNodeType.Element && reader.Name == "scxml")
                         {
                             doc.LoadXml(reader.ReadOuterXml());
                             var id = doc.DocumentElement.GetAttribute("id");
                             StateChartPool.AddInstance(new DataInstanceId<string>(id),
                                                         StateChartPool.CreateStateChartFromDoc(id, doc));
+                        }
+                        else
+                        {
+                            reader.Read();
                         }
                     }
                 }
@@ -441,15 +446,20 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
                         {
                             using (var reader = XmlReader.Create(fs))
                             {
-                                while (reader.Read())
+                                reader.Read();
+                                while (!reader.EOF)
                                 {
-                                    if (reader.Name == "asset")
+                                    if (reader.NodeType == XmlNodeType.Element && reader.Name == "asset")
                                     {
                                         // Each asset element is loaded into the shared document on
                                         // its own, so only one asset's DOM is held in memory at a
                                         // time.
                                         doc.LoadXml(reader.ReadOuterXml());
                                         pool.FromXml(doc.DocumentElement, loader, global);
+                                    }
+                                    else
+                                    {
+                                        reader.Read();
                                     }
                                 }
                                 reader.Close();
