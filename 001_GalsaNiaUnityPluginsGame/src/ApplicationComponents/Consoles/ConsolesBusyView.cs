@@ -167,13 +167,13 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.Consoles
     protected override void HideLoading(Cause cause)
     {
       base.HideLoading(cause);
-      // If the message is still in a blocking effect it stays shown, and the rotation timer keeps
-      // running.
-      if (_msg.Visible && !_msg.IsBlocking())
+      // A message still in its blocking fade-in is hidden as well, and the rotation timer is
+      // always stopped.
+      if (_msg.Visible)
       {
         _msg.Hide(true);
-        _time = -1;
       }
+      _time = -1;
     }
 
 
