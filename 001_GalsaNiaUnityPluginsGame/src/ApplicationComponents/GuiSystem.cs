@@ -427,6 +427,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents {
         }
 
         protected virtual void UpdatePickedDrawables() {
+            _picksNew.RemoveAll(drawable => !drawable.Pickable);
             // Enter and leave events fire only when the list changes, not on every frame.
             if (!_picksOld.SequenceEqual(_picksNew)) {
                 if (_picksOld.Count > 0) {
@@ -436,9 +437,8 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents {
                     }
                 }
                 if (_picksNew.Count > 0) {
-                    // First throws if none of the new picks is Pickable; the old pick was already
-                    // sent MouseLeave by then.
-                    Drawable pickNew = _picksNew.First(drawable => drawable.Pickable);
+                    // Only pickable drawables remain, so index 0 is the top pickable one.
+                    Drawable pickNew = _picksNew[0];
                     if (pickNew.Parent != null) {
                         pickNew.MouseEnter();
                     }
