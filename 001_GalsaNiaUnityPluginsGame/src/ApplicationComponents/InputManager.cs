@@ -418,7 +418,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 
 		void HandleSecondaryAction()
 		{
-			if(Context == null)
+			if(Context == null || Control == null)
 				return ;
 			
 			if (!Control.MayInteract(BlockOperations.Gui | BlockOperations.Inventory))
