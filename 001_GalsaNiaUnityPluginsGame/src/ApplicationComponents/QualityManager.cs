@@ -152,7 +152,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 			Camera cam = newShot.Camera.camera;
 			
 			// Stuff required for fog shaders and image effects
-			if (_currentQuality >= QualityLevel.High)
+			if (_currentQuality >= QualityLevel.Medium)
 			{
 				cam.depthTextureMode = DepthTextureMode.Depth;
 			}
