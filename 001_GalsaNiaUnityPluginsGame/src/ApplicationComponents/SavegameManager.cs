@@ -132,6 +132,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
             if (newState == ApplicationState.MainMenu)
             {
                 _playTime.Reset();
+                _savegamePlayTime = TimeSpan.Zero;
             }
         }
 
