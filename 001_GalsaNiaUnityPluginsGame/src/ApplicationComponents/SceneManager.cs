@@ -325,6 +325,10 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
             if (loader == null)
             {
                 UnityEngine.Debug.LogError("Scene '" + request.TargetSceneId + "' does not exist!");
+                if (Context != null)
+                    Application.BusyView.Hide(BusyView.Cause.LoadingScene);
+                if (Control != null) Control.UnblockInteraction(BlockOperations.SceneChange);
+                CurrentStatus = "Idle";
                 IsLoading = false;
 
                 yield break;
@@ -690,7 +694,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
         {
             objects.ForEach(delegate(SceneObjectBase obj)
             {
-                obj.InitState(targetSceneId, Context.GameState.GetPersistenceState(obj.Identifier.AssetId));
+                obj.InitState(targetSceneId, Context != null ? Context.GameState.GetPersistenceState(obj.Identifier.AssetId) : new PersistenceState(new System.Xml.XmlDocument().CreateElement("state")));
             });
         }
 
