@@ -194,8 +194,8 @@ namespace GalsaNia.UnityPlugins.Game.Audio
         }
 
         /// <summary>
-        /// The callback runs before the state is cleared, so it can see the finished line. _loading
-        /// is not reset here.
+        /// The state is cleared before the callback runs, so the callback can start the next line.
+        /// _loading is not reset here.
         /// </summary>
         private void CompleteSpeech(ApplicationActionResult result)
         {
@@ -206,15 +206,16 @@ namespace GalsaNia.UnityPlugins.Game.Audio
             UnloadClip(_source.clip);
             _source.clip = null;
 
-            if (_currentCallback != null)
-            {
-                _currentCallback(result);
-            }
-
+            var callback = _currentCallback;
             _currentCallback = null;
             _currentText = null;
             _currentDelay = 0;
             _isDummyPlayback = false;
+
+            if (callback != null)
+            {
+                callback(result);
+            }
         }
 
         /// <summary>
