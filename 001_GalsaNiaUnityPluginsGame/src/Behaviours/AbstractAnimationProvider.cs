@@ -5,6 +5,7 @@ using GalsaNia.UnityPlugins.Game.Util;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours
 {
@@ -105,9 +106,9 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
                 case AnimationEventUtil.AnimationEventType.Sfx:
                     if (_soundManager != null)
                     {
-                        // float.Parse uses the current culture, so the third argument must be
-                        // written in that culture's number format.
-                        _soundManager.PlayEventSound(animEventParser.GetArgument(0), animEventParser.GetArgument(1), float.Parse(animEventParser.GetArgument(2)), null);
+                        // float.Parse uses the invariant culture, so the third argument is read
+                        // the same way on every machine.
+                        _soundManager.PlayEventSound(animEventParser.GetArgument(0), animEventParser.GetArgument(1), float.Parse(animEventParser.GetArgument(2), CultureInfo.InvariantCulture), null);
                     }
                     break;
             }
