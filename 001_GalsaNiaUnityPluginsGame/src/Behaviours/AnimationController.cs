@@ -92,7 +92,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 			get
 			{
 				var fastAnim = this._anim[this.WalkFast.name];
-				var t = fastAnim.normalizedTime;
+				var t = fastAnim.normalizedTime % 1f;
 				// The cycle holds two steps, so times past the midpoint are mapped back into the
 				// first half.
 				if (t>0.5)
