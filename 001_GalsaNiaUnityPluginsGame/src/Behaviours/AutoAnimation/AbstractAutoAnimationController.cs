@@ -420,7 +420,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.AutoAnimation {
             }
 
             // Starting the next animation here depends on random play, so a queued transition with
-            // random play off waits for the next PlayAnimation call.
+            // random play off is started by Update on a later frame.
             AbortCurrentAnimation(force);
             if (_currentAnimation == null && _randomPlayEnabled)
                 SetCurrentAnimation();
@@ -453,7 +453,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.AutoAnimation {
             if (_noActiveAnimation)
                 return;
 
-            if (_currentAnimation == null && _randomPlayEnabled) {
+            if (_currentAnimation == null && (_randomPlayEnabled || _animationQueue.Count > 0)) {
                 SetCurrentAnimation();
 
                 if (_currentAnimation == null) {
