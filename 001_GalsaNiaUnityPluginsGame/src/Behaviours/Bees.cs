@@ -136,7 +136,8 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 		{
 			// A negative Count is clamped to zero.
 			Count = Math.Max(Count, 0f);
-			if (_boids.Count == Count)
+			int target = Mathf.CeilToInt(Count);
+			if (_boids.Count == target)
 				return;
 
 			// Count and Radius are persisted only on frames where the population is out of step.
@@ -146,10 +147,10 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 				_state.SetData<float>(PERSISTENT_RADIUS, "value", Radius);
 			}
 
-			while (_boids.Count < Count)
+			while (_boids.Count < target)
 				_boids.Add(Spawn());
 
-			while (_boids.Count > Count)
+			while (_boids.Count > target)
 			{
 				Destroy(_boids.Last().GO);
 				_boids.RemoveAt(_boids.Count - 1);
