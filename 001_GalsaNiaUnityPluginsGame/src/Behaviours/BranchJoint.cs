@@ -83,6 +83,10 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 
         internal void CalculateForces()
         {
+            // Recurses down the chain, so deep chains give deep call stacks.
+            if (_child != null)
+                _child.CalculateForces();
+
             if (_parent != null)
             {
                 Vector3 localVector = _target.position - _parent.CurrentPosition;
@@ -99,10 +103,6 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
                 // all forces, apply them, then call this from the root.
                 _parent.AddToLocalForce(_translationForce);
             }
-
-            // Recurses down the chain, so deep chains give deep call stacks.
-            if (_child != null)
-                _child.CalculateForces();
         }
 
         public void AddToLocalForce(Vector3 force)
@@ -182,7 +182,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
             }
 
             if (_child != null)
-                _child.Move(_localRotation, deltaTime, damping, rigidity);
+                _child.Move(_localRotation + parentRotation, deltaTime, damping, rigidity);
         }
     }
 }
