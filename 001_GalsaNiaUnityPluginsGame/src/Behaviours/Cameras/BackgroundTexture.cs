@@ -16,7 +16,10 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Cameras
 		/// </summary>
 		void OnPostRender ()
 		{
+			GL.PushMatrix();
+			GL.LoadPixelMatrix(0, Screen.width, Screen.height, 0);
 			Graphics.DrawTexture(new Rect(0,0,Screen.width, Screen.height), texture);
+			GL.PopMatrix();
 		}
 	}
 }
