@@ -69,6 +69,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Cameras
                     if (_fxMgr.IsEffectSupported<DepthOfFieldScatter>())
                     {
                         _fxMgr.PlayEffectAnimation<DepthOfFieldScatter>(Params);
+                        _enabled = true;
                     }
                 }
                 else
