@@ -219,7 +219,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Character
 				float target = 20.0f * calc;
 				// Small changes are damped further. For example, calc 0.1 gives a target of 2 ×
 				// 0.5 = 1 instead of 2.
-				if(calc < 0.2f)
+				if(Math.Abs(calc) < 0.2f)
 				{
 					target *= 5.0f * Math.Abs (calc);
 				}
