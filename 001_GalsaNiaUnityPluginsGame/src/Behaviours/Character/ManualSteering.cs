@@ -172,7 +172,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Character {
 				float beforeLength = before.magnitude;
 				Vector2 after = _moveAxis.GetDir(nudge, now);
 				float afterLength = after.magnitude;
-				Vector2 onNudge = _moveAxis.GetDir(now-beforeLength, nudge);
+				Vector2 onNudge = _moveAxis.GetDir(now-NUDGE_INTERVAL, nudge);
 				float onNudgeLength = onNudge.magnitude;
 
 				// A nudge needs the average before the nudge time under half, and the average
