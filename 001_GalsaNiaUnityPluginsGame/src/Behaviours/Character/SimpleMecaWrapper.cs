@@ -71,7 +71,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Character
 
         private void Init()
         {
-            _controller = _animator.runtimeAnimatorController;
+            _controller = _animator != null ? _animator.runtimeAnimatorController : null;
         }
 
         public void Destroy()
