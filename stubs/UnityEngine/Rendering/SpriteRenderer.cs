@@ -10,5 +10,7 @@ namespace UnityEngine
         public Sprite sprite { get; set; }
 
         public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
+
+        public bool flipX { get; set; }
     }
 }

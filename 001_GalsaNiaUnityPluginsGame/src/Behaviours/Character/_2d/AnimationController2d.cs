@@ -78,11 +78,14 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Character._2d
                 animator.enabled = false;
             }
 
+            _renderer.flipX = flip;
             _renderer.sprite = sprite;
 
             yield return new WaitForSeconds(duration);
 
-            if (animator != null)
+            _renderer.flipX = false;
+
+            if (animator != null && (_currentVisualState == null || !visualStates.Exists((s) => s.name == _currentVisualState)))
             {
                 animator.enabled = true;
             }
