@@ -210,8 +210,9 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 				float j = Mathf.Min(1, Mathf.Max((_eyeBlink - 0.05f) * 5, 0));
 				float blink = k * j;
 				
-				// Slot 6 is the blink shape; this assumes at least seven expressions were loaded.
-				ExpressionWeights[6] = blink;
+				// Slot 6 is the blink shape; it exists only when at least seven expressions were loaded.
+				if (ExpressionWeights.Count > 6)
+					ExpressionWeights[6] = blink;
 			}
 			
 			// fix hair color
@@ -237,7 +238,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 				_NumBoneModifications = 0;
 				
 				// slightly optimized -> only modify bones if the weight is > 0
-				int len = Math.Max(_expressions.Count, ExpressionWeights.Count);
+				int len = Math.Min(_expressions.Count, ExpressionWeights.Count);
 				for (int i = 0; i < len; ++i)
 				{
 					if (ExpressionWeights[i] > 0)
