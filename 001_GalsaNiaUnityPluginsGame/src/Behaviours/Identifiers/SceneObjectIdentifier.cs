@@ -60,6 +60,13 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Identifiers {
 			}
 		}
 
+		void OnDestroy() {
+			if (master != null) {
+				master.AssetDisabled -= OnMasterDisabled;
+				master.AssetEnabled -= OnMasterEnabled;
+			}
+		}
+
 		internal void SetSceneObject(SceneObjectBase sceneObjectBase) {
 			_obj = sceneObjectBase;
 		}
