@@ -15,7 +15,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours {
         float oldT = 0.0f;
         float currentT = 0.0f;
         float targetT = 1f;
-        float oldTargetT = 1f;
+        float oldTargetT = 0f;
         float startTime = 0.0f;
 
         public string assetID;
