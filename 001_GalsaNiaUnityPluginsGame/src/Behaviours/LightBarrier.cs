@@ -60,6 +60,11 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
             Shader.SetGlobalFloat("_LightBarrierExtrusion", extrusion);
         }
         
+        public void OnDisable() {
+            if(lightBarrierCamera != null)
+                lightBarrierCamera.enabled = false;
+        }
+
         public void SetComponent (CameraManager component) {
             cameraManager = component;
         }
