@@ -77,14 +77,18 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 			// finds the agent already halted.
 			_agent.Stop();
 
-			if (_job != null)
+			MotionJob finishedJob = _job;
+			if (finishedJob != null)
 			{
-				_job.Complete(MotionCompleteResult.Done);
+				finishedJob.Complete(MotionCompleteResult.Done);
 			}
 
 			// Cleared after Complete so a handler that queries HasJob during completion still sees
-			// the finishing job.
-			_job = null;
+			// the finishing job; a job started by that handler is kept.
+			if (_job == finishedJob)
+			{
+				_job = null;
+			}
 		}
 
 		public virtual void Stop()

@@ -45,9 +45,12 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours {
 
 		}
 		public void Complete(MotionCompleteResult result) {
-			MotionComplete.Invoke(result);
-			// All handlers are dropped after the single invoke.
+			// All handlers are dropped before the single invoke, so a handler that starts a new
+			// job does not complete this one again.
+			var handlers = MotionComplete;
+			if (handlers == null) return;
 			MotionComplete = null;
+			handlers.Invoke(result);
 		}	
 		public bool IsRotationWithinTolerance(Transform trx) {
 			float diff = Mathf.Abs(Quaternion.Angle(trx.rotation, TargetRotation));
