@@ -71,11 +71,11 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 				}
 				else
 				{
-					// Constant-acceleration step using the fixed time step.
-					molecule.position += molecule.velocity * Time.fixedDeltaTime
-						+ 0.5f * acceleration * Time.fixedDeltaTime * Time.fixedDeltaTime;
+					// Constant-acceleration step using the frame time step.
+					molecule.position += molecule.velocity * Time.deltaTime
+						+ 0.5f * acceleration * Time.deltaTime * Time.deltaTime;
 
-					molecule.velocity += acceleration * Time.fixedDeltaTime;
+					molecule.velocity += acceleration * Time.deltaTime;
 
 					// Particles that reach cutoffHeight stay there with zero velocity.
 					if (molecule.position.y < target.cutoffHeight)
