@@ -88,6 +88,9 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 				}
 			}
 
+			if (linkIndicies.Count == 0)
+				return;
+
 			int linkIndex = linkIndicies [UnityEngine.Random.Range(0, linkIndicies.Count)];
 			int linkPos = linkIndex % 3;
 			bool goRight = UnityEngine.Random.Range(0, 2) == 0;
