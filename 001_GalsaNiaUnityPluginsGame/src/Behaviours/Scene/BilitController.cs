@@ -32,7 +32,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Scene
             float t = 0;
             // The added offsets centre each noise octave near zero, so t lies roughly between -0.5
             // and 0.5.
-            t += 0.5f * Mathf.PerlinNoise(at, 0f) + 0.25f;
+            t += 0.5f * Mathf.PerlinNoise(at, 0f) - 0.25f;
             t += 0.30f * Mathf.PerlinNoise(at * 2f, 0f) - 0.15f;
             t += 0.2f * Mathf.PerlinNoise(at * 4f, 0f) - 0.1f;
 
