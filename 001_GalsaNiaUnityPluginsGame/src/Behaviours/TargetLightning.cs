@@ -23,7 +23,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 			LineRenderer lineRenderer = GetComponent<LineRenderer>();
 			lineRenderer.SetVertexCount(NUMBER_OF_VERTICES);
 			lineRenderer.SetWidth(0.1f, 0.1f);
-			lineRenderer.useWorldSpace = false;
+			lineRenderer.useWorldSpace = true;
 			lineRenderer.castShadows = false;
 			lineRenderer.receiveShadows = false;
 		}
