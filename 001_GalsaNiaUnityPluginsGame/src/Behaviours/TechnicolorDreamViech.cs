@@ -51,15 +51,15 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
                 }
             }
 
-            // Materials are only touched on a change, and the tint goes to the shared material, so
-            // every user of it changes.
+            // Materials are only touched on a change, and the tint goes to each renderer's own
+            // material instance, so other users of the shared material keep their colour.
             if (color != oldColor || ignoreTintBeWhite != oldIgnoreTintBeWhite)
             {
                 Color finalTint = ignoreTintBeWhite ? Color.white : color;
 
                 foreach (SkinnedMeshRenderer smesh in GetComponentsInChildren<SkinnedMeshRenderer>())
                 {
-                    smesh.sharedMaterial.SetColor("_Tint", finalTint);
+                    smesh.material.SetColor("_Tint", finalTint);
                 }
                 oldColor = color;
                 oldIgnoreTintBeWhite = ignoreTintBeWhite;
