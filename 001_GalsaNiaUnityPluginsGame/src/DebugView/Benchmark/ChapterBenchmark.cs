@@ -95,9 +95,9 @@ namespace GalsaNia.UnityPlugins.Game.DebugView.Benchmark
 				yield return op.Current;
 
 			SceneBenchmark scene = new SceneBenchmark ();
-			// The first scene's benchmark is run but never added to _sceneBenchmarks, so it is
-			// left out of the results and the maxima.
+			// The first scene's benchmark is added to _sceneBenchmarks like the others.
 			yield return view.Application.RunAsync (scene.RunSceneBenchmark(availableScenes[0], view, path, settings));
+			this._sceneBenchmarks.Add (scene);
 
 			#endregion
 
