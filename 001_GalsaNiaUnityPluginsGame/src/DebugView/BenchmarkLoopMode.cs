@@ -22,6 +22,7 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
 		private OptionsCollection _options;
 		
 		private bool _active;
+		private int _runId;
 		private System.Diagnostics.Stopwatch _duration = new System.Diagnostics.Stopwatch();
 		private string _infoString = "";
 		
@@ -70,14 +71,20 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
 		private IEnumerator RunLoopAsync(string episodeId, string chapterId)
 		{						
 			_active = true;
+			int runId = ++_runId;
 	
 			_duration.Reset();
 			_duration.Start();
 	
 			string[] scenes = GetAvailableScenes(episodeId, chapterId);
+			if (scenes.Length == 0)
+			{
+				_active = false;
+				_duration.Stop();
+				yield break;
+			}
 			
-			// Throws if the chapter has no scenes.xml or no scenes, since scenes[0] is then out of
-			// range.
+			// The chapter is started at its first scene.
 			IEnumerator op = View.Application.StartChapterAsync(episodeId, chapterId, null, scenes[0], null);
 			while (op.MoveNext())
 				yield return op.Current;
@@ -85,11 +92,13 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
 			SpokenTextAsset[] spokenTextAssets = PoolManager.Instance.GetPool<SpokenTextPool>().GetTypedAssets();
 			
 			int index = 0;
-			while (_active)
+			while (_active && runId == _runId)
 			{
 				// Newest entry goes first; the string grows for as long as the loop runs.
 				_infoString = DateTime.Now + " " + scenes[index] + Environment.NewLine + _infoString;
 				yield return new WaitForSeconds(3f);
+				if (!_active || runId != _runId)
+					yield break;
 				
 				foreach (SceneObjectBase obj in View.Application.SceneManager.GetAllObjects())
 				{
@@ -122,7 +131,7 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
 					index = 0;
 				
 				// Rechecked because STOP may have been pressed during the waits above.
-				if (_active)
+				if (_active && runId == _runId)
 				{
 					op = StartScene(scenes[index]);
 					while (op.MoveNext())
