@@ -238,9 +238,9 @@ namespace GalsaNia.UnityPlugins.Game.DebugView {
 							writer.Write(GetMbMemString(TypeMemory[type]) + ";");
 						}
 					} else {
-						// A missing type writes three empty fields but a present one writes one,
-						// so column counts vary by row.
-						writer.Write(";;;");
+						// A missing type writes one empty field, as a present one writes one,
+						// so column counts stay the same across rows.
+						writer.Write(";");
 					}
 				}
 			}
