@@ -264,6 +264,10 @@ namespace GalsaNia.UnityPlugins.Game.GUI
 			
 			if(_mainActionSprite != null)
 			_mainActionSprite.Color = ColorUtil.ChangeAlpha(_mainActionSprite.Color, 0f);
+			if(_secondayPickingSprite != null)
+				_secondayPickingSprite.Visible = false;
+			if(_secondaryActionSprite != null)
+				_secondaryActionSprite.Visible = false;
 		
 			_focused = false;
 			
