@@ -110,10 +110,11 @@ namespace GalsaNia.UnityPlugins.Game.GUI
                 if (_progress == 1)
                 {
                     _currentState = _targetState;
-                    if (_pendingCallback != null) _pendingCallback(FadeActionResult.Success);
-                    // Cleared after the call, so a callback that starts a new fade has its new
-                    // callback overwritten with null.
+                    FadeActionComplete finished = _pendingCallback;
+                    // Cleared before the call, so a callback that starts a new fade keeps its new
+                    // callback.
                     _pendingCallback = null;
+                    if (finished != null) finished(FadeActionResult.Success);
                 }
             }
         }
@@ -189,9 +190,9 @@ namespace GalsaNia.UnityPlugins.Game.GUI
 
         internal void SetRemainingDownTime(float time)
         {
-            // Keeps the elapsed time and makes the remaining time equal to the given value, e.g. 2
-            // s at progress 0.5 plus 3 gives duration 4.
-            _duration = _duration * _progress + time;
+            // Keeps the progress, so the alpha does not jump, and makes the remaining time equal to
+            // the given value, e.g. 3 s at progress 0.5 gives duration 6.
+            _duration = (_progress < 1f) ? time / (1f - _progress) : time;
         }
 
         #endregion
