@@ -417,7 +417,9 @@ namespace GalsaNia.UnityPlugins.Game.GUI
 
             // Point at which to start drawing.
             Vector3 pos = new Vector3(0, 0, 0);
-            int charIndex = 0;
+            // Glyph spaces are read from _text, so the index starts past the trimmed leading
+            // whitespace.
+            int charIndex = _text.Length - _text.TrimStart().Length;
             // The height starts at one line and grows by LineHeight per wrap.
             _height = LineHeight;
             _width = 0;
@@ -650,12 +652,13 @@ namespace GalsaNia.UnityPlugins.Game.GUI
 
             // Collector input for special chunk
             string chunkId = "";
+            // Glyph spaces are read from _text, which still holds the trimmed leading whitespace.
+            int lead = _text.Length - _text.TrimStart().Length;
 
             for (int i = 0; i < text.Length; i++)
             {
-                // Reads _text, not the trimmed argument. With leading whitespace, the characters
-                // and indices are offset from the text passed in.
-                char c = _text[i];
+                // Reads the text passed in, which may be trimmed and shorter than _text.
+                char c = text[i];
 
                 if (chunk is SpecialChunk)
                 {
@@ -666,7 +669,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI
                 {
                     // '$' opens a special chunk only when the next character is visible, so "$ "
                     // stays plain text.
-                    if (_specialChunkProvider != null && c == GlyphMesh.ESCAPE_CHARACTER && i + 1 < _text.Length && _text[i + 1] > ' ')
+                    if (_specialChunkProvider != null && c == GlyphMesh.ESCAPE_CHARACTER && i + 1 < text.Length && text[i + 1] > ' ')
                     {
                         chunk = new SpecialChunk();
                     }
@@ -677,7 +680,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI
                 }
                 if (chunk is TextChunk)
                 {
-                    float requiredGlyphSpace = GetRequiredGlyphSpace(i);
+                    float requiredGlyphSpace = GetRequiredGlyphSpace(i + lead);
                     (chunk as TextChunk).Text += c;
                     chunk.Width += requiredGlyphSpace;
                 }
@@ -707,9 +710,9 @@ namespace GalsaNia.UnityPlugins.Game.GUI
                 chunkId = "";
             }
 
-            // Yields the final unterminated chunk. This can be null when the text ends in a space
-            // or newline.
-            yield return chunk;
+            // Yields the final unterminated chunk, if any remains after a trailing space or
+            // newline.
+            if (chunk != null) yield return chunk;
         }
 
         /// <summary>
