@@ -101,14 +101,13 @@ namespace GalsaNia.UnityPlugins.Game.GUI.Html
 
         private static Dictionary<string, string> GetAttributes(string node)
         {
-            string[] nodeAttributes = node.Split(' ');
+            // A trailing "/" marks a self-closing tag and is not part of the last attribute.
+            string[] nodeAttributes = (node.EndsWith("/") ? node.Remove(node.Length - 1) : node).TrimEnd().Split(' ');
             if (nodeAttributes.Length > 1)
             {
                 Dictionary<string, string> attributes = new Dictionary<string, string>();
                 int c = 1;
-                // A trailing "/" is skipped as a self-closing marker only when it stands alone as
-                // the last space-separated part.
-                while (c < nodeAttributes.Length - (node.EndsWith("/") ? 1 : 0))
+                while (c < nodeAttributes.Length)
                 {
                     string[] attribute = nodeAttributes[c].Split('=');
                     // Each attribute needs "=" and a value without spaces; a duplicate key throws.
