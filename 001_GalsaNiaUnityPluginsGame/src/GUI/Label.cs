@@ -170,7 +170,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI
         /// </summary>
         public void Localize()
         {
-            if (!String.IsNullOrEmpty(_locaKey))
+            if (!String.IsNullOrEmpty(_locaKey) && Owner != null)
             {
                 Text = Owner.Localize(_locaKey);
             }
@@ -309,11 +309,11 @@ namespace GalsaNia.UnityPlugins.Game.GUI
                 }
                 _glyphMesh.WordWrap = _wrapMode;
 
-                // A positive LineSpacing is stored relative to FontSize, e.g. 18 over 12 gives
-                // 1.5; otherwise the tallest glyph height is used.
+                // A positive LineSpacing is in pixels and is converted to font units, e.g. 18 at
+                // scale 1.5 gives 12; otherwise the tallest glyph height is used.
                 if(_lineSpacing > 0)
                 {
-                    _glyphMesh.LineHeight = (float)_lineSpacing / (float)_fontSize;
+                    _glyphMesh.LineHeight = (float)_lineSpacing * _glyphMesh.Font.baseline / (float)_fontSize;
                 }
                 else
                 {
