@@ -4,6 +4,7 @@ using System.Xml;
 using System.Reflection;
 using UnityEngine;
 using System.IO;
+using System.Globalization;
 using GalsaNia.UnityPlugins.Game.GUI.Effects;
 
 namespace GalsaNia.UnityPlugins.Game.GUI.Markup
@@ -105,8 +106,8 @@ namespace GalsaNia.UnityPlugins.Game.GUI.Markup
                 ApplyFixedSize(label,node);
                 ApplyFontSize(node, label);
                 ApplyEffects(label, node);
-                // The click handler runs after the picked handler and overwrites Pickable, so
-                // "pickable" without "clickable" ends up not pickable.
+                // The click handler runs after the picked handler and keeps Pickable set when
+                // either "pickable" or "clickable" is given.
                 AppyPickedHandler(label, node);
                 ApplyClickHandler(label, node);
 
@@ -145,9 +146,9 @@ namespace GalsaNia.UnityPlugins.Game.GUI.Markup
 					if(colors.Length == 3) {
 						// Colour components are given as 0-255 and scaled to 0-1; any count other
 						// than three is ignored.
-						float r = float.Parse(colors[0])/255;
-						float g = float.Parse(colors[1])/255;
-						float b = float.Parse(colors[2])/255;
+						float r = float.Parse(colors[0], CultureInfo.InvariantCulture)/255;
+						float g = float.Parse(colors[1], CultureInfo.InvariantCulture)/255;
+						float b = float.Parse(colors[2], CultureInfo.InvariantCulture)/255;
 						image.Color = new Color(r,g,b);
 					}
 				}
@@ -249,7 +250,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI.Markup
         void ApplyClickHandler(Drawable drawable, XmlNode node)
         {
             drawable.Clickable = HasAttribute(node,"clickable");
-            drawable.Pickable = drawable.Clickable;
+            drawable.Pickable = drawable.Pickable || drawable.Clickable;
             if (drawable.Clickable)
             {
                 drawable.OnClicked += _provider.GetClickedEventHandeler();
@@ -381,11 +382,11 @@ namespace GalsaNia.UnityPlugins.Game.GUI.Markup
         }
 
         /// <summary>
-        /// Uses float.Parse with the current culture and throws on a missing or malformed value.
+        /// Uses float.Parse with the invariant culture and throws on a missing or malformed value.
         /// </summary>
         float QueryValue(XmlNode xmlNode, string attribute)
         {
-            return float.Parse(xmlNode.Attributes[attribute].Value);
+            return float.Parse(xmlNode.Attributes[attribute].Value, CultureInfo.InvariantCulture);
         }
 
         void ApplyFixedSize( Container item, XmlNode node)
