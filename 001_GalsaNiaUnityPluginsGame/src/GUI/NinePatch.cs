@@ -76,6 +76,8 @@ namespace GalsaNia.UnityPlugins.Game.GUI
                 if (_marginLeft != value)
                 {
                     _marginLeft = value;
+                    UpdateRegions();
+                    RebuildMesh();
                     UpdateProperties();
                 }
             }
@@ -89,6 +91,8 @@ namespace GalsaNia.UnityPlugins.Game.GUI
                 if (_marginRight != value)
                 {
                     _marginRight = value;
+                    UpdateRegions();
+                    RebuildMesh();
                     UpdateProperties();
                 }
             }
@@ -102,6 +106,8 @@ namespace GalsaNia.UnityPlugins.Game.GUI
                 if (_marginTop != value)
                 {
                     _marginTop = value;
+                    UpdateRegions();
+                    RebuildMesh();
                     UpdateProperties();
                 }
             }
@@ -115,6 +121,8 @@ namespace GalsaNia.UnityPlugins.Game.GUI
                 if (_marginBottom != value)
                 {
                     _marginBottom = value;
+                    UpdateRegions();
+                    RebuildMesh();
                     UpdateProperties();
                 }
             }
@@ -178,8 +186,8 @@ namespace GalsaNia.UnityPlugins.Game.GUI
                 if (_sourceRegion != value)
                 {
                     _sourceRegion = value;
-                    // The inner source region is not recomputed here, so it keeps the old source
-                    // until the next resize.
+                    // The inner source region is recomputed before the mesh, which reads it.
+                    UpdateRegions();
                     RebuildMesh();
                     UpdateProperties();
                 }
@@ -264,8 +272,12 @@ namespace GalsaNia.UnityPlugins.Game.GUI
 
         private void RebuildMaterial(Texture texture, Color color, float saturation)
         {
-            // A new material is made on each colour, saturation or texture change; only the last
-            // one is destroyed in DestroyResouces.
+            // A new material is made on each colour, saturation or texture change; the previous
+            // one is destroyed first.
+            if (_material != null)
+            {
+                MonoBehaviour.DestroyImmediate(_material);
+            }
             _material = new Material(Shader.Find("GUI/Sprite"));
             _material.mainTexture = texture;
             _material.color = color;
