@@ -218,6 +218,8 @@ namespace GalsaNia.UnityPlugins.Game.GUI
 				RemoveChild(item);
 			
 			_items.Clear();
+			_currentItems.Clear();
+			_page = 0;
 		}
 		
 		/// <summary>
