@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Collections.Generic;
 
@@ -86,9 +87,9 @@ namespace GalsaNia.UnityPlugins.Game.Media
                 if (row.Length >= 3)
                 {
                     float timeStart, timeEnd;
-                    // Parsing uses the current culture, so decimal separators in the file have to
-                    // match it.
-                    if (float.TryParse(row[0], out timeStart) && float.TryParse(row[1], out timeEnd))
+                    // Parsing uses the invariant culture, so decimal separators in the file are
+                    // read the same on every machine.
+                    if (float.TryParse(row[0], NumberStyles.Float, CultureInfo.InvariantCulture, out timeStart) && float.TryParse(row[1], NumberStyles.Float, CultureInfo.InvariantCulture, out timeEnd))
                     {     
                         // Entries append to any left over from an earlier Load; only Unload clears
                         // them.
