@@ -198,9 +198,9 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.PickingStones
 
 		private void EndTurn ()
 		{
-			// This query is lazy, so it is run again after the Hide calls below; the count and row
-			// used here depend on IsSelected still holding for hidden marbles.
-			IEnumerable<GuiMarble> selected = _marbleRows.SelectMany(list => list).Where(marble => marble.IsSelected());
+			// The selection is taken once, before the Hide calls below, and only from visible
+			// marbles, so the count and row used here are those of this turn's selection.
+			IEnumerable<GuiMarble> selected = _marbleRows.SelectMany(list => list).Where(marble => marble.Visible && marble.IsSelected()).ToList();
 			if(selected.Any())
 			{
 				if(_state == State.AiTurn || _state == State.PlayerTurn)
