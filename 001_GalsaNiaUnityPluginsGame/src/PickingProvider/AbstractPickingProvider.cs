@@ -143,7 +143,7 @@ namespace GalsaNia.UnityPlugins.Game.PickingProvider
                 }
             }
             
-            return true;
+            return false;
         }
     }
 }
