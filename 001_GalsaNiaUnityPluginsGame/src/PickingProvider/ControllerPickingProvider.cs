@@ -106,6 +106,10 @@ namespace GalsaNia.UnityPlugins.Game.PickingProvider
 
             _avatar = null;
             _avatarFocusGo = null;
+            if (_focusItem != null)
+                _view.UnfocusItem(_focusItem);
+            foreach (LogicSceneObjectBase item in _candidates)
+                _view.RemoveItem(item);
             _candidates.Clear();
             _focusItem = null;
             _lastFocus = null;
@@ -249,7 +253,8 @@ namespace GalsaNia.UnityPlugins.Game.PickingProvider
             {
                 // GetInteractableItems returns the shared scratch list, so it must not be touched
                 // inside this loop.
-                foreach (LogicSceneObjectBase item in GetInteractableItems())
+                List<LogicSceneObjectBase> interactable = GetInteractableItems();
+                foreach (LogicSceneObjectBase item in interactable)
                 {
                     inRange = IsItemInRange(item);
                     if (inRange && !_candidates.Contains(item))
@@ -264,6 +269,12 @@ namespace GalsaNia.UnityPlugins.Game.PickingProvider
                         RemoveCandidate(item);
                         result = true;
                     }
+                }
+                // remove candidates that are no longer interactable or pickable
+                foreach (LogicSceneObjectBase item in _candidates.Where(c => !interactable.Contains(c)).ToList())
+                {
+                    RemoveCandidate(item);
+                    result = true;
                 }
             }
 
