@@ -72,7 +72,9 @@ namespace GalsaNia.UnityPlugins.Game.ResourceData
 				AssetBundle bundle = AssetBundle.CreateFromFile (path);
 				// The bundle name is set to its path so UnloadAll can pass the same key to the
 				// reference counter.
-				bundle.name = path;
+				if (bundle != null) {
+					bundle.name = path;
+				}
 				return bundle;
 			}
 			return null;
