@@ -154,7 +154,10 @@ namespace GalsaNia.UnityPlugins.Game.SceneObjects
                             module.SetSpeechProvider(this);
                 }
                 else
+                {
+                    UnityEngine.Object.Destroy(speechSourceObject);
                     Debug.LogWarning("unable create speech source for character '" + this.Identifier.AssetId + "'. Is the 'FocusTarget' missing?");
+                }
             }
 
             return this._speechSource;
