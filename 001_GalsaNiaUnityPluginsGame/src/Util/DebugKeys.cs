@@ -57,11 +57,11 @@ namespace GalsaNia.UnityPlugins.Game.Util
                 application.SavegameManager.Save("QUICKSAVE", null);
             }
 
-            // Saves are ordered oldest first, so F7 loads the oldest savegame.
+            // Saves are ordered newest first, so F7 loads the most recent savegame.
             if (Input.GetKeyUp(KeyCode.F7))
             {
                 var saves = application.SavegameManager.GetSavegames()
-                    .OrderBy(item => item.CreationDateTime)
+                    .OrderByDescending(item => item.CreationDateTime)
                     .ToArray();
 
                 if (saves.Length > 0)
