@@ -43,7 +43,7 @@ namespace GalsaNia.UnityPlugins.Game.Util
             var resultStr = "";
             while (restStr.Length > maxCharacters)
             {
-                var idx = restStr.IndexOf(' ', maxCharacters);
+                var idx = restStr.IndexOf(' ', Math.Max(maxCharacters, 1));
                 if (idx < 0) idx = restStr.Length;
                 resultStr += restStr.Substring(0, idx).Trim() + "\n";
                 restStr = restStr.Remove(0, idx);
