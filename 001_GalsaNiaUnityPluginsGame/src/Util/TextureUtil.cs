@@ -9,7 +9,7 @@ namespace GalsaNia.UnityPlugins.Game.Util
             for (int x = 0; x < texture.width; x++) {
                 for (int y = 0; y < texture.height; y++) {
                     Color pixel = texture.GetPixel(x, y);
-                    float gray = (r * pixel.r + g * pixel.g + b * pixel.b) / 3;
+                    float gray = r * pixel.r + g * pixel.g + b * pixel.b;
                     pixel.r = pixel.g = pixel.b = gray;
                     newTexture.SetPixel(x, y, pixel);
                 }
