@@ -949,7 +949,7 @@ namespace GalsaNia.UnityPlugins.Game.View
             {
                 Application.InputManager.OnMainVectorChanged -= OnMainVectorChanged;
             }
-            if (oldConfig.Input == InputType.Mouse && newConfig.Input == InputType.Controller)
+            if (_active && oldConfig.Input == InputType.Mouse && newConfig.Input == InputType.Controller)
             {
                 Application.InputManager.OnMainVectorChanged += OnMainVectorChanged;
             }
