@@ -100,6 +100,10 @@ namespace GalsaNia.UnityPlugins.Game.View
             base.OnGameContextChanged(oldContext, newContext, oldControl, newControl);
 
             // Clear all active focus items
+            foreach (var focusItem in _items.Values)
+            {
+                focusItem.Destroy();
+            }
             _items.Clear();
 
             if (oldContext != null)
