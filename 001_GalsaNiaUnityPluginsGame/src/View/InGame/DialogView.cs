@@ -369,8 +369,8 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
                 foreach (var option in _options)
                 {
                     // Markup options are destroyed along with their children. Label options have
-                    // their pick handler removed first. Any other option type is not destroyed
-                    // here.
+                    // their pick handler removed first. Any other option type is destroyed along
+                    // with its children.
                     if (_isallmarkup)
                     {
                         GuiElementFactory.Destroy(option, true);
@@ -380,6 +380,10 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
                         var label = option as Label;
                         label.OnPicked -= OnPickChanged;
                         GuiElementFactory.Destroy(label, false);
+                    }
+                    else
+                    {
+                        GuiElementFactory.Destroy(option, true);
                     }
                 }
                 _options.Clear();
