@@ -126,10 +126,10 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
 				if (!_tempSceneObjects.Contains(hotspot.SceneObject) || !IsItemVisible(hotspot.SceneObject))
 				{
 					// no longer present in the scene or not visible any longer => I'll be back ;-)
-					if (!GuiSystem.IsControllerInput())
+					if (_hotspotSprites.ContainsKey(hotspot.SceneObject))
 					{
-						// Sprites exist only for non-controller input, so the dictionary lookup is
-						// guarded by the same check that guarded their creation.
+						// Sprites exist only for hotspots made under non-controller input; the
+						// input may have changed since.
 						_hotspotSprites[hotspot.SceneObject].Hide(false);
 						GuiElementFactory.Destroy(_hotspotSprites[hotspot.SceneObject], false);
 						_hotspotSprites.Remove(hotspot.SceneObject);
@@ -180,6 +180,10 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
 		{
 			foreach (Hotspot hotspot in _hotspots)
 			{
+				if (!_hotspotSprites.ContainsKey(hotspot.SceneObject))
+				{
+					continue;
+				}
 				_hotspotSprites[hotspot.SceneObject].X = hotspot.X;
 				_hotspotSprites[hotspot.SceneObject].Y = hotspot.Y;
 				// Modes without an icon keep whatever texture the sprite already has.
