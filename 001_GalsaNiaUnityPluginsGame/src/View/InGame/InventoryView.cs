@@ -178,11 +178,11 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
                 _background.Pickable = !GuiSystem.IsControllerInput();
 
 
-               // Every subscription made here is undone in HideGui under the same
-               // IsControllerInput check. If the input mode changes while the bag is open, the
-               // pairs stop matching.
+               // Every subscription made here is undone in HideGui, which checks the recorded
+               // registration rather than the current input mode, so the pairs keep matching.
                if (GuiSystem.IsControllerInput())
                 {
+                    _controllerRegistered = true;
                     PickFirstPickable();
                     _control.BlockInteraction(BlockOperations.Inventory);
                     // Priority 50 must match the UnRegisterAction calls in HideGui.
@@ -236,8 +236,9 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
             if (_visible)
             {
                 _visible = false;
-                if (GuiSystem.IsControllerInput())
+                if (_controllerRegistered)
                 {
+                    _controllerRegistered = false;
                     _control.UnblockInteraction(BlockOperations.Inventory);
                     GuiSystem.Application.InputManager.UnRegisterAction(InputProvider.InputAction.NextAction, OnNextActionHandler, 50);
                     GuiSystem.Application.InputManager.UnRegisterAction(InputProvider.InputAction.PreviousAction, OnPrevActionHandler, 50);
@@ -576,6 +577,7 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
 
         private bool _active = false;
         private bool _visible = false;
+        private bool _controllerRegistered = false;
         private bool _dialogSystemActive = false;
         private bool _sequencePlayerBlocking = false;
         private Inventory _inventory;
