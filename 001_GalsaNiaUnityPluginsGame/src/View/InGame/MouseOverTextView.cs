@@ -107,7 +107,11 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
                 {
                     // The label text is already updated; while a cutscene blocks, it stays hidden
                     // until BlockingChanged shows it again.
-                    if (_context.SequencePlayer.IsBlocking) return;
+                    if (_context.SequencePlayer.IsBlocking)
+                    {
+                        Hide();
+                        return;
+                    }
                     Show();
                 }
                 else
