@@ -168,7 +168,7 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
                     container.Show(false);
                 }
 
-                _texts.Add(id, container);
+                _texts.Add(id, child);
             }
             else
             {
