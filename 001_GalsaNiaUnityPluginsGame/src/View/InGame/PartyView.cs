@@ -246,7 +246,7 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
                 }
                 else
                 {
-                    button.Pickable = false;
+                    button.Pickable = !GuiSystem.IsControllerInput();
                     button.Unselect();
                 }
             }
