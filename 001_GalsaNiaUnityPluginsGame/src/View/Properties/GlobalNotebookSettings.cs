@@ -24,7 +24,12 @@ namespace GalsaNia.UnityPlugins.Game.View.Properties
         /// <summary>
         /// Takes the scene's ambient light when the asset is created, not when it is used.
         /// </summary>
-        public Color AmbientLight           = RenderSettings.ambientLight;
+        public Color AmbientLight;
+
+        private void Reset()
+        {
+            AmbientLight = RenderSettings.ambientLight;
+        }
 
         /// <summary>
         /// Depth buffer bits for the page render textures.
