@@ -73,7 +73,7 @@ namespace GalsaNia.Game.Core.Game
                 dataNode.AppendChild(e = dataNode.OwnerDocument.CreateElement(type));
             }
             // Stored with ToString(), which must round-trip through Parse<T>; an enum written this
-            // way yields its name, while Parse expects an integer.
+            // way yields its name, which Parse accepts as well as an integer.
             e.SetAttribute(key, value.ToString());
         }
 
@@ -89,11 +89,11 @@ namespace GalsaNia.Game.Core.Game
 
         private T Parse<T>(string value)
         {
-            // Enums are read as their underlying Int32 number, e.g. "2" becomes the member with
-            // value 2.
+            // Enums are read either by member name or as their underlying number, e.g. "2" becomes
+            // the member with value 2.
             if (typeof(T).IsEnum)
             {
-                return (T)Enum.ToObject(typeof(T), Int32.Parse(value));
+                return (T)Enum.Parse(typeof(T), value);
             }
             else
             {
