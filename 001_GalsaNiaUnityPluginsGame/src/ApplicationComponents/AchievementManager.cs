@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using GalsaNia.Game.Core.Game;
 using GalsaNia.UnityPlugins.Game.InputProvider;
@@ -70,7 +71,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
                 if (node.HasAttribute("completionPercentage"))
                 {
                     // On a parse failure TryParse resets the value to 0.
-                    float.TryParse(node.GetAttribute("completionPercentage"), out CompletionPercentage);
+                    float.TryParse(node.GetAttribute("completionPercentage"), NumberStyles.Float, CultureInfo.InvariantCulture, out CompletionPercentage);
                 }
             }
 

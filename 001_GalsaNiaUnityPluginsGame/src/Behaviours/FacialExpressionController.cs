@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using Debug = UnityEngine.Debug;
@@ -503,12 +504,12 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 					string v = ((XmlAttribute)frameNode.Attributes["v"]).Value;
 					int j = 0;
 					string[] block = v.Split(' ');
-					matrix.m00 = float.Parse(block[j++]); matrix.m10 = -float.Parse(block[j++]); matrix.m20 = -float.Parse(block[j++]);
-					matrix.m01 = -float.Parse(block[j++]); matrix.m11 =  float.Parse(block[j++]); matrix.m21 =  float.Parse(block[j++]);
-					matrix.m02 = -float.Parse(block[j++]); matrix.m12 =  float.Parse(block[j++]); matrix.m22 =  float.Parse(block[j++]);
-					matrix.m03 = -float.Parse(block[j++]) / 100;		// 10
-					matrix.m13 =  float.Parse(block[j++]) / 100;		// 11
-					matrix.m23 =  float.Parse(block[j++]) / 100;		// 12
+					matrix.m00 = float.Parse(block[j++], CultureInfo.InvariantCulture); matrix.m10 = -float.Parse(block[j++], CultureInfo.InvariantCulture); matrix.m20 = -float.Parse(block[j++], CultureInfo.InvariantCulture);
+					matrix.m01 = -float.Parse(block[j++], CultureInfo.InvariantCulture); matrix.m11 =  float.Parse(block[j++], CultureInfo.InvariantCulture); matrix.m21 =  float.Parse(block[j++], CultureInfo.InvariantCulture);
+					matrix.m02 = -float.Parse(block[j++], CultureInfo.InvariantCulture); matrix.m12 =  float.Parse(block[j++], CultureInfo.InvariantCulture); matrix.m22 =  float.Parse(block[j++], CultureInfo.InvariantCulture);
+					matrix.m03 = -float.Parse(block[j++], CultureInfo.InvariantCulture) / 100;		// 10
+					matrix.m13 =  float.Parse(block[j++], CultureInfo.InvariantCulture) / 100;		// 11
+					matrix.m23 =  float.Parse(block[j++], CultureInfo.InvariantCulture) / 100;		// 12
 					
 					frame.Position = matrix.GetColumn(3);														// translate
 					frame.Rotation = Quaternion.LookRotation(matrix.GetColumn(2), matrix.GetColumn(1));			// rotate formed from up and fwd 
@@ -530,9 +531,9 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 				{
 					string scaleValues = ((XmlAttribute)scaleFrame.Attributes["v"]).Value;
 					string[] values = scaleValues.Split(' ');
-					scale.x = float.Parse(values[0]);
-					scale.y = float.Parse(values[1]);
-					scale.z = float.Parse(values[2]);
+					scale.x = float.Parse(values[0], CultureInfo.InvariantCulture);
+					scale.y = float.Parse(values[1], CultureInfo.InvariantCulture);
+					scale.z = float.Parse(values[2], CultureInfo.InvariantCulture);
 					break;
 				}
 			}

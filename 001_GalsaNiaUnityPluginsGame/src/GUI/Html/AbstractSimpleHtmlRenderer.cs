@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using DrateVik.TextBox;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using UnityEngine;
@@ -180,7 +181,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI.Html
                 {
                     float s;
 
-                    if (float.TryParse(node.Attributes["width"], out s))
+                    if (float.TryParse(node.Attributes["width"], NumberStyles.Float, CultureInfo.InvariantCulture, out s))
                         renderText.MaxWidth = _renderRect.width * s;
                     else
                         Debug.LogWarning("couldn't parse width" + node);
