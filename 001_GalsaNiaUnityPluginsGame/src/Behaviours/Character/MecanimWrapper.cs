@@ -56,7 +56,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Character
 
         void Init()
         {
-            _controller = _animator.runtimeAnimatorController;
+            _controller = _animator != null ? _animator.runtimeAnimatorController : null;
         }
 
         /// <summary>
