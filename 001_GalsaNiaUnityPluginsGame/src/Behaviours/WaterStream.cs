@@ -73,9 +73,8 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 					r.SetPosition(m.index, m.position);
 				}
 				
-				// Advances by the fixed step rather than the frame delta, so speed depends on
-				// frame rate.
-				m.t += Time.fixedDeltaTime;
+				// Advances by the frame delta, so speed does not depend on frame rate.
+				m.t += Time.deltaTime;
 								
 				if (m.t > lifeTime)
 				{
