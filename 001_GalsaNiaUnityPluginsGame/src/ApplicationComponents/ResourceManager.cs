@@ -320,9 +320,9 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
                 if (File.Exists(speechPath))
                 {
                     _speechResources = AssetBundle.CreateFromFile(speechPath);
-                    _speechResources.name = speechPath;
+                    if (_speechResources != null) _speechResources.name = speechPath;
 
-                    if (_speechResources.Contains("overrides"))
+                    if (_speechResources != null && _speechResources.Contains("overrides"))
                     {
                         var overridesText = _speechResources.Load("overrides") as UnityEngine.TextAsset;
                         if (overridesText != null)

@@ -443,7 +443,7 @@ namespace GalsaNia.UnityPlugins.Game.Media
                     _speechBundle = AssetBundle.CreateFromFile(mp3Bundle);
                     // The file path is used as the bundle name, and that name is the key Unload
                     // removes from ReferenceCounter.
-                    _speechBundle.name = mp3Bundle;
+                    if (_speechBundle != null) _speechBundle.name = mp3Bundle;
                 }
             }
 
