@@ -81,6 +81,26 @@ namespace GalsaNia.Tests.Game
             Assert.Equal(ApplicationState.MainMenu, App.ApplicationState);
         }
 
+        [Fact]
+        public void AChangeToAMissingSceneEndsAndGivesBackTheInteraction()
+        {
+            App.StartEpisode("episode_1");
+            _game.StepUntil(() => App.ApplicationState == ApplicationState.Ingame);
+            // The build's levels, and a chart's GoToScene naming a scene that the build does not hold.
+            FrameLoop.SetLevels("scene_start", "start", "scene_yard");
+            try
+            {
+                App.ChapterLoader.LoadedChapter.ExportedFunctions.GoToScene("scene_missing");
+                _game.StepUntil(() => !App.SceneManager.IsLoading);
+                Assert.True(App.GameControl.MayInteract());
+            }
+            finally
+            {
+                FrameLoop.SetLevels();
+                _game.StopToMainMenu();
+            }
+        }
+
         private bool Offered(string episode)
         {
             // As the main menu's New Game counts the episodes it offers.
