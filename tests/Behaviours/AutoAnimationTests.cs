@@ -55,8 +55,13 @@ namespace GalsaNia.Tests.Behaviours
             return state;
         }
 
-        [Fact]
-        public void SetVisualStatePlaysTheShortestTransitionChain()
+        /// <summary>
+        /// Random play is off unless the scene object's status turns it on; the chain plays either way.
+        /// </summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void SetVisualStatePlaysTheShortestTransitionChain(bool randomPlay)
         {
             FrameLoop.Reset();
             AutoAnimationConfig config = ScriptableObject.CreateInstance<AutoAnimationConfig>();
@@ -76,7 +81,7 @@ namespace GalsaNia.Tests.Behaviours
             controller.SetComponent(resources);
             go.SetActive(true);
             controller.PreloadComplete();
-            controller.SetStatus(true);
+            controller.SetStatus(randomPlay);
 
             List<string> states = new List<string>();
             controller.RegisterVisualStateChangedEvent((sender, state) => states.Add(state));

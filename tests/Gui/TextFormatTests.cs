@@ -41,6 +41,9 @@ namespace GalsaNia.Tests.Gui
             label.Text = "abc";
             GlyphMesh mesh = GuiSteps.Field<GlyphMesh>(label, "_glyphMesh");
             Assert.Equal(12, mesh.Mesh.vertexCount);
+            // Leading whitespace is trimmed.
+            label.Text = "  ab";
+            Assert.Equal(8, mesh.Mesh.vertexCount);
 
             app.GuiElementFactory.Destroy(label);
         }
@@ -57,6 +60,10 @@ namespace GalsaNia.Tests.Gui
             Assert.Equal("Some text.", nodes[1].Value);
             Assert.Equal("x", nodes[1].Attributes["class"]);
             Assert.Equal("pic", nodes[2].Attributes["src"]);
+            // A self-closing slash right after the last attribute.
+            var image = new SimpleHtmlDocument();
+            image.load("<img src=\"pic\"/>");
+            Assert.Equal("pic", image.Children.Single().Attributes["src"]);
         }
 
         [Fact]

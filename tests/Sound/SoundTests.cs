@@ -83,16 +83,21 @@ namespace GalsaNia.Tests.Sound
             var results = new List<ApplicationActionResult>();
             bool heard = false;
 
-            player.PlaySpeech(text, 0f, false, r => results.Add(r));
+            // The first line's callback starts the next one, as a dialog's chained lines do.
+            player.PlaySpeech(text, 0f, false, r =>
+            {
+                results.Add(r);
+                player.PlaySpeech(text, 0f, false, next => results.Add(next));
+            });
             _game.StepUntil(() =>
             {
                 player.Update();
                 heard |= Playing("spk_hello") != null;
-                return results.Count > 0;
+                return results.Count > 1;
             }, 10);
 
             Assert.True(heard);
-            Assert.Equal(new[] { ApplicationActionResult.Success }, results);
+            Assert.Equal(new[] { ApplicationActionResult.Success, ApplicationActionResult.Success }, results);
             Assert.False(player.IsSpeaking());
         }
 
