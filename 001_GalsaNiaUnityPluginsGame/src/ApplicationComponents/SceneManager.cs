@@ -452,7 +452,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 
         private IEnumerator UnloadAnimationsAsync()
         {
-            Stopwatch unloadingTimer = new Stopwatch();
+            Stopwatch unloadingTimer = Stopwatch.StartNew();
             AbstractAutoAnimationController[] autoAnimControllers = UnityEngine.Object.FindObjectsOfType<AbstractAutoAnimationController>() as AbstractAutoAnimationController[];
 
             foreach (AbstractAutoAnimationController animationState in autoAnimControllers)
@@ -467,7 +467,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
                             if (unloadingTimer.ElapsedMilliseconds > Application.FrameLoadDuration)
                             {
                                 yield return null;
-                                unloadingTimer.Stop();
+                                unloadingTimer.Reset();
                                 unloadingTimer.Start();
                             }
                         }
@@ -476,7 +476,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
                         if (unloadingTimer.ElapsedMilliseconds > Application.FrameLoadDuration)
                         {
                             yield return null;
-                            unloadingTimer.Stop();
+                            unloadingTimer.Reset();
                             unloadingTimer.Start();
                         }
                     }
