@@ -673,7 +673,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Character
 			// forward seen from above.
 			float radian = (float)(Math.Atan2(forward.z, forward.x) - Math.Atan2(dir.z, dir.x));
 			
-			return Mathf.DeltaAngle(0, radian * 57.29578f);
+			return Mathf.DeltaAngle(0, radian * Mathf.Rad2Deg);
 		}
 
 		//------------------------------------------------------------

@@ -505,8 +505,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Motion
 		
 		private float GetAngleToTargetRotation()
 		{
-			const float MANGIC_NUMBER = Mathf.PI / 180.0f;
-			return MANGIC_NUMBER * AngleToTargetDeg(transform.rotation * Vector3.forward, _job.TargetRotation * Vector3.forward, transform.up);
+			return Mathf.Deg2Rad * AngleToTargetDeg(transform.rotation * Vector3.forward, _job.TargetRotation * Vector3.forward, transform.up);
 		}
 		
 		/// <summary>
@@ -515,10 +514,8 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Motion
 		/// <returns>The angle between current relative forward and target forward.</returns>
 		private float GetAngleToJobTarget()
 		{
-			const float MANGIC_NUMBER = Mathf.PI / 180.0f;
-			
 			Vector3 currentDir = (_job.TargetPosition - transform.position);
-			return MANGIC_NUMBER * AngleToTargetDeg(transform.forward, currentDir, _agent.transform.up);
+			return Mathf.Deg2Rad * AngleToTargetDeg(transform.forward, currentDir, _agent.transform.up);
 		}
 		
 		/// <summary>
@@ -527,10 +524,8 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Motion
 		/// <returns>The angle between current relative forward and the direction to the probe.</returns>
 		private float GetAngleToNavProbe()
 		{
-			const float MANGIC_NUMBER = Mathf.PI / 180.0f;
-			
 			Vector3 currentDir = (_agent.transform.position - transform.position);
-			return MANGIC_NUMBER * AngleToTargetDeg(transform.forward, currentDir, _agent.transform.up);
+			return Mathf.Deg2Rad * AngleToTargetDeg(transform.forward, currentDir, _agent.transform.up);
 		}
 		
 		/// <summary>
