@@ -162,8 +162,8 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
                 _HandItem.X = -355;
                 _HandItem.Y = -100;
 
-                _HandItem.AddEffect("wobble", new EaseEaseEffect("Width", 64, 128, FADE_IN_TIME, 64, 64, 0.5f));
-                _HandItem.AddEffect("wobble", new EaseEaseEffect("Height", 64, 128, FADE_IN_TIME, 64, 64, 0.5f));
+                _HandItem.AddEffect("wobble", new EaseEaseEffect("Width", SIZE, 128, FADE_IN_TIME, SIZE, SIZE, 0.5f));
+                _HandItem.AddEffect("wobble", new EaseEaseEffect("Height", SIZE, 128, FADE_IN_TIME, SIZE, SIZE, 0.5f));
                 // Adds the handler again on every controller call. A second call before a switch
                 // to mouse registers it twice.
                 _HandItem.OnEffectDone += OnEffectDoneHandler;

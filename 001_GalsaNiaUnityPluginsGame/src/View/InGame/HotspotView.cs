@@ -153,14 +153,14 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
 						sprite.HOrigin = Container.HorizontalAlignment.Center;
 						// hide/show effects
 						sprite.AddShowEffect(EffectFactory.AlphaFadeIn(0.3f, false, true));
-						// Width grows from 0 up toward 128 and eases back to 64, giving a pop-in
-						// effect; 64 matches SIZE.
-						sprite.AddShowEffect(new EaseEaseEffect("Width", 0, 128, 0.3f, 0, 64, 0.5f, true));
-						sprite.AddShowEffect(new EaseEaseEffect("Height", 0, 128, 0.3f, 0, 64, 0.5f, true));
-						// The "wobble" effect pulses between 64 and 128 and back to 64, so a
+						// Width grows from 0 up toward 128 and eases back to SIZE, giving a pop-in
+						// effect.
+						sprite.AddShowEffect(new EaseEaseEffect("Width", 0, 128, 0.3f, 0, SIZE, 0.5f, true));
+						sprite.AddShowEffect(new EaseEaseEffect("Height", 0, 128, 0.3f, 0, SIZE, 0.5f, true));
+						// The "wobble" effect pulses between SIZE and 128 and back to SIZE, so a
 						// marker stays at SIZE when it is idle.
-						sprite.AddEffect("wobble", new EaseEaseEffect("Width", 64, 128, 0.3f, 64, 64, 0.5f, false));
-						sprite.AddEffect("wobble", new EaseEaseEffect("Height", 64, 128, 0.3f, 64, 64, 0.5f, false));
+						sprite.AddEffect("wobble", new EaseEaseEffect("Width", SIZE, 128, 0.3f, SIZE, SIZE, 0.5f, false));
+						sprite.AddEffect("wobble", new EaseEaseEffect("Height", SIZE, 128, 0.3f, SIZE, SIZE, 0.5f, false));
 						sprite.AddHideEffect(EffectFactory.AlphaFadeOut(0.3f, false, true));
 						// The handler restarts the wobble after the show and after each wobble, so
 						// markers keep pulsing while the view is active.

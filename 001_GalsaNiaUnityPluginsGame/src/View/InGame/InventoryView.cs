@@ -122,8 +122,8 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
             _content = GuiElementFactory.CreatePropertyBound<Table>(Name + "/Content", _background);
             _content.X = 21;
             _content.Y = 62;
-            _content.Colums = 4;
-            _content.Rows = 4;
+            _content.Colums = SLOT_COLUMS;
+            _content.Rows = SLOT_ROWS;
             _content.Padding = SLOT_PADDING;
             // (66 + 1) * 4 = 268 pixels for each dimension of the table.
             _content.Width = (SLOT_WIDTH + SLOT_PADDING) * SLOT_COLUMS;

@@ -204,11 +204,11 @@ namespace GalsaNia.UnityPlugins.Game.View.Menu.Common
 		{
 			// The offset moves the start back by that many items. For example, page 2 with offset
 			// 1 starts at index 9, making room for the extra entry SaveGameView puts on page 0.
-			for (int i = this._page * 5 - offset; i < this.SavegameItems.Length; i++)
+			for (int i = this._page * MAX_SAVEGAMES - offset; i < this.SavegameItems.Length; i++)
 			{
 				// The stop is on the dictionary count, not the loop index, so entries that are
 				// already present reduce how many savegames are added.
-				if (this._savegames.Count >= 5)
+				if (this._savegames.Count >= MAX_SAVEGAMES)
 				{
 					break;
 				}
@@ -228,7 +228,7 @@ namespace GalsaNia.UnityPlugins.Game.View.Menu.Common
 		private void UpdatePageCount()
 		{
 			// Example: 11 items gives ceil(2.2) - 1 = 2, so the pages are 0, 1 and 2.
-			this._pageCount = (int)Math.Ceiling(this.SavegameItems.Length / 5f) - 1;
+			this._pageCount = (int)Math.Ceiling(this.SavegameItems.Length / (float)MAX_SAVEGAMES) - 1;
 		}
 
 		private void ClearContent()
@@ -284,7 +284,7 @@ namespace GalsaNia.UnityPlugins.Game.View.Menu.Common
 			savegameInfo.Text = string.Format("{0}, {1}", this.GetChapterName(meta.Chapter), this.FormatLocalized(creationDateTime));
 			savegameInfo.Pickable = false;
 			savegameInfo.Clickable = false;
-			this._nextItemPos += savegameItem.Height + savegameInfo.Height + 10;
+			this._nextItemPos += savegameItem.Height + savegameInfo.Height + PADDING;
 			this._savegames.Add(meta, savegameItem);
 		}
 

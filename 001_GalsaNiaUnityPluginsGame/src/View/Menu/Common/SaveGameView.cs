@@ -36,7 +36,7 @@ namespace GalsaNia.UnityPlugins.Game.View.Menu.Common
 			{
 				// Text editing is turned off when a controller is used, so names stay unchanged.
 				current.Editable = !base.Owner.Application.InputManager.IsController();
-				current.MaxChars = 20;
+				current.MaxChars = MAX_CHARS;
 			}
 		}
 		protected override AbstractSavegameItem[] SavegameItems
