@@ -358,7 +358,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 				if (_speechDampDelay < 0.5f)
 				{
 					// Counts game time, while music and fades below advance by GUI delta time.
-					_speechDampDelay += (float) Time.deltaTime;
+					_speechDampDelay += Time.deltaTime;
 				}
 				else
 				{

@@ -136,11 +136,11 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
             float w = Screen.width / 2;
             float h = Screen.height / 2;
 
-            float left = (float)(offsetX - w);
-            float right = (float)(offsetX + w);
+            float left = offsetX - w;
+            float right = offsetX + w;
 
-            float bottom = (float)(offsetY - h);
-            float top = (float)(offsetY + h);
+            float bottom = offsetY - h;
+            float top = offsetY + h;
 
             float x = cur_camera.projectionMatrix.m00;
             float y = cur_camera.projectionMatrix.m11;
@@ -167,8 +167,8 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 
 
             // Offsets are passed to the shader as fractions of the screen size.
-            renderer.sharedMaterial.SetFloat("_OffsetX", (float)offsetX / (float)Screen.width);
-            renderer.sharedMaterial.SetFloat("_OffsetY", (float)offsetY / (float)Screen.height);
+            renderer.sharedMaterial.SetFloat("_OffsetX", offsetX / Screen.width);
+            renderer.sharedMaterial.SetFloat("_OffsetY", offsetY / Screen.height);
             
         }
 

@@ -37,7 +37,7 @@ namespace GalsaNia.UnityPlugins.Game.Util
 			float num = value - this._value;
 			// The step never overshoots: from 0 toward 10 at 5 per second, a 0.5 s delta gives
 			// 2.5, and a 3 s delta stops at 10.
-			this._value += Math.Min((float)(deltaTime * changePerSecond), Math.Abs(num)) * Mathf.Sign(num);
+			this._value += Math.Min(deltaTime * changePerSecond, Math.Abs(num)) * Mathf.Sign(num);
 			// Clamping also applies when the target lies outside the range.
 			this._value = Mathf.Clamp(this._value, this._minValue, this._maxValue);
 		}

@@ -31,8 +31,8 @@ namespace GalsaNia.UnityPlugins.Game.Util
 				float num = vector.magnitude;
 				// Caps the step at the remaining distance, so the value lands exactly on the
 				// target.
-				num = Math.Min((float)(deltaTime * changePerSecond), Math.Abs(num));
-				this._value += (Vector3)(vector.normalized * num);
+				num = Math.Min(deltaTime * changePerSecond, Math.Abs(num));
+				this._value += vector.normalized * num;
 			}
 		}
 
