@@ -97,9 +97,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 			transform.parent = this.gameObject.transform;
 			transform.localPosition = Vector3.zero;
 
-			Boid bee = new Boid(go, DeadZone);
-
-			return bee;
+			return new Boid(go, DeadZone);
 		}
 
 		public Vector3 RequestTarget(Vector3 currentPos)

@@ -101,8 +101,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours {
 				// tolerance is exactly zero.
 				Vector3 positionMask = TargetPositionTolerance == 0.0f ? Vector3.one : Vector3.zero;
 				int rotationMask = TargetRotationTolerance == 0.0f ? 1 : 0;
-				MatchTargetWeightMask mask = new MatchTargetWeightMask(positionMask, rotationMask);
-				return mask; 
+				return new MatchTargetWeightMask(positionMask, rotationMask);
 			} 
 		}
 		public bool HasTargetRotation {

@@ -336,9 +336,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
             // New scarabs face the outline center, which sets their first Dir.
             inst.rotation = Quaternion.LookRotation(_outlineCenter - pos);
 
-            Scarab scarab = new Scarab(go);
-
-            return scarab;
+            return new Scarab(go);
         }
 
         /// <summary>

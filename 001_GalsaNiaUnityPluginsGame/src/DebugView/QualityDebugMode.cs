@@ -56,8 +56,7 @@ namespace GalsaNia.UnityPlugins.Game.DebugView {
             // Reads the field, not the renderingPath argument; the two hold the same value at the
             // only call site.
             int index = list.IndexOf(_renderMode);
-            RenderingPath result = list[(index + 1) % list.Count];
-            return result;
+            return list[(index + 1) % list.Count];
         }
 
 		void SetRenderMode(RenderingPath renderingPath) {
@@ -66,10 +65,8 @@ namespace GalsaNia.UnityPlugins.Game.DebugView {
 
         public override void PrintContent() {
             if (Camera.main != null) {
-                var tmp = Camera.main.renderingPath.ToString();
-                GUILayout.Label(tmp);
-                tmp = Camera.main.depthTextureMode.ToString();
-                GUILayout.Label(tmp);
+                GUILayout.Label(Camera.main.renderingPath.ToString());
+                GUILayout.Label(Camera.main.depthTextureMode.ToString());
             }
 
             if (View.Application != null) {

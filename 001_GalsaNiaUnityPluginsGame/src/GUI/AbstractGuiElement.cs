@@ -182,8 +182,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI
 
         public virtual bool Contains(Vector2 screenPos)
         {
-            var result = ScreenRect.Contains(screenPos);
-            return result;
+            return ScreenRect.Contains(screenPos);
         }
 
         public virtual void Init()

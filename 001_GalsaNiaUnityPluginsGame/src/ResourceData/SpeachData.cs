@@ -67,8 +67,7 @@ namespace GalsaNia.UnityPlugins.Game.ResourceData {
 
 			String res;
 			if (this.Bundle != null && leafIds.TryGetValue(text.Id, out res)) {
-				AudioClip audio = this.Bundle.GetResource<AudioClip>(res);
-				return audio;
+				return this.Bundle.GetResource<AudioClip>(res);
 			} else {
 				return null;
 			}
@@ -93,8 +92,7 @@ namespace GalsaNia.UnityPlugins.Game.ResourceData {
 
 			String res;
 			if (this.Bundle != null && leafIds.TryGetValue(text.Id, out res)) {
-				AssetBundleRequest audio = this.Bundle.GetResourceAsync<AudioClip>(res);
-				return audio;
+				return this.Bundle.GetResourceAsync<AudioClip>(res);
 			} else {
 				return null;
 			}
@@ -102,14 +100,12 @@ namespace GalsaNia.UnityPlugins.Game.ResourceData {
 
 		public AssetBundleRequest GetSpeech(string leafId) {
 			// Unlike the other lookups, this one does not check that Bundle is set.
-			AssetBundleRequest audio = this.Bundle.GetResourceAsync<AudioClip>(leafId);
-			return audio;
+			return this.Bundle.GetResourceAsync<AudioClip>(leafId);
 		}
 
 		public AudioClip GetMovieAudio(string id) {
 			if (this.Bundle != null) {
-				AudioClip audio = this.Bundle.GetResource<AudioClip>(id);
-				return audio;
+				return this.Bundle.GetResource<AudioClip>(id);
 			}
 			return null;
 		}

@@ -89,8 +89,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Character
                     Vector3 desired = _rotTarget.Value - _ctrl.GetPosition();
                     desired.y = 0;
 
-                    Quaternion rot = Quaternion.FromToRotation(current, desired);
-                    return rot;
+                    return Quaternion.FromToRotation(current, desired);
                 }
                 return Quaternion.identity;
             }

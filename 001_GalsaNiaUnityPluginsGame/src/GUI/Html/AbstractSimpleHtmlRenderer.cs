@@ -201,8 +201,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI.Html
                 // Image sizes become fractions of this canvas in RenderImage.
                 Vector2 canvas = new Vector2(_width, _height);
 
-                RenderImage img = new RenderImage(node.Id, material, image, canvas);
-                return img;
+                return new RenderImage(node.Id, material, image, canvas);
             }
             Debug.LogWarning(string.Format("missing image resource for {0}", node));
             return null;
