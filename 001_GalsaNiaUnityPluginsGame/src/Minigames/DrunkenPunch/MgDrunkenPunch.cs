@@ -146,8 +146,8 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.DrunkenPunch
 	            Vector3 lin = TargetScreenPos - _cursorMotion.Value;
 	            // The hit radius is 0.2 * (width + height). For example, a 100x100 target gives a
 	            // 40-pixel radius around the target centre.
-	            float trad = 0.2f * (_settings.TargetWidth + _settings.TargetHeight);
-	            if (lin.magnitude < trad)
+	            float hitRadius = 0.2f * (_settings.TargetWidth + _settings.TargetHeight);
+	            if (lin.magnitude < hitRadius)
 	                TargetHit();
 	            return true;
 	        }
@@ -421,8 +421,8 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.DrunkenPunch
 			Vector3 pos = _cursorMotion.Value;
 
 			Vector3 lin = TargetScreenPos - pos;
-			float trad = 0.2f * (_settings.TargetWidth + _settings.TargetHeight);
-			if (lin.magnitude < trad && _subState == SubState.AwaitingHit) {
+			float hitRadius = 0.2f * (_settings.TargetWidth + _settings.TargetHeight);
+			if (lin.magnitude < hitRadius && _subState == SubState.AwaitingHit) {
 				_cursorSprite.TextureAtlas = _settings.CursorOnTarget;
 			} else {
 				_cursorSprite.TextureAtlas = _settings.Cursor;
