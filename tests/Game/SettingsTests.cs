@@ -67,5 +67,16 @@ namespace GalsaNia.Tests.Game
             config.ApplyChanges(true);
             _game.StepUntil(() => StoredMusicVolume(save) == old.ToString(CultureInfo.InvariantCulture), 10);
         }
+
+        [Fact]
+        public void AnEditAfterARevertIsRevertedAgain()
+        {
+            var config = _game.Application.Config;
+            float old = config.Data.MusicVolume;
+            config.RevertChanges();
+            config.Data.MusicVolume = old > 0.5f ? 0.2f : 0.8f;
+            config.RevertChanges();
+            Assert.Equal(old, config.Data.MusicVolume);
+        }
     }
 }

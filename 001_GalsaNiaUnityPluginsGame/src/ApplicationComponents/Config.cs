@@ -131,12 +131,12 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
         }
 
         /// <summary>
-        /// Assigns the snapshot itself and does not copy it, so changes made after a revert also
-        /// alter _oldData until the next ApplyChanges.
+        /// Assigns a copy of the snapshot, so changes made after a revert leave _oldData as it was
+        /// until the next ApplyChanges.
         /// </summary>
         public virtual void RevertChanges()
         {
-            Data = _oldData;
+            Data = _oldData.Clone();
         }
 
         public virtual string GetCurrentAspectRatio() {
