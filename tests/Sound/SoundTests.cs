@@ -167,8 +167,10 @@ namespace GalsaNia.Tests.Sound
             Assert.Equal("vid_intro_line1", subtitle);
         }
 
-        [Fact]
-        public void ASequencesSpeechLinePlaysWithItsSubtitleAndCompletes()
+        [Theory]
+        [InlineData(ActionSequencePlayer.MainChannel, "Hello.")]
+        [InlineData(1, null)]
+        public void ASequencesSpeechLinePlaysWithItsSubtitleAndCompletes(int channel, string expectedSubtitle)
         {
             var app = _game.Application;
             app.StartEpisode("episode_1");
@@ -177,17 +179,26 @@ namespace GalsaNia.Tests.Sound
             var labels = GuiSteps.Field<Dictionary<string, GalsaNia.UnityPlugins.Game.GUI.BorderedLabel>>(app.InGameViewManager.SpokenTextView, "_spokenTexts");
             bool heard = false;
             string subtitle = null;
+            float volume = 0f;
 
-            app.GameContext.SequencePlayer.PlaySequence(seq);
+            // A background sequence's line (any channel but the main one) shows no subtitle and is
+            // faded by the global fade alone: full once the 1 s fade into Ingame is over, as no
+            // foreground line damps it.
+            float ingame = Time.realtimeSinceStartup;
+            _game.StepUntil(() => Time.realtimeSinceStartup > ingame + 1.5f);
+            app.GameContext.SequencePlayer.PlaySequence(seq, channel);
             _game.StepUntil(() =>
             {
-                heard |= Playing("spk_hello") != null;
+                AudioSource speech = Playing("spk_hello");
+                heard |= speech != null;
+                volume = speech != null ? speech.volume : volume;
                 subtitle = subtitle ?? (labels.ContainsKey("spk_hello") ? labels["spk_hello"].Text : null);
-                return !app.GameContext.SequencePlayer.IsActive;
+                return !app.GameContext.SequencePlayer.PlayingSequences.Any();
             }, 10);
 
             Assert.True(heard);
-            Assert.Equal("Hello.", subtitle);
+            Assert.Equal(app.Config.Data.SpeachVolume * SoundManager.SPEECH_VOLUME_MOD, volume, 3);
+            Assert.Equal(expectedSubtitle, subtitle);
             Assert.Empty(labels);
             _game.StopToMainMenu();
         }

@@ -116,7 +116,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 		{
 			float volume = Application.Config.Data.SpeachVolume*_speechFactor*SPEECH_VOLUME_MOD;
 			if (includeGlobalFade)
-				volume *= _globalFade.CurrentVolume*0.5f;
+				volume *= _globalFade.CurrentVolume;
 			return volume;
 		}
 
