@@ -4,6 +4,7 @@ using System.Linq;
 using GalsaNia.Tests.Support;
 using GalsaNia.UnityPlugins.Game;
 using GalsaNia.UnityPlugins.Game.GUI;
+using GalsaNia.UnityPlugins.Game.Savegame;
 using Xunit;
 
 namespace GalsaNia.Tests.Gui
@@ -77,6 +78,10 @@ namespace GalsaNia.Tests.Gui
         public void TheIngameMenuSavesAndLoadsTheSaveSlot()
         {
             var manager = App.BookMenuViewManager;
+            // With no game running nothing is written, and a save asked for says so.
+            SaveOperationResult result = SaveOperationResult.Success;
+            App.SavegameManager.Save("Slot", (sender, e) => result = e.Result);
+            Assert.Equal(SaveOperationResult.Failed, result);
             GuiSteps.ToIngame(_game);
             App.GameContext.GlobalSystem.AddFlag("before_save");
             // Save is offered once nothing (an entry sequence, a scene change) holds saving off.

@@ -75,13 +75,14 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.WiiU
 
         public override void Save(string name, AbstractSavegameItem item, SaveOperationEventHandler onComplete)
         {
-            // A manual save goes to the same slot as the autosave; success is reported even when
-            // Autosave skipped writing.
+            // A manual save goes to the same slot as the autosave; failure is reported when
+            // Autosave skips writing.
+            bool saved = CanSave();
             Autosave();
 
             if (onComplete != null)
             {
-                onComplete(this, new SavegameSaveOperationEventArgs(SaveOperationResult.Success));
+                onComplete(this, new SavegameSaveOperationEventArgs(saved ? SaveOperationResult.Success : SaveOperationResult.Failed));
             }
         }
 
@@ -102,11 +103,12 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.WiiU
 
         public override void Save(string name, SaveOperationEventHandler onComplete)
         {
+            bool saved = CanSave();
             Autosave();
 
             if (onComplete != null)
             {
-                onComplete(this, new SavegameSaveOperationEventArgs(SaveOperationResult.Success));
+                onComplete(this, new SavegameSaveOperationEventArgs(saved ? SaveOperationResult.Success : SaveOperationResult.Failed));
             }
         }
 
