@@ -68,5 +68,25 @@ namespace GalsaNia.Tests.Behaviours
                 Ingame.Leave(_game);
             }
         }
+
+        [Fact]
+        public void AnAttachOfASceneObjectTheSceneDoesNotHoldEndsAtOnce()
+        {
+            Ingame.Start(_game);
+            var app = _game.Application;
+            try
+            {
+                app.GameContext.SequencePlayer.PlaySequence(_game.Sequence("<sequence id='seq_attach'><action type='AttachTween' sceneobjectid='item_missing' attachmentid='prop_shutter' transitionduration='0.5'/></sequence>"));
+                for (int i = 0; i < 3; i++)
+                {
+                    FrameLoop.Step();
+                }
+                Assert.False(app.GameContext.SequencePlayer.IsActive);
+            }
+            finally
+            {
+                Ingame.Leave(_game);
+            }
+        }
     }
 }

@@ -5,7 +5,8 @@ namespace GalsaNia.UnityPlugins.Game.Sequence
     using GalsaNia.UnityPlugins.Game.SceneObjects;
 
     /// <summary>
-    /// Completes only when the attach callback fires, whatever its result.
+    /// Completes when the attach callback fires, whatever its result, or at once when the object
+    /// is missing.
     /// </summary>
     public class UnityAttachTweenAction : AttachTweenAction, IUnityAction
     {
@@ -22,7 +23,7 @@ namespace GalsaNia.UnityPlugins.Game.Sequence
             SceneObjectBase @object = this._application.SceneManager.GetObject(base.SceneObjectId);
             if (@object == null)
             {
-                // Done is left false here, so a missing object leaves the action unfinished.
+                base.Done = true;
                 return;
             }
             @object.AttachTo(base.AttachmentId, base.TransitionDuration, delegate (ApplicationActionResult result) {
