@@ -17,7 +17,7 @@ namespace GalsaNia.UnityPlugins.Game.GameApplications
 
         protected override void PostStartChapterAsync(bool isLoad, string chapter)
         {
-            if (!isLoad && ChapterLoader.LoadedEpisode.Chapters[0].ChapterName == chapter)
+            if (!isLoad && ChapterLoader.LoadedEpisode.Chapters[0].ChapterName != chapter)
             {
                 SetApplicationState(ApplicationState.Info);
             }
